@@ -1,0 +1,22 @@
+using Shared.Client.DeviceClaims;
+using Shared.Client.Logic.Profile;
+
+namespace Shared.Client.App {
+    /// <summary>
+    /// Interface-facing settings; Setup is fixed at construction while the flags can change.
+    /// </summary>
+    public class AppSettings {
+        public bool AutoStart { get; set; }
+        public bool AutoSaml { get; set; }
+        public ClientType ClientType { get; set; }
+        public Setup Setup { get; }
+
+        public AppSettings(Setup setup) {
+            Setup = setup;
+        }
+        
+        public override string ToString() {
+            return $"AutoStart: {AutoStart}, DisplayName: {Setup.DisplayName}, ClientType: {ClientType}";
+        }
+    }
+}

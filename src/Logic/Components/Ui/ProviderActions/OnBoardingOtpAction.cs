@@ -1,0 +1,20 @@
+namespace Shared.Client.Logic.Components.Ui.ProviderActions
+{
+    /// <summary>
+    /// Holds what the UI needs to enrol a second factor, namely secret, barcode and URL, plus the
+    /// code the user enters.
+    /// </summary>
+    public class OnBoardingOtpAction : OnboardingLoginAction
+    {
+        public string Message { get; set; }
+        public string Secret { get; set; }
+        public string Barcode { get; set; }
+        public string OtpAuthUrl { get; set; }
+        public bool Push { get; set; }
+        public bool FIDO2 { get; set; }
+        public bool WaitingPush { get; set; }
+        public string ExtraErrorMessage { get; set; }
+        public string Otp { get; set; }
+
+    }
+}
