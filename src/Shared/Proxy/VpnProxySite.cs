@@ -260,14 +260,14 @@ namespace Shared.Proxy
             // unhealthy, the one with the fewest unhealthy apps.
             if (leastUnhealthyApps == 0) {
                 // If gw state proves healthy, just pick round-robin...
-                ret = Gateways.Aggregate<VpnGateway, VpnGateway>(ret, (best, next) =>
+                ret = Gateways.Aggregate<VpnGateway, VpnGateway, VpnGateway>(ret, (best, next) =>
                 {
                     // Check if next gw was longer dead than best
                     return best == null || best.DeadAt > next.DeadAt ? next : best;
                 }, best => best);
             } else {
                 // If gw state is unhealthy we should try to find the best available one
-                ret = Gateways.Aggregate<VpnGateway, VpnGateway>(ret, (best, next) =>
+                ret = Gateways.Aggregate<VpnGateway, VpnGateway, VpnGateway>(ret, (best, next) =>
                 {
                     // Check if next gw has less unhealthy apps than best
                     return best == null || best.AppsUnhealthy > next.AppsUnhealthy ? next : best;

@@ -68,9 +68,9 @@ public class ControllerApi : IRemedyActionHandler
       FipsEnabled = false;
     }
 
-    public void ReinitializeFetcher(ControllerUrl controllerUrl, int apiVersion)
+    public void ReinitializeFetcher(ControllerUrl controllerUrl, int maxApiVersion)
     {
-        CoreApi.ReinitializeFetcher(controllerUrl, apiVersion, _certificateProvider.CaCertificate);
+        CoreApi.ReinitializeFetcher(controllerUrl, maxApiVersion, _certificateProvider.CaCertificate);
     }
 
     /// <summary>

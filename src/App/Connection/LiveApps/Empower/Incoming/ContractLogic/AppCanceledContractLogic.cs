@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class AppCanceledContractLogic : IContractLogic {
+        private readonly AppCanceledContract _contract;
+
+        public AppCanceledContractLogic(AppCanceledContract contract) {
+            _contract = contract;
+        }
+    }
+}

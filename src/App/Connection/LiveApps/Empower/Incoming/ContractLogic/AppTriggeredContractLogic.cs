@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class AppTriggeredContractLogic : IContractLogic {
+        private readonly AppTriggeredContract _contract;
+
+        public AppTriggeredContractLogic(AppTriggeredContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class CancelLoginContractLogic : IContractLogic {
+        private readonly EmptyContract _contract;
+
+        public CancelLoginContractLogic(EmptyContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class DeactivateActionContractLogic : IContractLogic {
+        private readonly UserActionContract _contract;
+
+        public DeactivateActionContractLogic(UserActionContract contract) {
+            _contract = contract;
+        }
+    }
+}

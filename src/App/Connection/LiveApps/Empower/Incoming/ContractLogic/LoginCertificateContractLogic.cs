@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class LoginCertificateContractLogic : IContractLogic {
+        private readonly LoginCertificateContract _contract;
+
+        public LoginCertificateContractLogic(LoginCertificateContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class LoginCredentialsContractLogic : IContractLogic {
+        private readonly LoginCredentialsContract _contract;
+
+        public LoginCredentialsContractLogic(LoginCredentialsContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class LoginMfaPushContractLogic : IContractLogic {
+        private readonly EmptyContract _contract;
+
+        public LoginMfaPushContractLogic(EmptyContract contract) {
+            _contract = contract;
+        }
+    }
+}

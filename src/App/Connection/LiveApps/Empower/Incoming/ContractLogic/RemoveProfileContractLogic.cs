@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class RemoveProfileContractLogic : IContractLogic {
+        private readonly SetProfileContract _contract;
+
+        public RemoveProfileContractLogic(SetProfileContract contract) {
+            _contract = contract;
+        }
+    }
+}

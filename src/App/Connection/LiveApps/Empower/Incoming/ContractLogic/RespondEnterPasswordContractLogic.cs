@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class RespondEnterPasswordContractLogic : IContractLogic {
+        private readonly RespondCredentialsContract _contract;
+
+        public RespondEnterPasswordContractLogic(RespondCredentialsContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class RespondMfaPushContractLogic : IContractLogic {
+        private readonly UserActionContract _contract;
+
+        public RespondMfaPushContractLogic(UserActionContract contract) {
+            _contract = contract;
+        }
+    }
+}

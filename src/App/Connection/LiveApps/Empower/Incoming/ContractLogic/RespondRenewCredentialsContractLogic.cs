@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class RespondRenewCredentialsContractLogic : IContractLogic {
+        private readonly RespondCredentialsContract _contract;
+
+        public RespondRenewCredentialsContractLogic(RespondCredentialsContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class RespondUnsupportedShortcutContractLogic : IContractLogic {
+        private readonly RespondGenericContract _contract;
+
+        public RespondUnsupportedShortcutContractLogic(RespondGenericContract contract) {
+            _contract = contract;
+        }
+    }
+}

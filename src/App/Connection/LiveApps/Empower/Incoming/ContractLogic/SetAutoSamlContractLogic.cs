@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class SetAutoSamlContractLogic : IContractLogic {
+        private readonly SetAutoSamlContract _contract;
+
+        public SetAutoSamlContractLogic(SetAutoSamlContract contract) {
+            _contract = contract;
+        }
+    }
+}

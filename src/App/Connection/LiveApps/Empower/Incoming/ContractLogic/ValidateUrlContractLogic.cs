@@ -1,0 +1,11 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    public class ValidateUrlContractLogic : IContractLogic {
+        private readonly UrlContract _contract;
+
+        public ValidateUrlContractLogic(UrlContract contract) {
+            _contract = contract;
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts {
+    public class LoginSamlContract {}
+}

@@ -1,0 +1,7 @@
+namespace Shared.Client.Logic.Components.AutoUpdate
+{
+    public interface IVersionUpdateLogic
+    {
+        bool TriggerVersionUpdate(string url);
+    }
+}

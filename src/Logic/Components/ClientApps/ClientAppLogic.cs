@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Shared.Client.Logic.Components.Controller.Contracts;
+
+namespace Shared.Client.Logic.Components.ClientApps
+{
+    /// <summary>
+    /// Collects the apps of the gateways and entitlements into the shortcuts the UI shows, and
+    /// launches them.
+    /// </summary>
+    public class ClientAppLogic
+    {
+        public void ParseEntitlementToken(List<SiteEntitlements> siteEntitlements)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Process()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Shared.Client.Logic.Components.ControlChannel
+{
+    public class ClaimsTokenNeedsRefreshException : Exception
+    {
+        public ClaimsTokenNeedsRefreshException(string message) : base(message)
+        {
+        }
+    }
+}

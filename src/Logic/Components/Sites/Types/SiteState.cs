@@ -1,0 +1,8 @@
+namespace Shared.Client.Logic.Components.Sites.Types
+{
+    public enum SiteState
+    {
+        Down,
+        Up
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Client.Logic.Components.Ui.Interfaces
+{
+    public interface IProcessingAction
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Client.Logic.Components.Ui.Types
+{
+    public interface IAuthenticationsAction
+    {
+    }
+}

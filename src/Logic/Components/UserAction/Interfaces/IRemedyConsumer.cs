@@ -1,0 +1,9 @@
+namespace Shared.Client.Logic.Components.UserAction.Interfaces
+{
+    /// <summary>
+    /// Takes the remedies a gateway asks for.
+    /// </summary>
+    public interface IRemedyConsumer
+    {
+    }
+}

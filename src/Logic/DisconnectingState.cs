@@ -1,0 +1,28 @@
+using System;
+using Shared.Base.Types;
+using Shared.Client.Logic.Components.Ui;
+
+namespace Shared.Client.Logic
+{
+    public class DisconnectingState : IInternalState
+    {
+        private readonly BusinessLogic _logic;
+
+        public DisconnectingState(BusinessLogic logic)
+        {
+            _logic = logic;
+        }
+
+        public ConnectionStatus ConnectionStatus => throw new NotImplementedException();
+
+        public void Process(Time currentTime)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool DoTransition(IInternalState newState)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

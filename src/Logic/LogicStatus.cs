@@ -1,0 +1,8 @@
+namespace Shared.Client.Logic
+{
+    public enum LogicStatus
+    {
+        Idle,
+        Working
+    }
+}

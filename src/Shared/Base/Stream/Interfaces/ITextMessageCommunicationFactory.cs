@@ -1,0 +1,6 @@
+namespace Shared.Base.Stream.Interfaces
+{
+    public interface ITextMessageCommunicationFactory
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Openssl
+{
+    public struct OpenSslError
+    {
+        public SslErrorCode error_code;
+    }
+}

@@ -1,0 +1,14 @@
+namespace Shared.Openssl
+{
+    /// <summary>
+    /// Result of opening a tunnel. NONE and NO_ERROR are the same: the tunnel is open.
+    /// </summary>
+    public enum SslErrorCode
+    {
+        NONE = 0,
+        NO_ERROR = 0,
+        ERR_CONNECT_CLIENT_CERT_ERROR,
+        ERR_CONNECT_CA_CERT_ERROR,
+        ERR_CONNECT_NAME_ERROR
+    }
+}

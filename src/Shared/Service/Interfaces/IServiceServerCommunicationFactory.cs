@@ -1,0 +1,6 @@
+namespace Shared.Service.Interfaces
+{
+    public interface IServiceServerCommunicationFactory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Shared.Service.Interfaces
+{
+    /// <summary>
+    /// A program that runs as a system service.
+    /// </summary>
+    public interface ISystemService
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Shared.Client.Tokens
+{
+    public enum TokenValidity
+    {
+        Valid,
+        Expiring,
+        NeedsRefresh,
+        Expired,
+        Revoking,
+        Revoked
+    }
+}
