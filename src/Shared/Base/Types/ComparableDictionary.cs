@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Shared.Base.Types
 {
@@ -11,47 +12,19 @@ namespace Shared.Base.Types
         {
         }
 
-        public ComparableDictionary(Dictionary<string, object> values)
-            : base(values ?? new Dictionary<string, object>())
+        public ComparableDictionary(Dictionary<string, object> values) : base(values)
         {
         }
 
         public override bool Equals(object obj)
         {
-            if (ReferenceEquals(this, obj))
-            {
-                return true;
-            }
-
-            var other = obj as ComparableDictionary;
-            if (other == null || other.Count != Count)
-            {
-                return false;
-            }
-
-            foreach (var pair in this)
-            {
-                if (!other.TryGetValue(pair.Key, out var otherValue) || !Equals(pair.Value, otherValue))
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return obj is ComparableDictionary other && other.Count == Count &&
+                   this.All(pair => other.TryGetValue(pair.Key, out var value) && Equals(pair.Value, value));
         }
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                // Order-independent, as the entries of a dictionary have no order.
-                var hash = 0;
-                foreach (var pair in this)
-                {
-                    hash += (pair.Key.GetHashCode() * 397) ^ (pair.Value?.GetHashCode() ?? 0);
-                }
-                return hash;
-            }
+            return Count;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Shared.Base.Types
 {
@@ -11,46 +12,18 @@ namespace Shared.Base.Types
         {
         }
 
-        public ComparableList(List<string> values)
-            : base(values ?? new List<string>())
+        public ComparableList(List<string> values) : base(values)
         {
         }
 
         public override bool Equals(object obj)
         {
-            if (ReferenceEquals(this, obj))
-            {
-                return true;
-            }
-
-            var other = obj as ComparableList;
-            if (other == null || other.Count != Count)
-            {
-                return false;
-            }
-
-            for (var i = 0; i < Count; i++)
-            {
-                if (!string.Equals(this[i], other[i]))
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return obj is ComparableList other && this.SequenceEqual(other);
         }
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                var hash = 17;
-                foreach (var item in this)
-                {
-                    hash = hash * 31 + (item?.GetHashCode() ?? 0);
-                }
-                return hash;
-            }
+            return Count;
         }
     }
 }

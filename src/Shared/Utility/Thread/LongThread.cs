@@ -1,5 +1,4 @@
 using System;
-using Shared.Debug;
 
 namespace Shared.Utility.Thread
 {
@@ -10,21 +9,7 @@ namespace Shared.Utility.Thread
     {
         public static LongThreadHandle Run(Action action, string name)
         {
-            var thread = new System.Threading.Thread(() =>
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception exception)
-                {
-                    // Logged before the exception ends the process as any unhandled one would.
-                    Log.Fatal($"Thread '{name}' failed: {exception}");
-                    throw;
-                }
-            });
-            thread.Name = name;
-            thread.IsBackground = true;
+            var thread = new System.Threading.Thread(() => action()) { Name = name, IsBackground = true };
             thread.Start();
             return new LongThreadHandle(thread);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace Shared.Utility.Url
@@ -10,23 +9,12 @@ namespace Shared.Utility.Url
     {
         /// <summary>
         /// Resolves a host name, giving up after the timeout with an IOException. A failed lookup
-        /// throws the resolver's own exception (usually a SocketException).
+        /// throws an AggregateException around the resolver's own exception.
         /// </summary>
         public static void Resolve(string host, int timeoutSeconds, out IPHostEntry hostEntry)
         {
             Task<IPHostEntry> lookup = Dns.GetHostEntryAsync(host);
-            bool completed;
-            try
-            {
-                completed = lookup.Wait(TimeSpan.FromSeconds(timeoutSeconds));
-            }
-            catch (AggregateException exception) when (exception.InnerExceptions.Count == 1)
-            {
-                ExceptionDispatchInfo.Capture(exception.InnerException).Throw();
-                throw;
-            }
-
-            if (!completed)
+            if (!lookup.Wait(TimeSpan.FromSeconds(timeoutSeconds)))
             {
                 throw new IOException($"DNS lookup of {host} timed out");
             }
