@@ -1,28 +1,27 @@
-using System;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic
 {
-    public class DisconnectingState : IInternalState
+    /// <summary>
+    /// Signs out and tears the session down; then comes the setup again.
+    /// </summary>
+    public class DisconnectingState : InternalState
     {
-        private readonly BusinessLogic _logic;
-
-        public DisconnectingState(BusinessLogic logic)
+        public DisconnectingState(BusinessLogic logic) : base(logic)
         {
-            _logic = logic;
         }
 
-        public ConnectionStatus ConnectionStatus => throw new NotImplementedException();
+        public override ConnectionStatus ConnectionStatus => ConnectionStatus.Disconnecting;
 
-        public void Process(Time currentTime)
+        public override void Process(Time currentTime)
         {
-            throw new NotImplementedException();
+            Logic.ProcessDisconnecting();
         }
 
-        public bool DoTransition(IInternalState newState)
+        protected override bool Allows(IInternalState newState)
         {
-            throw new NotImplementedException();
+            return newState is SetupState;
         }
     }
 }

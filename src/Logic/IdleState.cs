@@ -1,28 +1,26 @@
-using System;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic
 {
-    public class IdleState : IInternalState
+    /// <summary>
+    /// Waits for a UI to become ready; then comes the setup.
+    /// </summary>
+    public class IdleState : InternalState
     {
-        private readonly BusinessLogic _logic;
-
-        public IdleState(BusinessLogic logic)
+        public IdleState(BusinessLogic logic) : base(logic)
         {
-            _logic = logic;
         }
 
-        public ConnectionStatus ConnectionStatus => throw new NotImplementedException();
+        public override ConnectionStatus ConnectionStatus => ConnectionStatus.Idle;
 
-        public void Process(Time currentTime)
+        public override void Process(Time currentTime)
         {
-            throw new NotImplementedException();
         }
 
-        public bool DoTransition(IInternalState newState)
+        protected override bool Allows(IInternalState newState)
         {
-            throw new NotImplementedException();
+            return newState is SetupState;
         }
     }
 }

@@ -1,30 +1,45 @@
-using System;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic
 {
-    public class LoggedInState : IInternalState
+    /// <summary>
+    /// Signed in: runs the sub-logics. The status is Connecting until every site is connected or
+    /// the connecting time has passed; then it tells how many sites are connected.
+    /// </summary>
+    public class LoggedInState : InternalState
     {
-        private readonly BusinessLogic _logic;
         private readonly int _connectingStatusTimeout;
+        private Time _start;
+        private ConnectionStatus _connectionStatus = ConnectionStatus.Connecting;
 
-        public LoggedInState(BusinessLogic logic, int connectingStatusTimeout)
+        public LoggedInState(BusinessLogic logic, int connectingStatusTimeout) : base(logic)
         {
-            _logic = logic;
             _connectingStatusTimeout = connectingStatusTimeout;
         }
 
-        public ConnectionStatus ConnectionStatus => throw new NotImplementedException();
+        public override ConnectionStatus ConnectionStatus => _connectionStatus;
 
-        public void Process(Time currentTime)
+        public override void Process(Time currentTime)
         {
-            throw new NotImplementedException();
+            _start ??= currentTime;
+            Logic.ProcessSubLogic(currentTime);
+
+            var connectedSites = Logic.GetConnectedSites();
+            var status = connectedSites == BusinessLogic.ConnectedSitesStatus.All ? ConnectionStatus.Connected
+                : currentTime.Seconds - _start.Seconds < _connectingStatusTimeout ? ConnectionStatus.Connecting
+                : connectedSites == BusinessLogic.ConnectedSitesStatus.Partially ? ConnectionStatus.PartiallyConnected
+                : ConnectionStatus.NoneConnected;
+            if (status != _connectionStatus)
+            {
+                _connectionStatus = status;
+                Logic.RefreshConnectionStatus();
+            }
         }
 
-        public bool DoTransition(IInternalState newState)
+        protected override bool Allows(IInternalState newState)
         {
-            throw new NotImplementedException();
+            return newState is DisconnectingState;
         }
     }
 }

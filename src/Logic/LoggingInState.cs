@@ -1,28 +1,28 @@
-using System;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic
 {
-    public class LoggingInState : IInternalState
+    /// <summary>
+    /// Shows the login view until the user is signed in. A change of the setup goes back to the
+    /// setup.
+    /// </summary>
+    public class LoggingInState : InternalState
     {
-        private readonly BusinessLogic _logic;
-
-        public LoggingInState(BusinessLogic logic)
+        public LoggingInState(BusinessLogic logic) : base(logic)
         {
-            _logic = logic;
         }
 
-        public ConnectionStatus ConnectionStatus => throw new NotImplementedException();
+        public override ConnectionStatus ConnectionStatus => ConnectionStatus.Idle;
 
-        public void Process(Time currentTime)
+        public override void Process(Time currentTime)
         {
-            throw new NotImplementedException();
+            Logic.ProcessLoggingIn(currentTime);
         }
 
-        public bool DoTransition(IInternalState newState)
+        protected override bool Allows(IInternalState newState)
         {
-            throw new NotImplementedException();
+            return newState is LoggedInState || newState is SetupState;
         }
     }
 }

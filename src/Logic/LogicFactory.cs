@@ -1,4 +1,16 @@
-using System;
+using Shared.Client.App.Configuration;
+using Shared.Client.DeviceClaims.Interfaces;
+using Shared.Client.Logic.Components.AutoUpdate;
+using Shared.Client.Logic.Components.ClientApps;
+using Shared.Client.Logic.Components.ClientIdle;
+using Shared.Client.Logic.Components.Controller;
+using Shared.Client.Logic.Components.Login;
+using Shared.Client.Logic.Components.Sites;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.UserAction;
+using Shared.Client.Logic.Components.VpnDriver;
+using Shared.Client.Logic.Profile;
+using Shared.Client.Logic.Provider;
 
 namespace Shared.Client.Logic
 {
@@ -7,9 +19,45 @@ namespace Shared.Client.Logic
     /// </summary>
     public class LogicFactory
     {
+        private const int ControllerConnectionTimeout = 30;
+
+        private readonly AppConfiguration _appConfiguration;
+        private readonly ActionCenter _actionCenter;
+        private readonly ISystemInformationProvider _systemInformationProvider;
+
+        public LogicFactory(AppConfiguration appConfiguration, ActionCenter actionCenter, ISystemInformationProvider systemInformationProvider)
+        {
+            _appConfiguration = appConfiguration;
+            _actionCenter = actionCenter;
+            _systemInformationProvider = systemInformationProvider;
+        }
+
         public BusinessLogic CreateBusinessLogic(bool waitForReady, bool isPlap)
         {
-            throw new NotImplementedException();
+            var secureStorage = _appConfiguration.SecureStorage;
+            var tokenProvider = new TokenProvider();
+            var certificateProvider = new CertificateProvider(secureStorage, tokenProvider);
+            var controllerApi = new ControllerApi(secureStorage, certificateProvider, tokenProvider, null, ControllerConnectionTimeout);
+            var controllerLoginApi = new ControllerLoginApi(controllerApi, certificateProvider, secureStorage, tokenProvider);
+            var setupLogic = new SetupLogic(_appConfiguration.SettingsManager, secureStorage, controllerLoginApi);
+
+            return new BusinessLogic(new LoginLogicFactory(),
+                                     new VpnDriverLogicFactory(),
+                                     new UserActionLogicFactory(),
+                                     new ControllerLogicFactory(),
+                                     new SitesLogicFactory(),
+                                     new SiteStatusProviderFactory(),
+                                     new ClientIdleLogicFactory(),
+                                     new ClientAppsFactory(),
+                                     setupLogic,
+                                     _appConfiguration,
+                                     new NullVersionUpdateLogic(),
+                                     tokenProvider,
+                                     _actionCenter,
+                                     certificateProvider,
+                                     _systemInformationProvider,
+                                     waitForReady,
+                                     isPlap);
         }
     }
 }

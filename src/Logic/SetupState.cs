@@ -1,28 +1,27 @@
-using System;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic
 {
-    public class SetupState : IInternalState
+    /// <summary>
+    /// Runs the setup changes until a profile is ready; then comes the sign-in.
+    /// </summary>
+    public class SetupState : InternalState
     {
-        private readonly BusinessLogic _logic;
-
-        public SetupState(BusinessLogic logic)
+        public SetupState(BusinessLogic logic) : base(logic)
         {
-            _logic = logic;
         }
 
-        public ConnectionStatus ConnectionStatus => throw new NotImplementedException();
+        public override ConnectionStatus ConnectionStatus => ConnectionStatus.Idle;
 
-        public void Process(Time currentTime)
+        public override void Process(Time currentTime)
         {
-            throw new NotImplementedException();
+            Logic.ProcessSetup(currentTime);
         }
 
-        public bool DoTransition(IInternalState newState)
+        protected override bool Allows(IInternalState newState)
         {
-            throw new NotImplementedException();
+            return newState is LoggingInState;
         }
     }
 }

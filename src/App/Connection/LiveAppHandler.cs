@@ -9,13 +9,14 @@ using Shared.Client.App.Connection.LiveApps.Empower;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Debug;
 using Shared.Utility.Thread;
+using Shared.Service.Interfaces;
 
 namespace Shared.Client.App.Connection {
     /// <summary>
     /// Tracks connected interfaces; at most one is the main connection, and losing it can shut the
     /// client down.
     /// </summary>
-    public class LiveAppHandler {
+    public class LiveAppHandler : IConnectionFactory {
         private CancellationTokenSource _readyTaskCancellationToken;
         private readonly IActionCenterConsumer _actionCenter;
         private readonly bool _quitOnConnectionLost;

@@ -187,7 +187,7 @@ namespace Shared.Client.Logic.Profile
             _secureStorage.RemoveProfile(id);
         }
         
-        private IList<Profile> FetchAllProfiles()
+        public IList<Profile> FetchAllProfiles()
         {
             return _secureStorage.FetchProfileIds().Select(id => _secureStorage.LoadProfile(id)).Select(Profile.CreateFromJson).ToList();
         }

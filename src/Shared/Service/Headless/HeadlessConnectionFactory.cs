@@ -1,12 +1,15 @@
+using System;
+using Shared.Base.Stream.Interfaces;
 using Shared.Client.App;
 using Shared.Service.Configurator;
+using Shared.Service.Interfaces;
 
 namespace Shared.Service.Headless
 {
     /// <summary>
     /// Serves the connections of the headless service.
     /// </summary>
-    public class HeadlessConnectionFactory
+    public class HeadlessConnectionFactory : IConnectionFactory
     {
         private readonly ConfigureParser _configureParser;
         private readonly ServiceUiHandler _uiHandler;
@@ -15,6 +18,11 @@ namespace Shared.Service.Headless
         {
             _configureParser = configureParser;
             _uiHandler = uiHandler;
+        }
+
+        public IDisposable CreateLiveApp(ITextMessageCommunication communication)
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Shared.Client.Logic.Components.ClientApps.Types
@@ -8,14 +7,22 @@ namespace Shared.Client.Logic.Components.ClientApps.Types
     /// </summary>
     public class AppShortcutStore
     {
+        private readonly List<AppShortcut> _shortcuts = new List<AppShortcut>();
+
         public void Clear()
         {
-            throw new NotImplementedException();
+            lock (_shortcuts)
+            {
+                _shortcuts.Clear();
+            }
         }
 
         public IEnumerable<AppShortcut> GetShortcuts()
         {
-            throw new NotImplementedException();
+            lock (_shortcuts)
+            {
+                return new List<AppShortcut>(_shortcuts);
+            }
         }
     }
 }

@@ -3,7 +3,8 @@ using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming {
     /// <summary>
-    /// Runs the contract logic of every call the UI makes and gives the reply.
+    /// Runs the contract logic of every call the UI makes and gives the reply; an exception of a
+    /// contract logic goes back to the UI as an error.
     /// </summary>
     public class EmpowerIncomingContractLogic : IDisposable {
         private readonly EmpowerActionCenter _empowerActionCenter;
@@ -13,19 +14,25 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming {
         }
 
         public object ContractResponse(IContractLogic contractLogic) {
-            throw new NotImplementedException();
+            return contractLogic.Execute(_empowerActionCenter);
         }
 
+        /// <summary>
+        /// Logs out, clearing the stored credentials; quit ends the client instead.
+        /// </summary>
         public void Logout(bool quit) {
-            throw new NotImplementedException();
+            if (quit) {
+                _empowerActionCenter.ShutdownClient();
+            } else {
+                _empowerActionCenter.Logout();
+            }
         }
 
         public void Disconnect() {
-            throw new NotImplementedException();
+            _empowerActionCenter.Disconnect();
         }
 
         public void Dispose() {
-            throw new NotImplementedException();
         }
     }
 }

@@ -7,5 +7,9 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         public RespondMfaFido2ContractLogic(RespondGenericContract contract) {
             _contract = contract;
         }
+
+        public object Execute(EmpowerActionCenter actionCenter) {
+            throw new System.NotImplementedException();
+        }
     }
 }

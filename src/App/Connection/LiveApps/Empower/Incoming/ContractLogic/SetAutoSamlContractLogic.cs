@@ -7,5 +7,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         public SetAutoSamlContractLogic(SetAutoSamlContract contract) {
             _contract = contract;
         }
+
+        public object Execute(EmpowerActionCenter actionCenter) {
+            actionCenter.RespondToAutoSaml(_contract.AutoSaml);
+            return actionCenter.AppSettings.AutoSaml;
+        }
     }
 }

@@ -7,5 +7,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         public SetAutoStartContractLogic(SetAutoStartContract contract) {
             _contract = contract;
         }
+
+        public object Execute(EmpowerActionCenter actionCenter) {
+            actionCenter.RespondToAutoStart(_contract.AutoStart);
+            return actionCenter.AppSettings.AutoStart;
+        }
     }
 }

@@ -7,5 +7,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         public SetDisplayNameContractLogic(SetDisplayNameContract contract) {
             _contract = contract;
         }
+
+        public object Execute(EmpowerActionCenter actionCenter) {
+            actionCenter.SetupLogic.SetDisplayName(_contract.Name);
+            return true;
+        }
     }
 }

@@ -7,5 +7,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         public SetLocaleContractLogic(SetLocaleContract contract) {
             _contract = contract;
         }
+
+        public object Execute(EmpowerActionCenter actionCenter) {
+            actionCenter.RespondToSetLocale(_contract.Locale);
+            return true;
+        }
     }
 }

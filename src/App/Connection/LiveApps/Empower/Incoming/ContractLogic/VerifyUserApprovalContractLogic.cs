@@ -7,5 +7,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         public VerifyUserApprovalContractLogic(VerifyUserApprovalContract contract) {
             _contract = contract;
         }
+
+        public object Execute(EmpowerActionCenter actionCenter) {
+            actionCenter.SetupLogic.AcceptUserApproval();
+            return true;
+        }
     }
 }

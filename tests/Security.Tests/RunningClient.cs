@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.Client.App;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The client started as its README command starts it, on a free port with its own config
+    /// folder, and UI connections to it over a real WebSocket.
+    /// </summary>
+    public class RunningClient : IDisposable
+    {
+        public string ConfigFolder { get; }
+        public int Port { get; }
+        private Thread _main;
+
+        public RunningClient(string configFolder = null)
+        {
+            ConfigFolder = configFolder ?? Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid());
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop();
+            Start();
+        }
+
+        public void Start()
+        {
+            _main = new Thread(() => Program.Main(new[] { "--config", ConfigFolder, "--port", Port.ToString() })) { IsBackground = true };
+            _main.Start();
+        }
+
+        /// <summary>
+        /// True when the program ended by itself within the time.
+        /// </summary>
+        public bool WaitForExit(int milliseconds = 10000)
+        {
+            return _main.Join(milliseconds);
+        }
+
+        public Ui Connect()
+        {
+            for (var attempt = 0; ; attempt++)
+            {
+                var socket = new ClientWebSocket();
+                try
+                {
+                    socket.ConnectAsync(new Uri($"ws://127.0.0.1:{Port}/"), CancellationToken.None).Wait();
+                    return new Ui(socket);
+                }
+                catch (AggregateException) when (attempt < 100)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            WaitForExit(0);
+        }
+
+        public class Ui : IDisposable
+        {
+            private readonly ClientWebSocket _socket;
+            private readonly ConcurrentDictionary<int, TaskCompletionSource<JObject>> _answers = new ConcurrentDictionary<int, TaskCompletionSource<JObject>>();
+            private readonly BlockingCollection<JObject> _models = new BlockingCollection<JObject>();
+            private readonly object _sendLock = new object();
+            private int _lastId;
+
+            public Ui(ClientWebSocket socket)
+            {
+                _socket = socket;
+                Task.Run(Receive);
+            }
+
+            /// <summary>
+            /// Sends a request and returns the whole response.
+            /// </summary>
+            public JObject Call(string method, params object[] parameters)
+            {
+                var id = Interlocked.Increment(ref _lastId);
+                var answer = _answers.GetOrAdd(id, _ => new TaskCompletionSource<JObject>());
+                Send(new JObject { { "jsonrpc", "2.0" }, { "id", id }, { "method", method }, { "params", JArray.FromObject(parameters) } });
+                Assert(answer.Task.Wait(10000), $"no answer to {method}");
+                return answer.Task.Result;
+            }
+
+            /// <summary>
+            /// The next setModel for which the condition holds; earlier ones are skipped.
+            /// </summary>
+            public JObject WaitForModel(Func<JObject, bool> condition)
+            {
+                while (_models.TryTake(out var model, 10000))
+                {
+                    if (condition(model))
+                    {
+                        return model;
+                    }
+                }
+                throw new TimeoutException("no such model");
+            }
+
+            private void Receive()
+            {
+                var buffer = new byte[65536];
+                var text = new StringBuilder();
+                try
+                {
+                    while (true)
+                    {
+                        var result = _socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).GetAwaiter().GetResult();
+                        if (result.MessageType == WebSocketMessageType.Close)
+                        {
+                            return;
+                        }
+                        text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                        if (!result.EndOfMessage)
+                        {
+                            continue;
+                        }
+
+                        var message = JObject.Parse(text.ToString());
+                        text.Clear();
+                        if (message["method"] == null)
+                        {
+                            _answers.GetOrAdd((int) message["id"], _ => new TaskCompletionSource<JObject>()).TrySetResult(message);
+                            continue;
+                        }
+                        if ((string) message["method"] == "setModel")
+                        {
+                            _models.Add((JObject) message["params"]);
+                        }
+                        Send(new JObject { { "jsonrpc", "2.0" }, { "id", message["id"] }, { "result", true } });
+                    }
+                }
+                catch (Exception e) when (e is WebSocketException || e is ObjectDisposedException)
+                {
+                }
+            }
+
+            private void Send(JObject message)
+            {
+                lock (_sendLock)
+                {
+                    _socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message.ToString(Formatting.None))), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                }
+            }
+
+            private static void Assert(bool condition, string message)
+            {
+                if (!condition)
+                {
+                    throw new TimeoutException(message);
+                }
+            }
+
+            public void Dispose()
+            {
+                _socket.Dispose();
+            }
+        }
+    }
+}
