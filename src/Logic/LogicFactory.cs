@@ -1,4 +1,5 @@
 using Shared.Client.App.Configuration;
+using Shared.Client.DeviceClaims;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.AutoUpdate;
 using Shared.Client.Logic.Components.ClientApps;
@@ -37,11 +38,12 @@ namespace Shared.Client.Logic
             var secureStorage = _appConfiguration.SecureStorage;
             var tokenProvider = new TokenProvider();
             var certificateProvider = new CertificateProvider(secureStorage, tokenProvider);
-            var controllerApi = new ControllerApi(secureStorage, certificateProvider, tokenProvider, null, ControllerConnectionTimeout);
+            var untrustedClaimsHandler = new UntrustedClaimsHandler();
+            var controllerApi = new ControllerApi(secureStorage, certificateProvider, tokenProvider, untrustedClaimsHandler, ControllerConnectionTimeout);
             var controllerLoginApi = new ControllerLoginApi(controllerApi, certificateProvider, secureStorage, tokenProvider);
             var setupLogic = new SetupLogic(_appConfiguration.SettingsManager, secureStorage, controllerLoginApi);
 
-            return new BusinessLogic(new LoginLogicFactory(),
+            return new BusinessLogic(new LoginLogicFactory(_actionCenter, controllerLoginApi),
                                      new VpnDriverLogicFactory(),
                                      new UserActionLogicFactory(),
                                      new ControllerLogicFactory(),

@@ -1,6 +1,8 @@
 // Stand-in for the native OpenSSL shim that the client calls through P/Invoke. The native
 // library is not on this machine; this file does its work with .NET's own cryptography.
 using System;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 
 namespace Shared.Openssl
 {
@@ -33,9 +35,30 @@ namespace Shared.Openssl
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Info types: 0 subject, 1 signature algorithm, 2/3/4 SHA-1/SHA-256/SHA-512 fingerprint
+        /// as upper-case hex without separators.
+        /// </summary>
         public static string shim_get_certificate_info(string certificate, int infoType)
         {
-            throw new NotImplementedException();
+            using (var x509 = X509Certificate2.CreateFromPem(certificate))
+            {
+                switch (infoType)
+                {
+                    case 0:
+                        return x509.Subject;
+                    case 1:
+                        return x509.SignatureAlgorithm.FriendlyName;
+                    case 2:
+                        return x509.GetCertHashString(HashAlgorithmName.SHA1);
+                    case 3:
+                        return x509.GetCertHashString(HashAlgorithmName.SHA256);
+                    case 4:
+                        return x509.GetCertHashString(HashAlgorithmName.SHA512);
+                    default:
+                        return null;
+                }
+            }
         }
 
         public static void shim_log_device(string message)

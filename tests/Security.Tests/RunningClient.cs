@@ -26,11 +26,17 @@ namespace Security.Tests
         public RunningClient(string configFolder = null)
         {
             ConfigFolder = configFolder ?? Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid());
+            Port = FreePort();
+            Start();
+        }
+
+        public static int FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            var port = ((IPEndPoint) listener.LocalEndpoint).Port;
             listener.Stop();
-            Start();
+            return port;
         }
 
         public void Start()

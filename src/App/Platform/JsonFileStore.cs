@@ -31,9 +31,11 @@ namespace Shared.Client.App.Platform {
             lock (_lock) {
                 var parts = key.Split(new[] { '.' }, 2);
                 var target = _values;
+                if (parts.Length == 2 && !(_values[parts[0]] is JObject)) {
+                    _values[parts[0]] = new JObject();
+                }
                 if (parts.Length == 2) {
-                    target = _values[parts[0]] as JObject ?? new JObject();
-                    _values[parts[0]] = target;
+                    target = (JObject) _values[parts[0]];
                 }
                 if (value == null) {
                     target.Remove(parts[parts.Length - 1]);

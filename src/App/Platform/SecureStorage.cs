@@ -1,4 +1,5 @@
-using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,8 +26,16 @@ namespace Shared.Client.App.Platform {
             _store.Clear();
         }
 
+        /// <summary>
+        /// Remembered credentials are kept with the identity provider of each profile.
+        /// </summary>
         public void RemoveCredentials() {
-            throw new NotImplementedException();
+            foreach (var id in FetchProfileIds()) {
+                var profile = JObject.Parse(LoadProfile(id));
+                if (profile["identityProvider"] is JObject provider && provider.Remove("credentials")) {
+                    StoreProfile(id, profile.ToString(Formatting.None));
+                }
+            }
         }
 
         public string FetchOnBoardingCookie(string key) {

@@ -1,3 +1,5 @@
+using Shared.Client.Resources;
+
 namespace Shared.Client.Logic.IdentityProviders
 {
     /// <summary>
@@ -5,6 +7,11 @@ namespace Shared.Client.Logic.IdentityProviders
     /// </summary>
     public class CertificateProvider : IdentityProvider
     {
+        public const string TypeName = "certificate";
+
+        public override string Type => TypeName;
+        public override string AuthenticationFailureMessage => DisplayMessages.CertificateFailed;
+
         public CertificateProvider(string name, string displayName) : base(name, displayName)
         {
         }

@@ -1,5 +1,7 @@
 using System;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.Client.Logic.IdentityProviders.Interfaces;
 
 namespace Shared.Client.Logic.IdentityProviders
 {
@@ -15,12 +17,41 @@ namespace Shared.Client.Logic.IdentityProviders
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            throw new NotImplementedException();
+            var provider = (IdentityProvider) value;
+            var json = new JObject
+            {
+                { "type", provider.Type },
+                { "id", provider.Id },
+                { "name", provider.Name },
+                { "displayName", provider.DisplayName }
+            };
+            if (provider is CredentialProvider credentialProvider)
+            {
+                json["rememberMe"] = credentialProvider.RememberMe;
+            }
+            json.WriteTo(writer);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            throw new NotImplementedException();
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
+            var json = JObject.Load(reader);
+            var provider = IdentityProvider.Create((string) json["type"], (string) json["name"], (string) json["displayName"]);
+            if (provider == null)
+            {
+                throw new JsonSerializationException($"Unknown identity provider type '{json["type"]}'.");
+            }
+
+            provider.Id = json["id"]?.ToObject<Guid>() ?? Guid.Empty;
+            if (provider is IRememberMe rememberMe)
+            {
+                rememberMe.RememberMe = json.Value<bool>("rememberMe");
+            }
+            return provider;
         }
     }
 }

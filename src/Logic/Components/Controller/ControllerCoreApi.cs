@@ -1,5 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
@@ -8,17 +17,27 @@ using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.Provider.Interfaces;
 using Shared.Client.Tokens;
+using Shared.Http.Exceptions;
+using Shared.Openssl.Exceptions;
+using Shared.Utility.Json;
 
 namespace Shared.Client.Logic.Components.Controller
 {
     /// <summary>
-    /// Talks HTTPS and JSON to the controller, trusting only the controller's CA certificate.
+    /// Talks HTTPS and JSON to the controller, trusting only the controller's CA certificate. Every
+    /// request carries the highest API version the client speaks; a controller that cannot serve
+    /// it answers 406. The paths are those of the table at the top of the stand-in controller.
     /// </summary>
     public class ControllerCoreApi : ICaCertificateFetcher, IVpnCertificateFetcher
     {
-        private readonly int _connectionTimeout;
+        private const int DefaultApiVersion = 4;
+        private const string ApiVersionHeader = "Api-Version";
 
-        public bool IsInitialized => throw new NotImplementedException();
+        private readonly int _connectionTimeout;
+        private HttpClient _client;
+        private bool _certificateRejected;
+
+        public bool IsInitialized => _client != null;
 
         public ControllerCoreApi(int connectionTimeout)
         {
@@ -27,22 +46,56 @@ namespace Shared.Client.Logic.Components.Controller
 
         public void CleanUp()
         {
-            throw new NotImplementedException();
+            _client?.Dispose();
+            _client = null;
         }
 
         public void Initialize(ControllerUrl controllerUrl, string caCertificate)
         {
-            throw new NotImplementedException();
+            ReinitializeFetcher(controllerUrl, DefaultApiVersion, caCertificate);
         }
 
+        /// <summary>
+        /// Connects anew, trusting only the given CA certificate, and checks the connection with
+        /// one request. Stays uninitialized when that fails.
+        /// </summary>
         public void ReinitializeFetcher(ControllerUrl controllerUrl, int apiVersion, string caCertificate)
         {
-            throw new NotImplementedException();
+            CleanUp();
+            var ca = X509Certificate2.CreateFromPem(caCertificate);
+            var handler = new HttpClientHandler
+            {
+                AllowAutoRedirect = false,
+                ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) =>
+                {
+                    _certificateRejected = !IsTrusted(ca, certificate, errors);
+                    return !_certificateRejected;
+                }
+            };
+            _client = new HttpClient(handler) { BaseAddress = controllerUrl.Url, Timeout = TimeSpan.FromSeconds(_connectionTimeout) };
+            _client.DefaultRequestHeaders.Add(ApiVersionHeader, apiVersion.ToString());
+            try
+            {
+                Request(HttpMethod.Get, "api/version");
+            }
+            catch (Exception)
+            {
+                CleanUp();
+                throw;
+            }
         }
 
+        /// <summary>
+        /// Fetches the CA certificate without trusting the connection yet; the caller checks its
+        /// fingerprint.
+        /// </summary>
         public string GetCaCertificate(ControllerUrl controllerUrl)
         {
-            throw new NotImplementedException();
+            using (var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true })
+            using (var client = new HttpClient(handler) { BaseAddress = controllerUrl.Url, Timeout = TimeSpan.FromSeconds(_connectionTimeout) })
+            {
+                return Send(client, new HttpRequestMessage(HttpMethod.Get, "api/ca-certificate"));
+            }
         }
 
         public string GetNextCaCertificate(ClaimsToken token)
@@ -57,17 +110,27 @@ namespace Shared.Client.Logic.Components.Controller
 
         public List<IdentityProvider> GetProviderNames()
         {
-            throw new NotImplementedException();
+            var providers = new List<IdentityProvider>();
+            foreach (var entry in Serializer.ToObject<JArray>(Request(HttpMethod.Get, "api/identity-providers")))
+            {
+                var provider = IdentityProvider.Create((string) entry["type"], (string) entry["name"], (string) entry["displayName"]);
+                if (provider != null)
+                {
+                    provider.Id = (Guid) entry["id"];
+                    providers.Add(provider);
+                }
+            }
+            return providers;
         }
 
         public IdentityProvider GetIdentityProviderByName(string name)
         {
-            throw new NotImplementedException();
+            return GetProviderNames().Find(provider => provider.DisplayName == name);
         }
 
         public IdentityProvider GetIdentityProviderById(Guid id)
         {
-            throw new NotImplementedException();
+            return GetProviderNames().Find(provider => provider.Id == id);
         }
 
         public AuthenticationResponse GetClaimsToken(IdentityProvider provider, DeviceInfo deviceInfo, ClaimsToken currentClaimsToken, string onBoardingCookie)
@@ -113,6 +176,73 @@ namespace Shared.Client.Logic.Components.Controller
         public AuthenticationResponse OnBoardWithOtp(IdentityProvider provider, DeviceInfo deviceInfo, string otp, string state, int timeout)
         {
             throw new NotImplementedException();
+        }
+
+        private string Request(HttpMethod method, string path, object body = null, ClaimsToken claimsToken = null)
+        {
+            var request = new HttpRequestMessage(method, path);
+            if (body != null)
+            {
+                request.Content = new StringContent(Serializer.ToJson(body), Encoding.UTF8, "application/json");
+            }
+            if (claimsToken != null)
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", claimsToken.Token);
+            }
+            return Send(_client ?? throw new IOException("Not connected to the controller."), request);
+        }
+
+        /// <summary>
+        /// Returns the response body. An error status becomes the HttpException of its code, a
+        /// rejected certificate a CertificateInvalidException, and a failed connection an
+        /// IOException.
+        /// </summary>
+        private string Send(HttpClient client, HttpRequestMessage request)
+        {
+            HttpResponseMessage response;
+            try
+            {
+                _certificateRejected = false;
+                response = client.Send(request);
+            }
+            catch (HttpRequestException e) when (_certificateRejected)
+            {
+                throw new CertificateInvalidException($"The certificate of {client.BaseAddress?.Host} is not signed by the trusted CA. {e.Message}");
+            }
+            catch (HttpRequestException e)
+            {
+                throw new IOException(e.Message, e);
+            }
+            catch (TaskCanceledException e)
+            {
+                throw new IOException($"The controller {client.BaseAddress?.Host} did not answer in time.", e);
+            }
+
+            using (response)
+            {
+                var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw HttpException.FromStatusCode((int) response.StatusCode, body, response.Headers.Location?.ToString());
+                }
+                return body;
+            }
+        }
+
+        private static bool IsTrusted(X509Certificate2 ca, X509Certificate2 certificate, SslPolicyErrors errors)
+        {
+            if (certificate == null || (errors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0)
+            {
+                return false;
+            }
+
+            using (var chain = new X509Chain())
+            {
+                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                chain.ChainPolicy.CustomTrustStore.Add(ca);
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                return chain.Build(certificate);
+            }
         }
     }
 }

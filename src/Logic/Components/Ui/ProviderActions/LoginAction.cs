@@ -1,11 +1,12 @@
 using System.Linq;
 using Shared.Client.App.Interfaces;
+using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Service.Exceptions;
 
 namespace Shared.Client.Logic.Components.Ui.ProviderActions
 {
-    public abstract class LoginAction : ProcessingAction, ILoginAction
+    public abstract class LoginAction : ProcessingAction, ILoginAction, IViewAction
     {
         public bool GoToSetup { get; set; }
         public bool GoToLogin { get; set; }

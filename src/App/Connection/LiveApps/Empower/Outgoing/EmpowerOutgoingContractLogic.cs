@@ -68,6 +68,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing {
             contract.SessionDetails = data.SessionDetails;
             contract.SiteEntitlements = data.SiteEntitlements;
             contract.Profiles = data.AppSettings.Setup.FetchAllProfiles().Select(profile => profile.CreateOutgoingContract()).ToList();
+            contract.SelectedProfile = data.AppSettings.Setup.SelectedProfile?.ExtractedId;
             _contractSender.SendSetModel(contract);
         }
 
@@ -117,7 +118,9 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing {
         }
 
         /// <summary>
-        /// A prompt with its public properties and the texts of its error messages.
+        /// A prompt with its public properties and the texts of its error messages. A prompt
+        /// without a type of its own, such as a login view, is typed by its class:
+        /// CredentialsLoginAction is "credentialsLogin".
         /// </summary>
         private static object Prompt(object action) {
             if (action == null) {
@@ -125,6 +128,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing {
             }
 
             var prompt = JObject.FromObject(action, PromptSerializer);
+            var name = action.GetType().Name.Replace("Action", "");
+            prompt["type"] ??= char.ToLower(name[0]) + name.Substring(1);
             prompt["errorMessages"] = new JArray(((Logic.Components.Ui.Action) action).GetErrorMessages().Select(e => e.Message));
             return prompt;
         }

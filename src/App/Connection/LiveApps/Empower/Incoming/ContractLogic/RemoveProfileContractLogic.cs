@@ -1,6 +1,13 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui.Types;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    /// <summary>
+    /// Replies "success"; while signed in it replies "pending_logout", signs out, and the change
+    /// is made once signed out.
+    /// </summary>
     public class RemoveProfileContractLogic : IContractLogic {
         private readonly SetProfileContract _contract;
 
@@ -9,7 +16,15 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            var signedIn = actionCenter.CurrentView > ModelViewType.Login;
+            // Without a login view there is no login to give up; a new login action stands in.
+            actionCenter.SetupLogic.RemoveProfile(_contract.Profile, actionCenter.ViewAction as ILoginAction ?? new CredentialsLoginAction());
+            if (!signedIn) {
+                return "success";
+            }
+
+            actionCenter.Disconnect();
+            return "pending_logout";
         }
     }
 }

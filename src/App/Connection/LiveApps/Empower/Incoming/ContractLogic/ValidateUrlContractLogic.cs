@@ -1,6 +1,11 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Url;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
+    /// <summary>
+    /// Replies "known" for a controller URL or profile link that a stored profile matches, "new"
+    /// for another usable one, and "invalid" for one that cannot be used.
+    /// </summary>
     public class ValidateUrlContractLogic : IContractLogic {
         private readonly UrlContract _contract;
 
@@ -9,7 +14,13 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            try {
+                var controllerUrl = UrlFormatter.ValidateControllerUrl(_contract.Url, out var urlConfig);
+                return actionCenter.SetupLogic.FindProfile(controllerUrl, urlConfig.IdentityProviderName) == null ? "new" : "known";
+            }
+            catch (UrlException) {
+                return "invalid";
+            }
         }
     }
 }

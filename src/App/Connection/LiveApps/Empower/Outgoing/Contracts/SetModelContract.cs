@@ -47,5 +47,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts {
 
         [DataMember(Name = "profiles", EmitDefaultValue = false)]
         public List<ProfileOutgoingContract> Profiles { get; set; }
+
+        [DataMember(Name = "selectedProfile", EmitDefaultValue = false)]
+        public string SelectedProfile { get; set; }
     }
 }
