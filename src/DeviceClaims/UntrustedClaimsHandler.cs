@@ -12,9 +12,18 @@ namespace Shared.Client.DeviceClaims
     /// </summary>
     public class UntrustedClaimsHandler : IUntrustedClaimsHandler, IUntrustedClaimsTokenConsumer
     {
+        private readonly ISystemInformationProvider _systemInformationProvider;
+        private readonly ClientType _clientType;
+
         public event UntrustedClaimsTokenUpdated OnUntrustedClaimsTokenUpdated;
 
         public UntrustedClaimsToken UntrustedClaimsToken { get; private set; }
+
+        public UntrustedClaimsHandler(ISystemInformationProvider systemInformationProvider, ClientType clientType)
+        {
+            _systemInformationProvider = systemInformationProvider;
+            _clientType = clientType;
+        }
 
         public void CleanUp()
         {
@@ -26,9 +35,13 @@ namespace Shared.Client.DeviceClaims
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Collects the system claims anew, keeping the claims that carry over.
+        /// </summary>
         public void RunDeviceClaimsUpdate(List<OnDemandClaimContract> onDemandClaims, List<string> deviceScriptChecksums, Func<List<string>, object> downloadScripts)
         {
-            throw new NotImplementedException();
+            UntrustedClaimsToken = _systemInformationProvider.RenewAndMigrateClaims(UntrustedClaimsToken ?? new UntrustedClaimsToken(), _clientType);
+            OnUntrustedClaimsTokenUpdated?.Invoke(UntrustedClaimsToken);
         }
     }
 }

@@ -10,13 +10,16 @@ using Shared.Client.Logic.Components.Sites;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.UserAction;
 using Shared.Client.Logic.Components.VpnDriver;
+using Shared.Client.Logic.IdentityProviders.Handler;
 using Shared.Client.Logic.Profile;
 using Shared.Client.Logic.Provider;
+using Shared.Proxy;
 
 namespace Shared.Client.Logic
 {
     /// <summary>
-    /// The one place that creates the logic classes and wires them together.
+    /// The one place that creates the logic classes and wires them together. The VPN device is
+    /// made here, once.
     /// </summary>
     public class LogicFactory
     {
@@ -35,20 +38,24 @@ namespace Shared.Client.Logic
 
         public BusinessLogic CreateBusinessLogic(bool waitForReady, bool isPlap)
         {
+            var settingsManager = _appConfiguration.SettingsManager;
             var secureStorage = _appConfiguration.SecureStorage;
             var tokenProvider = new TokenProvider();
             var certificateProvider = new CertificateProvider(secureStorage, tokenProvider);
-            var untrustedClaimsHandler = new UntrustedClaimsHandler();
+            var untrustedClaimsHandler = new UntrustedClaimsHandler(_systemInformationProvider, _actionCenter.ClientType);
             var controllerApi = new ControllerApi(secureStorage, certificateProvider, tokenProvider, untrustedClaimsHandler, ControllerConnectionTimeout);
             var controllerLoginApi = new ControllerLoginApi(controllerApi, certificateProvider, secureStorage, tokenProvider);
-            var setupLogic = new SetupLogic(_appConfiguration.SettingsManager, secureStorage, controllerLoginApi);
+            var setupLogic = new SetupLogic(settingsManager, secureStorage, controllerLoginApi);
+            var vpnDevice = new ProxyVpnDevice();
 
             return new BusinessLogic(new LoginLogicFactory(_actionCenter, controllerLoginApi),
-                                     new VpnDriverLogicFactory(),
-                                     new UserActionLogicFactory(),
-                                     new ControllerLogicFactory(),
-                                     new SitesLogicFactory(),
-                                     new SiteStatusProviderFactory(),
+                                     new VpnDriverLogicFactory(vpnDevice),
+                                     new UserActionLogicFactory(_actionCenter),
+                                     new ControllerLogicFactory(settingsManager.IsService, controllerApi, _actionCenter, new ProviderHandlerFactory(),
+                                                                tokenProvider, certificateProvider),
+                                     new SitesLogicFactory(new VpnCommunicationFactory(vpnDevice), settingsManager.TimeoutSettings, tokenProvider,
+                                                           untrustedClaimsHandler, certificateProvider),
+                                     new SiteStatusProviderFactory(tokenProvider, certificateProvider, controllerApi, untrustedClaimsHandler),
                                      new ClientIdleLogicFactory(),
                                      new ClientAppsFactory(),
                                      setupLogic,

@@ -1,57 +1,132 @@
 // Stand-in for the controller: a plain HTTPS server on loopback with its own CA, a few identity
-// providers, and a profile link printed for each of them.
+// providers and users, one site per gateway address, and a profile link printed for each
+// identity provider.
 //
-// HTTP paths (JSON unless said otherwise; every request may carry the header Api-Version):
-// | GET  /api/ca-certificate     | the CA certificate, PEM text                              |
-// | GET  /api/version            | {"apiVersion": 4}                                         |
-// | GET  /api/identity-providers | [{"id", "name", "displayName", "type"}]                   |
+// HTTP paths (JSON unless said otherwise; "bearer" = needs "Authorization: Bearer <claims token>"
+// from this stand-in, else 401). A request whose header Api-Version is not a number or below 1
+// is answered 406; a request without it is served.
+// | GET  /api/ca-certificate        |        | the CA certificate, PEM text                          |
+// | GET  /api/version               |        | {"apiVersion": 4}                                     |
+// | GET  /api/identity-providers    |        | [{"id", "name", "displayName", "type"}]               |
+// | POST /api/claims-token          |        | {"provider", "username", "password", "deviceId",      |
+// |                                 |        |  "onBoardingCookie"} -> {"claimsToken",               |
+// |                                 |        |  "passwordWarning"?, "onDemandClaims", ...};          |
+// |                                 |        |  401 {"message"} for a wrong user or password         |
+// | POST /api/claims-token/refresh  | bearer | {"claimsToken"}: a new one for the same user          |
+// | POST /api/authorize             | bearer | {"untrustedClaimsToken"} -> {"entitlementTokens",     |
+// |                                 |        |  "siteEntitlements", "ringfenceRules",                |
+// |                                 |        |  "messageOfTheDay", "tamperProofing"}                 |
+// | POST /api/vpn-certificate       | bearer | {"publicKey": PEM} -> {"certificate": PEM}; 400 when  |
+// |                                 |        |  the key cannot be read                               |
+// | GET  /api/next-ca-certificate   | bearer | 404 {"message"}: the stand-in has no next CA          |
+//
+// Users of the provider "local": alice / alice-password; bob / bob-password, whose sign-in takes
+// 3 seconds and comes with a password warning. Tokens are header.payload.signature in base64url;
+// nothing signs them.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace StandIns
 {
     public class ControllerStandIn : IDisposable
     {
+        public const string DefaultDataFolder = "/tmp/security-standins";
+        public static readonly string[] DefaultGatewayAddresses = { "127.0.0.1:4443", "127.0.0.1:4444" };
+
+        private const string LocalProvider = "local";
+        private const string WrongCredentials = "Wrong user name or password.";
+
         private static readonly JArray IdentityProviders = JArray.FromObject(new[]
         {
-            new { id = "1b4e28ba-2fa1-11d2-883f-0016d3cca427", name = "local", displayName = "Local users", type = "credentials" },
+            new { id = "1b4e28ba-2fa1-11d2-883f-0016d3cca427", name = LocalProvider, displayName = "Local users", type = "credentials" },
             new { id = "2c5f39cb-3fb2-11d2-883f-0016d3cca427", name = "certificates", displayName = "User certificates", type = "certificate" },
             new { id = "3d604adc-40c3-11d2-883f-0016d3cca427", name = "saml", displayName = "Company SSO", type = "saml" }
         });
 
+        private static readonly Dictionary<string, string> Passwords = new Dictionary<string, string>
+        {
+            { "alice", "alice-password" },
+            { "bob", "bob-password" }
+        };
+
         private readonly WebApplication _app;
+        private readonly string[] _gatewayAddresses;
+        // The claims tokens handed out, with the user they were made for.
+        private readonly ConcurrentDictionary<string, string> _claimsTokens = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, int> _requests = new ConcurrentDictionary<string, int>();
+        private readonly Dictionary<string, (int StatusCode, int Times)> _failures = new Dictionary<string, (int StatusCode, int Times)>();
 
         public X509Certificate2 Ca { get; }
         public string CaPem { get; }
         public int Port { get; }
         public string Url => $"https://127.0.0.1:{Port}/";
 
-        public ControllerStandIn(int port)
+        /// <summary>
+        /// Starts the controller on the loopback port. The CA is kept in dataFolder, so stand-ins
+        /// started with the same folder share it; without a folder the CA lives in memory only.
+        /// One site per gateway address ("host:port"); none given means the default two.
+        /// </summary>
+        public ControllerStandIn(int port, string dataFolder = null, params string[] gatewayAddresses)
         {
             Port = port;
-            Ca = CreateCa();
+            Ca = dataFolder == null ? StandInCa.Create() : StandInCa.LoadOrCreate(dataFolder);
             CaPem = Ca.ExportCertificatePem();
+            _gatewayAddresses = gatewayAddresses == null || gatewayAddresses.Length == 0 ? DefaultGatewayAddresses : gatewayAddresses;
 
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
-            var serverCertificate = CreateServerCertificate(Ca);
+            var serverCertificate = StandInCa.CreateServerCertificate(Ca);
             builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(serverCertificate)));
             _app = builder.Build();
+            _app.Use(Screen);
             _app.MapGet("/api/ca-certificate", () => CaPem);
             _app.MapGet("/api/version", () => Json(new JObject { { "apiVersion", 4 } }));
             _app.MapGet("/api/identity-providers", () => Json(IdentityProviders));
+            _app.MapPost("/api/claims-token", SignIn);
+            _app.MapPost("/api/claims-token/refresh", (HttpRequest request) => WithUser(request, user => Json(new JObject { { "claimsToken", CreateClaimsToken(user) } })));
+            _app.MapPost("/api/authorize", (HttpRequest request) => WithUser(request, user => Authorize()));
+            _app.MapPost("/api/vpn-certificate", async (HttpRequest request) =>
+            {
+                var body = await ReadBody(request);
+                return WithUser(request, user => SignVpnCertificate(user, body));
+            });
+            _app.MapGet("/api/next-ca-certificate", (HttpRequest request) => WithUser(request, user => Message(404, "The stand-in has no next CA certificate.")));
             _app.StartAsync().Wait();
+        }
+
+        /// <summary>
+        /// The next <paramref name="times"/> requests to the path (such as "/api/authorize")
+        /// answer the status code with {"message": "stand-in failure"}.
+        /// </summary>
+        public void FailNext(string path, int statusCode, int times = 1)
+        {
+            lock (_failures)
+            {
+                _failures[Normalize(path)] = (statusCode, times);
+            }
+        }
+
+        /// <summary>
+        /// How many requests came to the path, failed ones included.
+        /// </summary>
+        public int Requests(string path)
+        {
+            return _requests.TryGetValue(Normalize(path), out var count) ? count : 0;
         }
 
         /// <summary>
@@ -65,7 +140,7 @@ namespace StandIns
                 { "identityProviderName", identityProviderName },
                 { "profileName", $"Stand-in {identityProviderName}" }
             };
-            var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(config.ToString(Newtonsoft.Json.Formatting.None))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(config.ToString(Formatting.None))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             return $"{Url}?config={encoded}";
         }
 
@@ -79,11 +154,11 @@ namespace StandIns
             _app.StopAsync().Wait();
         }
 
-        public static void Run(int port)
+        public static void Run(int port, string dataFolder, string[] gatewayAddresses)
         {
-            using (var controller = new ControllerStandIn(port))
+            using (var controller = new ControllerStandIn(port, dataFolder, gatewayAddresses))
             {
-                Console.WriteLine($"Stand-in controller at {controller.Url}");
+                Console.WriteLine($"Stand-in controller at {controller.Url} (CA in {dataFolder}, gateways {string.Join(", ", controller._gatewayAddresses)})");
                 foreach (var link in controller.ProfileLinks())
                 {
                     Console.WriteLine(link);
@@ -92,42 +167,233 @@ namespace StandIns
             }
         }
 
-        private static IResult Json(JToken value)
+        /// <summary>
+        /// Counts the request, then answers a failure asked for by FailNext or a refused API
+        /// version before the path's own handler.
+        /// </summary>
+        private async Task Screen(HttpContext context, Func<Task> next)
         {
-            return Results.Content(value.ToString(), "application/json");
+            var path = Normalize(context.Request.Path);
+            _requests.AddOrUpdate(path, 1, (key, count) => count + 1);
+
+            int? failure = null;
+            lock (_failures)
+            {
+                if (_failures.TryGetValue(path, out var entry) && entry.Times > 0)
+                {
+                    failure = entry.StatusCode;
+                    _failures[path] = (entry.StatusCode, entry.Times - 1);
+                }
+            }
+            if (failure != null)
+            {
+                await Message(failure.Value, "stand-in failure").ExecuteAsync(context);
+                return;
+            }
+
+            var version = context.Request.Headers["Api-Version"];
+            if (version.Count > 0 && (!int.TryParse(version.ToString(), out var number) || number < 1))
+            {
+                await Message(406, $"API version {version} is not served.").ExecuteAsync(context);
+                return;
+            }
+
+            await next();
         }
 
-        private static X509Certificate2 CreateCa()
+        private async Task<IResult> SignIn(HttpRequest request)
         {
-            using (var key = RSA.Create(2048))
+            var body = await ReadBody(request);
+            var user = (string) body?["username"];
+            var deviceId = (string) body?["deviceId"];
+            if ((string) body?["provider"] != LocalProvider || user == null ||
+                !Passwords.TryGetValue(user, out var password) || password != (string) body["password"])
             {
-                var request = new CertificateRequest("CN=Stand-in Controller CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
-                request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
-                return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(5));
+                return Message(401, WrongCredentials);
             }
+
+            var response = new JObject
+            {
+                { "claimsToken", CreateClaimsToken(Dn(deviceId, user)) },
+                { "onDemandClaims", new JArray() },
+                { "deviceScriptChecksums", new JArray() },
+                { "dnsServers", new JArray() },
+                { "dnsSearchDomains", new JArray() },
+                { "blockLocalDnsRequests", false },
+                { "fipsEnabled", false },
+                { "inactivityTimeoutMinutes", 0 }
+            };
+            if (user == "bob")
+            {
+                await Task.Delay(TimeSpan.FromSeconds(3));
+                response["passwordWarning"] = new JObject
+                {
+                    { "message", "Your password expires soon." },
+                    { "expires", DateTime.UtcNow.AddDays(5).ToString("yyyy-MM-ddTHH:mm:ssZ") }
+                };
+            }
+            return Json(response);
         }
 
         /// <summary>
-        /// A certificate signed by the CA for 127.0.0.1 and localhost, with its private key.
+        /// Calls the handler with the distinguished name of the bearer's claims token, or answers
+        /// 401 when there is no token of this stand-in.
         /// </summary>
-        public static X509Certificate2 CreateServerCertificate(X509Certificate2 ca)
+        private IResult WithUser(HttpRequest request, Func<string, IResult> handler)
         {
-            using (var key = RSA.Create(2048))
+            var authorization = request.Headers.Authorization.ToString();
+            const string scheme = "Bearer ";
+            if (!authorization.StartsWith(scheme, StringComparison.OrdinalIgnoreCase) ||
+                !_claimsTokens.TryGetValue(authorization.Substring(scheme.Length).Trim(), out var dn))
             {
-                var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                var names = new SubjectAlternativeNameBuilder();
-                names.AddIpAddress(IPAddress.Loopback);
-                names.AddDnsName("localhost");
-                request.CertificateExtensions.Add(names.Build());
-                request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
-                var serial = new byte[8];
-                RandomNumberGenerator.Fill(serial);
-                using (var certificate = request.Create(ca, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1), serial).CopyWithPrivateKey(key))
+                return Message(401, "A claims token of this controller is needed.");
+            }
+            return handler(dn);
+        }
+
+        private IResult Authorize()
+        {
+            var tokens = new JArray();
+            var entitlements = new JArray();
+            for (var index = 0; index < _gatewayAddresses.Length; index++)
+            {
+                var letter = (char) ('a' + index % 26);
+                var name = $"Site {char.ToUpper(letter)}";
+                var address = _gatewayAddresses[index];
+                // Site A, C, ... route a network of their own; site B, D, ... route by entitlement.
+                var entitlementBasedRouting = index % 2 == 1;
+                var siteEntitlements = new JObject
                 {
-                    return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pkcs12), null);
+                    { "name", name },
+                    { "entitlements", new JArray { new JObject { { "name", "web" } } } }
+                };
+                var site = new JObject
+                {
+                    { "id", $"site-{letter}" },
+                    { "name", name },
+                    { "shortName", letter.ToString() },
+                    { "routes", entitlementBasedRouting ? new JArray() : new JArray($"10.{98 + index}.0.0/16") },
+                    { "excludedRoutes", new JArray() },
+                    {
+                        "gateways", new JArray
+                        {
+                            new JObject
+                            {
+                                { "name", $"gw-{letter}" },
+                                { "vpndUrl", address },
+                                { "vpnProtocol", "tls" },
+                                { "weight", 100 },
+                                { "controlChannelUrl", $"https://{address}/" }
+                            }
+                        }
+                    },
+                    { "entitlementBasedRouting", entitlementBasedRouting },
+                    { "apiVersion", 1 }
+                };
+                tokens.Add(Token(new JObject
+                {
+                    { "jti", Guid.NewGuid().ToString() },
+                    { "allocatedIpv4", $"10.200.0.{index + 1}" },
+                    { "site", site },
+                    { "siteEntitlements", siteEntitlements }
+                }));
+                entitlements.Add(siteEntitlements.DeepClone());
+            }
+
+            return Json(new JObject
+            {
+                { "entitlementTokens", tokens },
+                { "siteEntitlements", entitlements },
+                { "ringfenceRules", new JArray() },
+                { "messageOfTheDay", "Welcome to the stand-in controller." },
+                { "tamperProofing", false }
+            });
+        }
+
+        private IResult SignVpnCertificate(string dn, JObject body)
+        {
+            using (var key = RSA.Create())
+            {
+                try
+                {
+                    key.ImportFromPem((string) body?["publicKey"]);
+                }
+                catch (Exception e) when (e is ArgumentException || e is CryptographicException)
+                {
+                    return Message(400, $"The public key cannot be read. {e.Message}");
+                }
+
+                var request = new CertificateRequest($"CN={User(dn)}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, true));
+                request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, true));
+                request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.2") }, false));
+                using (var certificate = StandInCa.Sign(request, Ca))
+                {
+                    return Json(new JObject { { "certificate", certificate.ExportCertificatePem() } });
                 }
             }
+        }
+
+        private string CreateClaimsToken(string dn)
+        {
+            var token = Token(new JObject { { "jti", Guid.NewGuid().ToString() }, { "dn", dn } });
+            _claimsTokens[token] = dn;
+            return token;
+        }
+
+        private static string Dn(string deviceId, string user)
+        {
+            return $"CN={deviceId},CN={user},OU={LocalProvider}";
+        }
+
+        /// <summary>
+        /// The user of a distinguished name CN=device,CN=user,OU=provider.
+        /// </summary>
+        private static string User(string dn)
+        {
+            var parts = dn.Split(',');
+            return parts.Length > 1 && parts[1].StartsWith("CN=") ? parts[1].Substring(3) : dn;
+        }
+
+        private static string Token(JObject payload)
+        {
+            return Base64Url(new JObject { { "alg", "none" }, { "typ", "JWT" } }.ToString(Formatting.None)) + "." +
+                   Base64Url(payload.ToString(Formatting.None)) + "." + Base64Url("stand-in");
+        }
+
+        private static string Base64Url(string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        }
+
+        private static async Task<JObject> ReadBody(HttpRequest request)
+        {
+            using (var reader = new StreamReader(request.Body))
+            {
+                try
+                {
+                    return JToken.Parse(await reader.ReadToEndAsync()) as JObject;
+                }
+                catch (JsonException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        private static string Normalize(string path)
+        {
+            return "/" + (path ?? "").Trim('/');
+        }
+
+        private static IResult Message(int statusCode, string message)
+        {
+            return Results.Content(new JObject { { "message", message } }.ToString(), "application/json", Encoding.UTF8, statusCode);
+        }
+
+        private static IResult Json(JToken value)
+        {
+            return Results.Content(value.ToString(), "application/json");
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Security.Tests
         {
             private readonly ClientWebSocket _socket;
             private readonly ConcurrentDictionary<int, TaskCompletionSource<JObject>> _answers = new ConcurrentDictionary<int, TaskCompletionSource<JObject>>();
-            private readonly BlockingCollection<JObject> _models = new BlockingCollection<JObject>();
+            private readonly JObject _model = new JObject();
             private readonly object _sendLock = new object();
             private int _lastId;
 
@@ -102,18 +102,22 @@ namespace Security.Tests
             }
 
             /// <summary>
-            /// The next setModel for which the condition holds; earlier ones are skipped.
+            /// The model, as the setModel requests so far built it, once the condition holds.
             /// </summary>
             public JObject WaitForModel(Func<JObject, bool> condition)
             {
-                while (_models.TryTake(out var model, 10000))
+                lock (_model)
                 {
-                    if (condition(model))
+                    var until = DateTime.Now.AddSeconds(10);
+                    while (!condition(_model))
                     {
-                        return model;
+                        if (!Monitor.Wait(_model, until - DateTime.Now > TimeSpan.Zero ? until - DateTime.Now : TimeSpan.Zero))
+                        {
+                            throw new TimeoutException("no such model: " + _model);
+                        }
                     }
+                    return (JObject) _model.DeepClone();
                 }
-                throw new TimeoutException("no such model");
             }
 
             private void Receive()
@@ -144,7 +148,11 @@ namespace Security.Tests
                         }
                         if ((string) message["method"] == "setModel")
                         {
-                            _models.Add((JObject) message["params"]);
+                            lock (_model)
+                            {
+                                _model.Merge(message["params"], new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                                Monitor.PulseAll(_model);
+                            }
                         }
                         Send(new JObject { { "jsonrpc", "2.0" }, { "id", message["id"] }, { "result", true } });
                     }

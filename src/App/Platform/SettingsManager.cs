@@ -13,9 +13,10 @@ namespace Shared.Client.App.Platform {
 
         public SettingsManager(string configFolder) {
             _store = new JsonFileStore(Path.Combine(configFolder, "settings.json"));
+            TimeoutSettings = new TimeoutSettings(_store.Get("connectingStatusTimeout", 30));
         }
 
-        public TimeoutSettings TimeoutSettings { get; } = new TimeoutSettings();
+        public TimeoutSettings TimeoutSettings { get; }
 
         /// <summary>
         /// The local port the UI connects to.

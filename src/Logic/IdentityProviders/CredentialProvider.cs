@@ -21,6 +21,16 @@ namespace Shared.Client.Logic.IdentityProviders
             Credentials = credentials;
         }
 
+        /// <summary>
+        /// Takes the credentials the user gave in a renewal.
+        /// </summary>
+        public override void CopySettings(IdentityProvider other)
+        {
+            var credentials = ((CredentialProvider) other).Credentials;
+            Credentials.Username = credentials.Username;
+            Credentials.Password = credentials.Password;
+        }
+
         public override string CreateDistinguishedOnBoardingCookieKey()
         {
             return $"{Name}-{Credentials.Username}";

@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Shared.Client.Logic.IdentityProviders.Interfaces;
 
 namespace Shared.Client.Logic.IdentityProviders
 {
@@ -28,6 +27,15 @@ namespace Shared.Client.Logic.IdentityProviders
             if (provider is CredentialProvider credentialProvider)
             {
                 json["rememberMe"] = credentialProvider.RememberMe;
+                // Credentials are kept only when the user asked to be remembered.
+                if (credentialProvider.RememberMe)
+                {
+                    json["credentials"] = new JObject
+                    {
+                        { "username", credentialProvider.Credentials.Username },
+                        { "password", credentialProvider.Credentials.Password }
+                    };
+                }
             }
             json.WriteTo(writer);
         }
@@ -47,9 +55,11 @@ namespace Shared.Client.Logic.IdentityProviders
             }
 
             provider.Id = json["id"]?.ToObject<Guid>() ?? Guid.Empty;
-            if (provider is IRememberMe rememberMe)
+            if (provider is CredentialProvider credentialProvider)
             {
-                rememberMe.RememberMe = json.Value<bool>("rememberMe");
+                credentialProvider.RememberMe = json.Value<bool>("rememberMe");
+                credentialProvider.Credentials.Username = (string) json["credentials"]?["username"];
+                credentialProvider.Credentials.Password = (string) json["credentials"]?["password"];
             }
             return provider;
         }

@@ -574,7 +574,7 @@ namespace Shared.Proxy
                 case VpnSubTypeFragment: {
                     // A fragment needs its 4-byte control header, the 6-byte fragment header and
                     // at least one data byte; any shorter one drops the partial reassembly.
-                    if (dataLen <= CTRL_MSG_HDR_SIZE + CTRL_FRAGMENT_HDR_SIZE + 1) {
+                    if (dataLen <= CTRL_FRAGMENT_HDR_SIZE) {
                         Log.Debug("Too short fragment");
                         fragmentPacketPos = 0;
                         fragmentPacket = null;
@@ -584,7 +584,7 @@ namespace Shared.Proxy
                     // big-endian count of bytes still to come after this fragment, then the data
                     // from byte 10.
                     uint remain = GetUInt32(packet, CTRL_MSG_HDR_SIZE + 2);
-                    uint len2 = (uint)(dataLen - CTRL_MSG_HDR_SIZE - CTRL_FRAGMENT_HDR_SIZE);
+                    uint len2 = (uint)(dataLen - CTRL_FRAGMENT_HDR_SIZE);
                     // A zero position means this is the first fragment, so remain plus this length
                     // is the whole payload, e.g. remain 70000 and len2 65529 give 135529.
                     if (fragmentPacketPos == 0) {

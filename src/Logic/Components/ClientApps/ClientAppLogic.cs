@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Shared.Client.Logic.Components.Controller.Contracts;
 
@@ -12,17 +11,14 @@ namespace Shared.Client.Logic.Components.ClientApps
     {
         public void ParseEntitlementToken(List<SiteEntitlements> siteEntitlements)
         {
-            throw new NotImplementedException();
         }
 
         public void Process()
         {
-            throw new NotImplementedException();
         }
 
         public void Dispose()
         {
-            throw new NotImplementedException();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using Shared.Client.Logic.Components.Sites;
 using Shared.Client.Logic.Components.UserAction;
 
@@ -8,7 +7,7 @@ namespace Shared.Client.Logic.Components.ClientApps
     {
         public ClientAppLogic Create(SitesLogic sitesLogic, UserActionLifeCycleLogic userActionLifeCycleLogic)
         {
-            throw new NotImplementedException();
+            return new ClientAppLogic();
         }
     }
 }

@@ -98,14 +98,23 @@ namespace Shared.Client.Logic.Components.Controller
             }
         }
 
+        /// <summary>
+        /// The CA certificate the controller will change to, PEM text. A controller with none
+        /// answers 404 (HttpNotFoundException).
+        /// </summary>
         public string GetNextCaCertificate(ClaimsToken token)
         {
-            throw new NotImplementedException();
+            return Request(HttpMethod.Get, "api/next-ca-certificate", null, token);
         }
 
+        /// <summary>
+        /// Has the controller sign a VPN certificate for the public key (PEM); returns the
+        /// certificate as PEM, or null when the answer holds none.
+        /// </summary>
         public string SignVpnCertificate(ClaimsToken token, string rsaPublicKey)
         {
-            throw new NotImplementedException();
+            var answer = Request(HttpMethod.Post, "api/vpn-certificate", new { publicKey = rsaPublicKey }, token);
+            return ReadText(answer, "certificate");
         }
 
         public List<IdentityProvider> GetProviderNames()
@@ -133,14 +142,33 @@ namespace Shared.Client.Logic.Components.Controller
             return GetProviderNames().Find(provider => provider.Id == id);
         }
 
+        /// <summary>
+        /// Signs in with the provider; the current claims token, when there is one, goes along
+        /// as bearer.
+        /// </summary>
         public AuthenticationResponse GetClaimsToken(IdentityProvider provider, DeviceInfo deviceInfo, ClaimsToken currentClaimsToken, string onBoardingCookie)
         {
-            throw new NotImplementedException();
+            var credentials = (provider as CredentialProvider)?.Credentials;
+            var body = new
+            {
+                provider = provider.Name,
+                username = credentials?.Username,
+                password = credentials?.Password,
+                deviceId = deviceInfo.DeviceId,
+                onBoardingCookie
+            };
+            var response = Read<AuthenticationResponse>(Request(HttpMethod.Post, "api/claims-token", body, currentClaimsToken));
+            if (response.ClaimsToken == null)
+            {
+                throw new FormatException("The controller's answer holds no claims token.");
+            }
+            return response;
         }
 
         public AuthorizationData Authorize(ClaimsToken claimsToken, UntrustedClaimsToken untrustedClaimsToken)
         {
-            throw new NotImplementedException();
+            var body = new { untrustedClaimsToken = untrustedClaimsToken?.Plain };
+            return Read<AuthorizationData>(Request(HttpMethod.Post, "api/authorize", body, claimsToken));
         }
 
         public object DownloadScripts(ClaimsToken claimsToken, List<string> scriptsToDownload)
@@ -168,9 +196,14 @@ namespace Shared.Client.Logic.Components.Controller
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// A new claims token for the same sign-in. A controller without refresh answers 404, one
+        /// that rejects the token 401.
+        /// </summary>
         public ClaimsToken RefreshClaimsToken(ClaimsToken claimsToken)
         {
-            throw new NotImplementedException();
+            var token = ReadText(Request(HttpMethod.Post, "api/claims-token/refresh", null, claimsToken), "claimsToken");
+            return new ClaimsToken(token ?? throw new FormatException("The controller's answer holds no claims token."));
         }
 
         public AuthenticationResponse OnBoardWithOtp(IdentityProvider provider, DeviceInfo deviceInfo, string otp, string state, int timeout)
@@ -227,6 +260,28 @@ namespace Shared.Client.Logic.Components.Controller
                 }
                 return body;
             }
+        }
+
+        private static T Read<T>(string json) where T : class
+        {
+            return Serializer.ToObject<T>(json) ?? throw new FormatException($"The controller answered no {typeof(T).Name}.");
+        }
+
+        /// <summary>
+        /// The text member of the JSON object; null when it is missing or null.
+        /// </summary>
+        private static string ReadText(string json, string name)
+        {
+            var value = Read<JObject>(json)[name];
+            if (value == null || value.Type == JTokenType.Null)
+            {
+                return null;
+            }
+            if (value.Type != JTokenType.String)
+            {
+                throw new FormatException($"\"{name}\" in the controller's answer is not text.");
+            }
+            return (string) value;
         }
 
         private static bool IsTrusted(X509Certificate2 ca, X509Certificate2 certificate, SslPolicyErrors errors)

@@ -16,7 +16,7 @@ namespace Shared.Client.Logic.Components.Login
 
         public LoginLogic Create(LoginData loginData, bool shouldAutoLogin, bool isPlap)
         {
-            return new LoginLogic(loginData, _actionCenter, _controllerLoginApi);
+            return new LoginLogic(loginData, _actionCenter, _controllerLoginApi, shouldAutoLogin);
         }
     }
 }

@@ -1,13 +1,20 @@
-using System;
 using Shared.Client.Logic.Components.Login;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic.Components.UserAction
 {
     public class UserActionLogicFactory
     {
+        private readonly ActionCenter _actionCenter;
+
+        public UserActionLogicFactory(ActionCenter actionCenter)
+        {
+            _actionCenter = actionCenter;
+        }
+
         public UserActionLifeCycleLogic Create(LoginData loginData)
         {
-            throw new NotImplementedException();
+            return new UserActionLifeCycleLogic(_actionCenter);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.Logic.IdentityProviders.Handler
@@ -7,7 +6,7 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
     {
         public ProviderHandler CreateProviderHandler(ActionCenter actionCenter, IdentityProvider identityProvider)
         {
-            throw new NotImplementedException();
+            return new ProviderHandler(actionCenter, identityProvider);
         }
     }
 }

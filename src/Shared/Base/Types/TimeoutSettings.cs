@@ -11,9 +11,14 @@ namespace Shared.Base.Types
         public int LogicTimeout { get; } = 200;
 
         /// <summary>
-        /// Seconds the UI shows "connecting" before reporting a connection problem.
+        /// Seconds the UI shows "connecting" before it tells how many sites are connected.
         /// </summary>
-        public int ConnectingStatusTimeout { get; } = 30;
+        public int ConnectingStatusTimeout { get; }
+
+        public TimeoutSettings(int connectingStatusTimeout = 30)
+        {
+            ConnectingStatusTimeout = connectingStatusTimeout;
+        }
 
         /// <summary>
         /// A new backoff timeout (1 s doubling up to 60 s) that starts timed out, so the first

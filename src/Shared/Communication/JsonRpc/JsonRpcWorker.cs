@@ -46,8 +46,8 @@ namespace Shared.Communication.JsonRpc
 
         /// <summary>
         /// Sends a request with the object as its named parameters and returns the result.
-        /// Throws an IOException when the peer answers with an error, does not answer in time, or
-        /// is gone.
+        /// Throws a JsonRpcErrorException when the peer answers with an error, and an IOException
+        /// when it does not answer in time or is gone.
         /// </summary>
         public T RequestWithObject<T>(string method, object parameters)
         {
@@ -81,10 +81,12 @@ namespace Shared.Communication.JsonRpc
             var response = answer.Task.Result;
             if (response["error"] is JObject error)
             {
-                throw new IOException($"'{method}' failed: {error["message"]}");
+                throw new JsonRpcErrorException((int) error["code"], $"'{method}' failed: {error["message"]}");
             }
             return response["result"].ToObject<T>(Json);
         }
+
+        public bool Connected => !_disconnected.IsSet;
 
         public void UpgradeService(IJsonRpcService service)
         {

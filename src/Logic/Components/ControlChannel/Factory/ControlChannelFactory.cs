@@ -5,6 +5,7 @@ using Shared.Client.Logic.Components.ControlChannel.Interfaces;
 using Shared.Client.Logic.Components.Gateway.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Provider.Interfaces;
+using Shared.Communication.JsonRpc;
 
 namespace Shared.Client.Logic.Components.ControlChannel.Factory
 {
@@ -38,12 +39,11 @@ namespace Shared.Client.Logic.Components.ControlChannel.Factory
 
         public IControlChannelClient CreateControlChannelClient(IGatewayLogic gatewayLogic)
         {
-            throw new NotImplementedException();
+            return new ControlChannelClient(new JsonRpcWorker(_communicationFactory.CreateCommunication(_siteName), true));
         }
 
         public void CleanUp()
         {
-            throw new NotImplementedException();
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class LoginCredentialsContractLogic : IContractLogic {
@@ -9,7 +11,9 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            var loginAction = actionCenter.ViewAction as CredentialsLoginAction ?? throw new InvalidOperationException("No sign-in with user name and password is waiting.");
+            loginAction.Submit(_contract.Username, _contract.Password, _contract.RememberMe, false, _contract.UseStoredCredentials);
+            return true;
         }
     }
 }

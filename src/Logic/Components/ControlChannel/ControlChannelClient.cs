@@ -1,0 +1,61 @@
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Shared.Client.Logic.Components.ControlChannel.Interfaces;
+using Shared.Client.Logic.Components.ControlChannel.Types;
+using Shared.Client.Tokens;
+using Shared.Communication.JsonRpc;
+using Shared.Communication.JsonRpc.Interfaces;
+
+namespace Shared.Client.Logic.Components.ControlChannel
+{
+    /// <summary>
+    /// The control channel to one gateway: JSON-RPC over the site's tunnel. The client sends
+    /// "login" and "update-tokens"; the gateway's own requests call the public methods here.
+    /// </summary>
+    public class ControlChannelClient : IControlChannelClient, IJsonRpcService
+    {
+        private readonly JsonRpcWorker _worker;
+
+        public event AppUpdateDelegate OnAppUpdate;
+
+        public Connection Connection => _worker.Connected ? Connection.Connected : Connection.Disconnected;
+
+        public ControlChannelClient(JsonRpcWorker worker)
+        {
+            _worker = worker;
+            _worker.UpgradeService(this);
+        }
+
+        public IControlChannelRequestHandler<bool> BeginLogin(ClaimsToken claimsToken, UntrustedClaimsToken untrustedClaimsToken, EntitlementToken entitlementToken)
+        {
+            return Begin("login", claimsToken, untrustedClaimsToken, entitlementToken);
+        }
+
+        public IControlChannelRequestHandler<bool> BeginUpdateTokens(ClaimsToken claimsToken, UntrustedClaimsToken untrustedClaimsToken, EntitlementToken entitlementToken)
+        {
+            return Begin("update-tokens", claimsToken, untrustedClaimsToken, entitlementToken);
+        }
+
+        public void Dispose()
+        {
+            _worker.Dispose();
+        }
+
+        /// <summary>
+        /// Tokens that are not there are left out.
+        /// </summary>
+        private IControlChannelRequestHandler<bool> Begin(string method, ClaimsToken claimsToken, UntrustedClaimsToken untrustedClaimsToken, EntitlementToken entitlementToken)
+        {
+            var parameters = new JObject();
+            if (claimsToken != null)
+            {
+                parameters["claimsToken"] = claimsToken.Token;
+            }
+            if (entitlementToken != null)
+            {
+                parameters["entitlementToken"] = entitlementToken.Token;
+            }
+            return new ControlChannelRequestHandler<bool>(Task.Run(() => _worker.RequestWithObject<bool>(method, parameters)));
+        }
+    }
+}

@@ -1,0 +1,416 @@
+// Stand-in for a gateway: a plain TLS server on loopback that accepts tunnels whose client
+// certificate chains to the stand-in CA and speaks the tunnel's control packets (byte 0 type 250,
+// byte 1 subtype, bytes 2-3 big-endian body length, body). It sends READY after the handshake,
+// answers PING with PONG and the JSON-RPC requests "login" and "update-tokens", sends the routes
+// it was given after the first login, and forwards no traffic.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace StandIns
+{
+    public class GatewayStandIn : IDisposable
+    {
+        private const byte Ctrl = 250;
+        private const byte Ready = 0;
+        private const byte Ping = 2;
+        private const byte Pong = 3;
+        private const byte Routes = 5;
+        private const byte JsonRpc = 7;
+        private const byte Fragment = 8;
+        private const byte Uncompressed = 0;
+        private const byte Zlib = 2;
+
+        private readonly TcpListener _listener;
+        private readonly X509Certificate2 _ca;
+        private readonly X509Certificate2 _serverCertificate;
+        private readonly byte[] _routes;
+        private readonly string _routesText;
+        private readonly List<Connection> _connections = new List<Connection>();
+        private JObject _lastLogin;
+        private bool _disposed;
+
+        private class Connection
+        {
+            public TcpClient Client;
+            public SslStream Stream;
+            public readonly object WriteLock = new object();
+            public bool LoggedIn;
+            public MemoryStream Fragments;
+            public byte FragmentSubtype;
+            public byte FragmentCompression;
+        }
+
+        /// <summary>
+        /// Listens on 127.0.0.1:port. Routes are "address/prefix", IPv4 or IPv6.
+        /// </summary>
+        public GatewayStandIn(int port, X509Certificate2 ca, params string[] routes)
+        {
+            _ca = ca;
+            _serverCertificate = StandInCa.CreateServerCertificate(ca);
+            _routesText = string.Join(", ", routes ?? new string[0]);
+            _routes = RoutesBody(routes ?? new string[0]);
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            new Thread(Accept) { IsBackground = true, Name = "gateway-stand-in" }.Start();
+        }
+
+        /// <summary>
+        /// How many tunnels are open now.
+        /// </summary>
+        public int Connections
+        {
+            get
+            {
+                lock (_connections)
+                {
+                    return _connections.Count;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The params of the last successful "login" or "update-tokens".
+        /// </summary>
+        public JObject LastLogin
+        {
+            get
+            {
+                lock (_connections)
+                {
+                    return _lastLogin;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends the JSON-RPC message to every open tunnel as one uncompressed JSONRPC packet.
+        /// </summary>
+        public void Send(JObject message)
+        {
+            var body = Body(Uncompressed, Encoding.ASCII.GetBytes(message.ToString(Formatting.None)));
+            if (body.Length > ushort.MaxValue)
+            {
+                throw new ArgumentException("The message does not fit into one control packet.");
+            }
+            Connection[] connections;
+            lock (_connections)
+            {
+                connections = _connections.ToArray();
+            }
+            foreach (var connection in connections)
+            {
+                Write(connection, JsonRpc, body, "-> " + message.ToString(Formatting.None));
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            Connection[] connections;
+            lock (_connections)
+            {
+                _disposed = true;
+                connections = _connections.ToArray();
+            }
+            foreach (var connection in connections)
+            {
+                Close(connection);
+            }
+        }
+
+        /// <summary>
+        /// Runs the gateway with the CA kept in dataFolder until Ctrl-C or SIGTERM.
+        /// </summary>
+        public static void Run(int port, string dataFolder, string[] routes)
+        {
+            var stop = new ManualResetEventSlim(false);
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
+            using (var gateway = new GatewayStandIn(port, StandInCa.LoadOrCreate(dataFolder), routes))
+            {
+                Console.WriteLine($"Stand-in gateway at 127.0.0.1:{port}");
+                stop.Wait();
+            }
+        }
+
+        private static void Log(string message)
+        {
+            Console.WriteLine("[gateway] " + (message.Length > 300 ? message.Substring(0, 300) + "..." : message));
+        }
+
+        private void Accept()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = _listener.AcceptTcpClient();
+                }
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                    return;
+                }
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            var connection = new Connection { Client = client, Stream = new SslStream(client.GetStream(), false) };
+            try
+            {
+                client.ReceiveTimeout = 10000;
+                connection.Stream.AuthenticateAsServer(new SslServerAuthenticationOptions
+                {
+                    ServerCertificate = _serverCertificate,
+                    ClientCertificateRequired = true,
+                    RemoteCertificateValidationCallback = (sender, certificate, chain, errors) => certificate != null && ChainsToCa(certificate)
+                });
+                client.ReceiveTimeout = 0;
+            }
+            catch (Exception e)
+            {
+                Log($"handshake failed: {e.Message}");
+                Close(connection);
+                return;
+            }
+            lock (_connections)
+            {
+                if (_disposed)
+                {
+                    Close(connection);
+                    return;
+                }
+                _connections.Add(connection);
+            }
+            Log($"tunnel opened from {client.Client.RemoteEndPoint}");
+            try
+            {
+                Write(connection, Ready, new byte[0], "-> READY");
+                byte[] packet;
+                while ((packet = Read(connection)) != null)
+                {
+                    Handle(connection, packet[1], packet.Skip(4).ToArray());
+                }
+            }
+            finally
+            {
+                lock (_connections)
+                {
+                    _connections.Remove(connection);
+                }
+                Close(connection);
+                Log("tunnel closed");
+            }
+        }
+
+        private bool ChainsToCa(X509Certificate certificate)
+        {
+            using (var chain = new X509Chain())
+            {
+                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                chain.ChainPolicy.CustomTrustStore.Add(_ca);
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                return chain.Build(certificate as X509Certificate2 ?? X509CertificateLoader.LoadCertificate(certificate.GetRawCertData()));
+            }
+        }
+
+        private void Handle(Connection connection, byte subtype, byte[] body)
+        {
+            switch (subtype)
+            {
+                case Ping:
+                    Log("<- PING");
+                    Write(connection, Pong, body, "-> PONG");
+                    break;
+                case JsonRpc:
+                    if (body.Length > 0)
+                    {
+                        HandleJson(connection, body[0], body.Skip(1).ToArray());
+                    }
+                    break;
+                case Fragment:
+                    if (body.Length < 6)
+                    {
+                        break;
+                    }
+                    // Fragment body: inner subtype, compression, big-endian count of bytes still to
+                    // come, then data.
+                    if (connection.Fragments == null)
+                    {
+                        connection.Fragments = new MemoryStream();
+                        connection.FragmentSubtype = body[0];
+                        connection.FragmentCompression = body[1];
+                    }
+                    connection.Fragments.Write(body, 6, body.Length - 6);
+                    if (body[2] == 0 && body[3] == 0 && body[4] == 0 && body[5] == 0)
+                    {
+                        var whole = new byte[] { connection.FragmentCompression }.Concat(connection.Fragments.ToArray()).ToArray();
+                        connection.Fragments = null;
+                        Handle(connection, connection.FragmentSubtype, whole);
+                    }
+                    break;
+                default:
+                    Log($"<- control packet {subtype} ({body.Length} bytes)");
+                    break;
+            }
+        }
+
+        private void HandleJson(Connection connection, byte compression, byte[] data)
+        {
+            JObject message;
+            try
+            {
+                if (compression == Zlib)
+                {
+                    using (var zlib = new ZLibStream(new MemoryStream(data), CompressionMode.Decompress))
+                    using (var plain = new MemoryStream())
+                    {
+                        zlib.CopyTo(plain);
+                        data = plain.ToArray();
+                    }
+                }
+                else if (compression != Uncompressed)
+                {
+                    Log($"<- JSONRPC with unknown compression {compression}");
+                    return;
+                }
+                message = JObject.Parse(Encoding.ASCII.GetString(data));
+            }
+            catch (Exception e) when (e is InvalidDataException || e is JsonException)
+            {
+                Log($"<- bad JSONRPC: {e.Message}");
+                return;
+            }
+            Log("<- " + message.ToString(Formatting.None));
+
+            var method = (string)message["method"];
+            var id = message["id"];
+            if (method == null || id == null)
+            {
+                return;
+            }
+            var response = new JObject { { "jsonrpc", "2.0" }, { "id", id } };
+            var parameters = message["params"] as JObject ?? new JObject();
+            var login = method == "login" || method == "update-tokens";
+            if (login && parameters["claimsToken"] != null && parameters["claimsToken"].Type != JTokenType.Null)
+            {
+                response["result"] = true;
+                lock (_connections)
+                {
+                    _lastLogin = parameters;
+                }
+            }
+            else
+            {
+                response["error"] = login
+                    ? new JObject { { "code", -32002 }, { "message", "new claims token required" } }
+                    : new JObject { { "code", -32601 }, { "message", "method not found" } };
+                login = false;
+            }
+            Write(connection, JsonRpc, Body(Uncompressed, Encoding.ASCII.GetBytes(response.ToString(Formatting.None))), "-> " + response.ToString(Formatting.None));
+
+            if (login && method == "login" && !connection.LoggedIn)
+            {
+                connection.LoggedIn = true;
+                // More than the compression byte: there are routes to send.
+                if (_routes.Length > 1)
+                {
+                    Write(connection, Routes, _routes, "-> ROUTES " + _routesText);
+                }
+            }
+        }
+
+        /// <summary>
+        /// ROUTES body: 0 (uncompressed), then per route the family (4 or 6), the prefix length and
+        /// the address bytes.
+        /// </summary>
+        private static byte[] RoutesBody(string[] routes)
+        {
+            var body = new List<byte> { Uncompressed };
+            foreach (var route in routes)
+            {
+                var parts = route.Split('/');
+                var address = IPAddress.Parse(parts[0]).GetAddressBytes();
+                body.Add((byte)(address.Length == 4 ? 4 : 6));
+                body.Add(byte.Parse(parts[1]));
+                body.AddRange(address);
+            }
+            return body.ToArray();
+        }
+
+        private static byte[] Body(byte compression, byte[] data)
+        {
+            return new[] { compression }.Concat(data).ToArray();
+        }
+
+        private static byte[] Read(Connection connection)
+        {
+            try
+            {
+                var header = new byte[4];
+                connection.Stream.ReadExactly(header, 0, 4);
+                var packet = new byte[4 + header[2] * 256 + header[3]];
+                Array.Copy(header, packet, 4);
+                connection.Stream.ReadExactly(packet, 4, packet.Length - 4);
+                return packet;
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                return null;
+            }
+        }
+
+        private static void Write(Connection connection, byte subtype, byte[] body, string log)
+        {
+            var packet = new byte[4 + body.Length];
+            packet[0] = Ctrl;
+            packet[1] = subtype;
+            packet[2] = (byte)(body.Length >> 8);
+            packet[3] = (byte)body.Length;
+            Array.Copy(body, 0, packet, 4, body.Length);
+            lock (connection.WriteLock)
+            {
+                try
+                {
+                    connection.Stream.Write(packet, 0, packet.Length);
+                    connection.Stream.Flush();
+                    Log(log);
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                    Log($"send failed: {e.Message}");
+                }
+            }
+        }
+
+        private static void Close(Connection connection)
+        {
+            try
+            {
+                connection.Client.Client?.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+            {
+            }
+            connection.Stream.Dispose();
+            connection.Client.Dispose();
+        }
+    }
+}
