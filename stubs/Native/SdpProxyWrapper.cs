@@ -26,9 +26,6 @@ namespace Shared.Proxy
         private class Gateway
         {
             public long Id;
-            public string Name;
-            public string Ip4;
-            public string Ip6;
             public Tunnel Tunnel;
             public VpnCtrlCallback CtrlCallback;
             public IntPtr CtrlParam;
@@ -53,21 +50,8 @@ namespace Shared.Proxy
             public readonly List<string> DnsServers = new List<string>();
             public readonly List<string> DnsSearchDomains = new List<string>();
             public long LastGatewayId;
-            public string ListenHost;
-            public string PacListenHost;
-            public ushort ListenPort;
-            public ushort PacListenPort;
-            public sbyte MaxPorts;
-            public sbyte PacMaxPorts;
-            public ProxyLogCallback LogCallback;
-            public int LogLevel;
             public ProxyErrorCallback ErrorCallback;
             public IntPtr ErrorParam;
-            public ProxyPacCallback PacCallback;
-            public string PacScript;
-            public string DefaultProxy;
-            public string DnsRewriterServers;
-            public string DnsRewriterSearchDomains;
         }
 
         private static Proxy Get(IntPtr proxy)
@@ -113,40 +97,29 @@ namespace Shared.Proxy
                 state.Routes.Clear();
                 state.DnsServers.Clear();
                 state.DnsSearchDomains.Clear();
-                state.DnsRewriterServers = null;
-                state.DnsRewriterSearchDomains = null;
             }
         }
 
+        // The proxy's own listening, logging, PAC and upstream settings do nothing here, as it
+        // serves no traffic.
         public static void sdp_proxy_set_listen_host(IntPtr proxy, string host)
         {
-            Get(proxy).ListenHost = host;
         }
 
         public static void sdp_proxy_set_pac_listen_host(IntPtr proxy, string host)
         {
-            Get(proxy).PacListenHost = host;
         }
 
         public static void sdp_proxy_set_listen_port_range(IntPtr proxy, ushort port, sbyte maxPorts)
         {
-            Proxy state = Get(proxy);
-            state.ListenPort = port;
-            state.MaxPorts = maxPorts;
         }
 
         public static void sdp_proxy_set_pac_listen_port_range(IntPtr proxy, ushort port, sbyte maxPorts)
         {
-            Proxy state = Get(proxy);
-            state.PacListenPort = port;
-            state.PacMaxPorts = maxPorts;
         }
 
         public static void sdp_proxy_set_logcallback(IntPtr proxy, ProxyLogCallback callback, int level)
         {
-            Proxy state = Get(proxy);
-            state.LogCallback = callback;
-            state.LogLevel = level;
         }
 
         public static void sdp_proxy_set_errorcallback(IntPtr proxy, ProxyErrorCallback callback, IntPtr param)
@@ -158,17 +131,14 @@ namespace Shared.Proxy
 
         public static void sdp_proxy_set_paccallback(IntPtr proxy, ProxyPacCallback callback)
         {
-            Get(proxy).PacCallback = callback;
         }
 
         public static void sdp_proxy_set_current_pac_script(IntPtr proxy, string script)
         {
-            Get(proxy).PacScript = script;
         }
 
         public static void sdp_proxy_set_default_proxy(IntPtr proxy, string hostAndPort)
         {
-            Get(proxy).DefaultProxy = hostAndPort;
         }
 
         /// <summary>
@@ -180,9 +150,6 @@ namespace Shared.Proxy
             Proxy state = Get(proxy);
             var gateway = new Gateway
             {
-                Name = name,
-                Ip4 = ip4,
-                Ip6 = ip6,
                 Tunnel = Tunnel.Find(tunnel),
                 CtrlCallback = ctrlCallback,
                 CtrlParam = ctrlParam,
@@ -306,12 +273,6 @@ namespace Shared.Proxy
 
         public static void sdp_proxy_setup_dns_rewriter(IntPtr proxy, string dnsServers, string searchDomains)
         {
-            Proxy state = Get(proxy);
-            lock (state.Lock)
-            {
-                state.DnsRewriterServers = dnsServers;
-                state.DnsRewriterSearchDomains = searchDomains;
-            }
         }
     }
 }
