@@ -30,13 +30,26 @@ namespace Security.Tests
             Start();
         }
 
+        /// <summary>
+        /// A free port below the range the system hands out for outgoing connections, so that
+        /// none of those takes it before the test listens on it.
+        /// </summary>
         public static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint) listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            var random = new Random();
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, random.Next(20000, 32000));
+                try
+                {
+                    listener.Start();
+                    listener.Stop();
+                    return ((IPEndPoint) listener.LocalEndpoint).Port;
+                }
+                catch (SocketException)
+                {
+                }
+            }
         }
 
         public void Start()
