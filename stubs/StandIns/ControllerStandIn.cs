@@ -19,9 +19,18 @@
 // | POST /api/vpn-certificate       | bearer | {"publicKey": PEM} -> {"certificate": PEM}; 400 when  |
 // |                                 |        |  the key cannot be read                               |
 // | GET  /api/next-ca-certificate   | bearer | 404 {"message"}: the stand-in has no next CA          |
+// | POST /api/onboarding/otp-seed   |        | {"provider", "username", "password", "deviceId"} ->   |
+// |                                 |        |  {"type": "code"|"push"|"fido2"|"radius", "secret",   |
+// |                                 |        |  "barcode", "otpAuthUrl", "challenge", "state",       |
+// |                                 |        |  "message", "timeout", "sendPassword"}                |
+// | POST /api/onboarding/otp        |        | the same and {"otp", "state"} -> as claims-token, with |
+// |                                 |        |  "onBoardingCookie"; 401 {"message"} when refused      |
 //
 // Users of the provider "local": alice / alice-password; bob / bob-password, whose sign-in takes
-// 3 seconds and comes with a password warning. Tokens are header.payload.signature in base64url;
+// 3 seconds and comes with a password warning. The provider "mfa" asks a device without its
+// on-boarding cookie for a second factor (HTTP 412): carol enters the code 123456, dave's push is
+// approved after 2 seconds, erin uses a FIDO2 key, frank answers a RADIUS challenge with 4321.
+// Their passwords are <name>-password. Tokens are header.payload.signature in base64url;
 // nothing signs them.
 using System;
 using System.Collections.Concurrent;
@@ -45,23 +54,31 @@ namespace StandIns
 {
     public class ControllerStandIn : IDisposable
     {
+        public const string TestCode = "123456";
+        public const string RadiusAnswer = "4321";
         public const string DefaultDataFolder = "/tmp/security-standins";
         public static readonly string[] DefaultGatewayAddresses = { "127.0.0.1:4443", "127.0.0.1:4444" };
 
         private const string LocalProvider = "local";
+        private const string MfaProvider = "mfa";
         private const string WrongCredentials = "Wrong user name or password.";
 
         private static readonly JArray IdentityProviders = JArray.FromObject(new[]
         {
             new { id = "1b4e28ba-2fa1-11d2-883f-0016d3cca427", name = LocalProvider, displayName = "Local users", type = "credentials" },
             new { id = "2c5f39cb-3fb2-11d2-883f-0016d3cca427", name = "certificates", displayName = "User certificates", type = "certificate" },
-            new { id = "3d604adc-40c3-11d2-883f-0016d3cca427", name = "saml", displayName = "Company SSO", type = "saml" }
+            new { id = "3d604adc-40c3-11d2-883f-0016d3cca427", name = "saml", displayName = "Company SSO", type = "saml" },
+            new { id = "4e715bed-51d4-11d2-883f-0016d3cca427", name = MfaProvider, displayName = "Users with a second factor", type = "credentials" }
         });
 
         private static readonly Dictionary<string, string> Passwords = new Dictionary<string, string>
         {
             { "alice", "alice-password" },
-            { "bob", "bob-password" }
+            { "bob", "bob-password" },
+            { "carol", "carol-password" },
+            { "dave", "dave-password" },
+            { "erin", "erin-password" },
+            { "frank", "frank-password" }
         };
 
         private readonly WebApplication _app;
@@ -70,6 +87,10 @@ namespace StandIns
         private readonly ConcurrentDictionary<string, string> _claimsTokens = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, int> _requests = new ConcurrentDictionary<string, int>();
         private readonly Dictionary<string, (int StatusCode, int Times)> _failures = new Dictionary<string, (int StatusCode, int Times)>();
+        // The on-boarding cookies handed out, with their user; the FIDO2 challenge or RADIUS state
+        // each user must answer.
+        private readonly ConcurrentDictionary<string, string> _cookies = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, string> _pending = new ConcurrentDictionary<string, string>();
 
         public X509Certificate2 Ca { get; }
         public string CaPem { get; }
@@ -106,6 +127,8 @@ namespace StandIns
                 return WithUser(request, user => SignVpnCertificate(user, body));
             });
             _app.MapGet("/api/next-ca-certificate", (HttpRequest request) => WithUser(request, user => Message(404, "The stand-in has no next CA certificate.")));
+            _app.MapPost("/api/onboarding/otp-seed", OtpSeed);
+            _app.MapPost("/api/onboarding/otp", OnBoard);
             _app.StartAsync().Wait();
         }
 
@@ -205,24 +228,17 @@ namespace StandIns
         {
             var body = await ReadBody(request);
             var user = (string) body?["username"];
-            var deviceId = (string) body?["deviceId"];
-            if ((string) body?["provider"] != LocalProvider || user == null ||
-                !Passwords.TryGetValue(user, out var password) || password != (string) body["password"])
+            if (!PasswordMatches(body))
             {
                 return Message(401, WrongCredentials);
             }
-
-            var response = new JObject
+            if ((string) body["provider"] == MfaProvider &&
+                !(_cookies.TryGetValue((string) body["onBoardingCookie"] ?? "", out var cookieUser) && cookieUser == user))
             {
-                { "claimsToken", CreateClaimsToken(Dn(deviceId, user)) },
-                { "onDemandClaims", new JArray() },
-                { "deviceScriptChecksums", new JArray() },
-                { "dnsServers", new JArray() },
-                { "dnsSearchDomains", new JArray() },
-                { "blockLocalDnsRequests", false },
-                { "fipsEnabled", false },
-                { "inactivityTimeoutMinutes", 0 }
-            };
+                return Json(new JObject { { "otpRequired", true }, { "otpMessage", "Confirm this device with your second factor." } }, 412);
+            }
+
+            var response = Authenticated(body);
             if (user == "bob")
             {
                 await Task.Delay(TimeSpan.FromSeconds(3));
@@ -233,6 +249,102 @@ namespace StandIns
                 };
             }
             return Json(response);
+        }
+
+        private bool PasswordMatches(JObject body)
+        {
+            var provider = (string) body?["provider"];
+            var user = (string) body?["username"];
+            return (provider == LocalProvider || provider == MfaProvider) && user != null &&
+                   Passwords.TryGetValue(user, out var password) && password == (string) body["password"];
+        }
+
+        private JObject Authenticated(JObject body)
+        {
+            return new JObject
+            {
+                { "claimsToken", CreateClaimsToken($"CN={body["deviceId"]},CN={body["username"]},OU={body["provider"]}") },
+                { "onDemandClaims", new JArray() },
+                { "deviceScriptChecksums", new JArray() },
+                { "dnsServers", new JArray() },
+                { "dnsSearchDomains", new JArray() },
+                { "blockLocalDnsRequests", false },
+                { "fipsEnabled", false },
+                { "inactivityTimeoutMinutes", 0 }
+            };
+        }
+
+        /// <summary>
+        /// The second factor each user of the provider "mfa" on-boards with.
+        /// </summary>
+        private async Task<IResult> OtpSeed(HttpRequest request)
+        {
+            var body = await ReadBody(request);
+            if (!PasswordMatches(body))
+            {
+                return Message(401, WrongCredentials);
+            }
+
+            var user = (string) body["username"];
+            switch (user)
+            {
+                case "dave":
+                    return Json(new JObject { { "type", "push" }, { "timeout", 30 }, { "sendPassword", false } });
+                case "erin":
+                    return Json(new JObject { { "type", "fido2" }, { "challenge", _pending[user] = Guid.NewGuid().ToString() }, { "timeout", 60 } });
+                case "frank":
+                    return Json(new JObject { { "type", "radius" }, { "state", _pending[user] = Guid.NewGuid().ToString() }, { "message", $"Enter the code sent to your phone ({RadiusAnswer})." } });
+                default:
+                    const string url = "otpauth://totp/Stand-in?secret=JBSWY3DPEHPK3PXP";
+                    return Json(new JObject { { "type", "code" }, { "secret", "JBSWY3DPEHPK3PXP" }, { "otpAuthUrl", url }, { "barcode", Base64Url(url) }, { "timeout", 60 } });
+            }
+        }
+
+        private async Task<IResult> OnBoard(HttpRequest request)
+        {
+            var body = await ReadBody(request);
+            if (!PasswordMatches(body))
+            {
+                return Message(401, WrongCredentials);
+            }
+
+            var user = (string) body["username"];
+            var otp = (string) body["otp"];
+            bool accepted;
+            switch (user)
+            {
+                case "dave":
+                    await Task.Delay(TimeSpan.FromSeconds(2));
+                    accepted = true;
+                    break;
+                case "erin":
+                    accepted = _pending.TryRemove(user, out var challenge) && otp == Fido2Assertion(challenge);
+                    break;
+                case "frank":
+                    accepted = _pending.TryRemove(user, out var state) && state == (string) body["state"] && otp == RadiusAnswer;
+                    break;
+                default:
+                    accepted = otp == TestCode;
+                    break;
+            }
+            if (!accepted)
+            {
+                return Message(401, user == "frank" ? "RADIUS access rejected." : "Wrong code.");
+            }
+
+            var cookie = Guid.NewGuid().ToString();
+            _cookies[cookie] = user;
+            var response = Authenticated(body);
+            response["onBoardingCookie"] = cookie;
+            return Json(response);
+        }
+
+        /// <summary>
+        /// What the FIDO2 key stand-in answers to a challenge.
+        /// </summary>
+        private static string Fido2Assertion(string challenge)
+        {
+            return Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes("stand-in-authenticator:" + challenge)));
         }
 
         /// <summary>
@@ -341,11 +453,6 @@ namespace StandIns
             return token;
         }
 
-        private static string Dn(string deviceId, string user)
-        {
-            return $"CN={deviceId},CN={user},OU={LocalProvider}";
-        }
-
         /// <summary>
         /// The user of a distinguished name CN=device,CN=user,OU=provider.
         /// </summary>
@@ -391,9 +498,9 @@ namespace StandIns
             return Results.Content(new JObject { { "message", message } }.ToString(), "application/json", Encoding.UTF8, statusCode);
         }
 
-        private static IResult Json(JToken value)
+        private static IResult Json(JToken value, int statusCode = 200)
         {
-            return Results.Content(value.ToString(), "application/json");
+            return Results.Content(value.ToString(), "application/json", Encoding.UTF8, statusCode);
         }
     }
 }

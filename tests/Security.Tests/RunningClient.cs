@@ -83,6 +83,20 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>
+        /// A UI connected to the client set up with a profile of the stand-in controller's
+        /// identity provider, showing its login view.
+        /// </summary>
+        public Ui AtLogin(StandIns.ControllerStandIn controller, string identityProvider = "local")
+        {
+            var ui = Connect();
+            ui.Call("ready", new { autoLogin = false });
+            ui.Call("verifyUserApproval");
+            ui.Call("setMimeUrl", controller.ProfileLink(identityProvider));
+            ui.WaitForModel(m => (string) m["viewAction"]?["type"] == "credentialsLogin");
+            return ui;
+        }
+
         public void Dispose()
         {
             WaitForExit(0);
@@ -163,7 +177,15 @@ namespace Security.Tests
                         {
                             lock (_model)
                             {
-                                _model.Merge(message["params"], new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                                // Each part replaces the one before; a null part is gone.
+                                foreach (var part in ((JObject) message["params"]).Properties())
+                                {
+                                    _model.Remove(part.Name);
+                                    if (part.Value.Type != JTokenType.Null)
+                                    {
+                                        _model[part.Name] = part.Value;
+                                    }
+                                }
                                 Monitor.PulseAll(_model);
                             }
                         }

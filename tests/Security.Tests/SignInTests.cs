@@ -8,20 +8,6 @@ namespace Security.Tests
 {
     public class SignInTests
     {
-        /// <summary>
-        /// A client set up with a profile of the stand-in controller's "local" provider, showing its
-        /// login view.
-        /// </summary>
-        private static RunningClient.Ui AtLogin(RunningClient client, ControllerStandIn controller)
-        {
-            var ui = client.Connect();
-            ui.Call("ready", new { autoLogin = false });
-            ui.Call("verifyUserApproval");
-            ui.Call("setMimeUrl", controller.ProfileLink("local"));
-            ui.WaitForModel(m => (string) m["viewAction"]?["type"] == "credentialsLogin");
-            return ui;
-        }
-
         [Fact]
         public void SignInConnectsTheSiteAndDisconnectKeepsTheRememberedPassword()
         {
@@ -29,7 +15,7 @@ namespace Security.Tests
             using (var controller = new ControllerStandIn(RunningClient.FreePort(), null, $"127.0.0.1:{gatewayPort}"))
             using (var gateway = new GatewayStandIn(gatewayPort, controller.Ca))
             using (var client = new RunningClient())
-            using (var ui = AtLogin(client, controller))
+            using (var ui = client.AtLogin(controller))
             {
                 ui.Call("loginCredentials", "alice", "wrong", false, false);
                 ui.WaitForModel(m => m["viewAction"]?["errorMessages"]?.Any() == true);
@@ -60,7 +46,7 @@ namespace Security.Tests
             using (var controller = new ControllerStandIn(RunningClient.FreePort(), null, $"127.0.0.1:{ports[0]}", $"127.0.0.1:{ports[1]}"))
             using (new GatewayStandIn(ports[0], controller.Ca))
             using (var client = new RunningClient(config))
-            using (var ui = AtLogin(client, controller))
+            using (var ui = client.AtLogin(controller))
             {
                 ui.Call("loginCredentials", "alice", "alice-password", false, false);
                 ui.WaitForModel(m => (string) m["view"] == "partiallyConnected");

@@ -148,15 +148,8 @@ namespace Shared.Client.Logic.Components.Controller
         /// </summary>
         public AuthenticationResponse GetClaimsToken(IdentityProvider provider, DeviceInfo deviceInfo, ClaimsToken currentClaimsToken, string onBoardingCookie)
         {
-            var credentials = (provider as CredentialProvider)?.Credentials;
-            var body = new
-            {
-                provider = provider.Name,
-                username = credentials?.Username,
-                password = credentials?.Password,
-                deviceId = deviceInfo.DeviceId,
-                onBoardingCookie
-            };
+            var body = SignInBody(provider, deviceInfo);
+            body["onBoardingCookie"] = onBoardingCookie;
             var response = Read<AuthenticationResponse>(Request(HttpMethod.Post, "api/claims-token", body, currentClaimsToken));
             if (response.ClaimsToken == null)
             {
@@ -183,7 +176,7 @@ namespace Shared.Client.Logic.Components.Controller
 
         public IOtpSeed InitializeOnBoardingOtpSeed(IdentityProvider provider, DeviceInfo deviceInfo)
         {
-            throw new NotImplementedException();
+            return ReadSeed(Request(HttpMethod.Post, "api/onboarding/otp-seed", SignInBody(provider, deviceInfo)));
         }
 
         public ClaimsToken GetOtpAuthenticationClaimsToken(ClaimsToken claimsToken, OtpRequestInformation info)
@@ -208,7 +201,50 @@ namespace Shared.Client.Logic.Components.Controller
 
         public AuthenticationResponse OnBoardWithOtp(IdentityProvider provider, DeviceInfo deviceInfo, string otp, string state, int timeout)
         {
-            throw new NotImplementedException();
+            var body = SignInBody(provider, deviceInfo);
+            body["otp"] = otp;
+            body["state"] = state;
+            body["timeout"] = timeout;
+            return Read<AuthenticationResponse>(Request(HttpMethod.Post, "api/onboarding/otp", body));
+        }
+
+        private static JObject SignInBody(IdentityProvider provider, DeviceInfo deviceInfo)
+        {
+            var credentials = (provider as CredentialProvider)?.Credentials;
+            return new JObject
+            {
+                { "provider", provider.Name },
+                { "username", credentials?.Username },
+                { "password", credentials?.Password },
+                { "deviceId", deviceInfo.DeviceId }
+            };
+        }
+
+        /// <summary>
+        /// A seed of the kind the controller names: "push", "fido2", "radius", else a code from
+        /// an authenticator app, with what it needs to enrol.
+        /// </summary>
+        private static IOtpSeed ReadSeed(string json)
+        {
+            var seed = Serializer.ToObject<JObject>(json);
+            var timeout = (int?) seed["timeout"] ?? 0;
+            switch ((string) seed["type"])
+            {
+                case "push":
+                    return new PushOtp { Timeout = timeout, SendPassword = (bool?) seed["sendPassword"] ?? false };
+                case "fido2":
+                    return new FIDO2Otp { Timeout = timeout, Challenge = (string) seed["challenge"] };
+                case "radius":
+                    return new RadiusChallenge { State = (string) seed["state"], Message = (string) seed["message"] };
+                default:
+                    return new AuthenticatorOtpSeed
+                    {
+                        Timeout = timeout,
+                        Secret = (string) seed["secret"],
+                        Barcode = (string) seed["barcode"],
+                        OtpAuthUrl = (string) seed["otpAuthUrl"]
+                    };
+            }
         }
 
         private string Request(HttpMethod method, string path, object body = null, ClaimsToken claimsToken = null)

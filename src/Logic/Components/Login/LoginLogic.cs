@@ -1,7 +1,12 @@
+using System;
 using Shared.Client.Logic.Components.Controller;
+using Shared.Client.Logic.Components.Controller.Exceptions;
+using Shared.Client.Logic.Components.Login.Tasks;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Client.Logic.Components.UserAction.Interfaces;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.IdentityProviders;
 
@@ -11,7 +16,9 @@ namespace Shared.Client.Logic.Components.Login
     /// Shows the login view of the selected profile's identity provider and, on the logic thread,
     /// signs in with what the user gives: a failure's text goes on the login view, which asks
     /// again. A login view given up for the setup is taken away at once; a sign-in canceled while
-    /// it runs is undone.
+    /// it runs is undone. When the controller wants this device on-boarded first, the MFA view
+    /// takes the login view's place until the second factor is accepted; then the sign-in runs
+    /// again with the device's new on-boarding cookie.
     /// </summary>
     public class LoginLogic
     {
@@ -20,6 +27,9 @@ namespace Shared.Client.Logic.Components.Login
         private readonly ControllerLoginApi _controllerLoginApi;
         private readonly bool _shouldAutoLogin;
         private LoginAction _loginAction;
+        private OnBoardingOtpAction _otpAction;
+        private IOtpSeed _seed;
+        private OtpTask _otpTask;
         private volatile bool _submitted;
         private volatile bool _canceled;
 
@@ -55,10 +65,23 @@ namespace Shared.Client.Logic.Components.Login
                 }
             }
 
-            if (_canceled && !_submitted)
+            // A cancel wins over an answer that came before it.
+            if (_canceled)
             {
                 _canceled = false;
-                _actionCenter.RequestNewInput(_loginAction);
+                _submitted = false;
+                if (_otpAction != null)
+                {
+                    LeaveOnBoarding();
+                }
+                AskAgain(null);
+            }
+
+            if (_otpTask != null && _otpTask.IsCompleted)
+            {
+                var otpTask = _otpTask;
+                _otpTask = null;
+                return OnBoarded(otpTask.Result);
             }
 
             if (!_submitted)
@@ -67,12 +90,15 @@ namespace Shared.Client.Logic.Components.Login
             }
 
             _submitted = false;
-            _canceled = false;
-            return SignIn();
+            return _otpAction != null ? SendOtp() : SignIn();
         }
 
         public void Dispose()
         {
+            if (_otpAction != null)
+            {
+                LeaveOnBoarding();
+            }
             if (_loginAction != null)
             {
                 _loginAction.OnUserInput -= HandleUserInput;
@@ -126,6 +152,11 @@ namespace Shared.Client.Logic.Components.Login
                 AskAgain(new ErrorMessage(e.Message));
                 return false;
             }
+            catch (OnBoardingOtpException e)
+            {
+                StartOnBoarding(e.OtpMessage, null);
+                return false;
+            }
 
             if (_canceled)
             {
@@ -166,9 +197,119 @@ namespace Shared.Client.Logic.Components.Login
             _actionCenter.RequestNewInput(_loginAction);
         }
 
+        /// <summary>
+        /// Replaces the login view with the MFA view for a new seed: an authenticator to enrol, a
+        /// code to enter, a push to approve, a security key or a RADIUS challenge.
+        /// </summary>
+        private void StartOnBoarding(string message, ErrorMessage errorMessage)
+        {
+            try
+            {
+                _seed = _controllerLoginApi.InitializeOnBoardingOtpSeed();
+            }
+            catch (ErrorMessageException e)
+            {
+                AskAgain(new ErrorMessage(e.Message));
+                return;
+            }
+
+            _actionCenter.RemoveRequest(_loginAction, true);
+            var codeSeed = _seed as AuthenticatorOtpSeed;
+            _otpAction = new OnBoardingOtpAction
+            {
+                Message = (_seed as RadiusChallenge)?.Message ?? message,
+                Secret = codeSeed?.Secret,
+                Barcode = codeSeed?.Barcode,
+                OtpAuthUrl = codeSeed?.OtpAuthUrl,
+                Push = _seed is PushOtp,
+                FIDO2 = _seed is FIDO2Otp,
+                ErrorMessage = errorMessage
+            };
+            _otpAction.OnUserInput += HandleUserInput;
+            _otpAction.OnCancel += HandleCancel;
+            if (!string.IsNullOrEmpty(codeSeed?.Secret))
+            {
+                // The seed goes to the UI, which takes it by submitting it.
+                var seedInformation = new OtpSeedInformationAction(message, codeSeed.Secret, codeSeed.Barcode, codeSeed.OtpAuthUrl);
+                seedInformation.OnUserInput += () => _actionCenter.RemoveRequest(seedInformation);
+                _actionCenter.RequestNewInput(seedInformation);
+            }
+            _actionCenter.RequestNewInput(_otpAction);
+        }
+
+        /// <summary>
+        /// A push or a security key is waited for in the background; a code is sent at once.
+        /// </summary>
+        private bool SendOtp()
+        {
+            var seed = _seed;
+            OtpValidation validate = (string otp, ref bool canceled) => _controllerLoginApi.ValidateOnBoardingOtp(seed, otp, ref canceled);
+            switch (seed)
+            {
+                case PushOtp _:
+                    _otpAction.WaitingPush = true;
+                    _actionCenter.RequestNewInput(_otpAction);
+                    _otpTask = new PushOtpTask(validate);
+                    return false;
+                case FIDO2Otp fido2:
+                    _otpTask = new FIDO2OtpTask(fido2.Challenge, validate);
+                    return false;
+                default:
+                    var code = _otpAction.Otp;
+                    return OnBoarded(() =>
+                    {
+                        var canceled = false;
+                        validate(code, ref canceled);
+                    });
+            }
+        }
+
+        /// <summary>
+        /// After a good second factor the sign-in runs again; a wrong one is shown on the MFA
+        /// view, and a failed RADIUS challenge starts over.
+        /// </summary>
+        private bool OnBoarded(System.Action validate)
+        {
+            try
+            {
+                validate();
+            }
+            catch (ErrorMessageException e)
+            {
+                _otpAction.ErrorMessage = new ErrorMessage(e.Message);
+                _otpAction.ExtraErrorMessage = e.ServerMessage;
+                _otpAction.WaitingPush = false;
+                _otpAction.Authenticating = false;
+                _actionCenter.RequestNewInput(_otpAction);
+                return false;
+            }
+            catch (RadiusReinitializeException e)
+            {
+                LeaveOnBoarding();
+                StartOnBoarding(null, new ErrorMessage(e.ServerMessage ?? e.Message));
+                return false;
+            }
+
+            LeaveOnBoarding();
+            return SignIn();
+        }
+
+        private void LeaveOnBoarding()
+        {
+            if (_otpTask != null)
+            {
+                _otpTask.Canceled = true;
+                _otpTask = null;
+            }
+            _otpAction.OnUserInput -= HandleUserInput;
+            _otpAction.OnCancel -= HandleCancel;
+            _actionCenter.RemoveRequest(_otpAction);
+            _otpAction = null;
+        }
+
         private void HandleUserInput()
         {
-            if (_loginAction.GoToSetup)
+            if ((_otpAction ?? _loginAction).GoToSetup)
             {
                 Dispose();
                 return;
@@ -180,6 +321,11 @@ namespace Shared.Client.Logic.Components.Login
         private void HandleCancel()
         {
             _canceled = true;
+            var otpTask = _otpTask;
+            if (otpTask != null)
+            {
+                otpTask.Canceled = true;
+            }
         }
     }
 }

@@ -1,7 +1,12 @@
 namespace Shared.Client.Logic.Components.Login.Tasks
 {
-    public class PushOtpTask
+    /// <summary>
+    /// Waits for the user to approve a push; no code is sent.
+    /// </summary>
+    public class PushOtpTask : OtpTask
     {
-        public bool Canceled { get; set; }
+        public PushOtpTask(OtpValidation validate) : base(() => null, validate)
+        {
+        }
     }
 }

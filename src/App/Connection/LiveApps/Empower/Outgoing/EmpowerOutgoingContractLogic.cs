@@ -61,7 +61,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing {
         private void SendCurrentState(ModelData data) {
             var contract = SettingsContract(data.AppSettings);
             contract.View = data.View;
-            contract.ViewAction = Prompt(_empowerActionCenter.ViewAction);
+            // The whole model says so when no view action is pending.
+            contract.ViewAction = Prompt(_empowerActionCenter.ViewAction) ?? JValue.CreateNull();
             contract.UserActions = Prompts(data.UserActions);
             contract.Sites = data.Sites;
             contract.AppShortcuts = data.AppShortcuts ?? new List<AppShortcut>();

@@ -1,4 +1,6 @@
+using System;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class LoginMfaCodeContractLogic : IContractLogic {
@@ -9,7 +11,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            var otpAction = actionCenter.ViewAction as OnBoardingOtpAction ?? throw new InvalidOperationException("No second factor is asked for.");
+            otpAction.Otp = _contract.Pin;
+            otpAction.SubmitWithLinks(false);
+            return true;
         }
     }
 }

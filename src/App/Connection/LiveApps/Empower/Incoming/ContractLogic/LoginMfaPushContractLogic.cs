@@ -1,4 +1,6 @@
+using System;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class LoginMfaPushContractLogic : IContractLogic {
@@ -9,7 +11,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            (actionCenter.ViewAction as OnBoardingOtpAction ?? throw new InvalidOperationException("No second factor is asked for.")).SubmitWithLinks(false);
+            return true;
         }
     }
 }
