@@ -7,6 +7,7 @@ using Shared.Client.App.Platform;
 using Shared.Client.DeviceClaims;
 using Shared.Client.Logic;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Service;
 using Shared.Service;
 
@@ -25,14 +26,37 @@ namespace Shared.Client.App
             var settingsManager = new SettingsManager(configFolder);
             var port = int.Parse(Option(args, "--port") ?? settingsManager.Port.ToString());
             var appConfiguration = new AppConfiguration(settingsManager, new SecureStorage(configFolder), new NullPlatformTools());
-            var actionCenter = new ActionCenter(new ShortcutHandler(), ClientType.Desktop);
-            var logicFactory = new LogicFactory(appConfiguration, actionCenter, new SystemInformationProvider(configFolder));
-            var listenerFactory = new ServiceListenerFactory(new WebSocketServerCommunicationFactory(port),
+            var shortcutHandler = new ShortcutHandler(settingsManager.UrlOpener);
+            var actionCenter = new ActionCenter(shortcutHandler, ClientType.Desktop);
+            var logicFactory = new LogicFactory(appConfiguration, actionCenter, new SystemInformationProvider(configFolder), shortcutHandler,
+                new UserCertificates(configFolder), $"http://127.0.0.1:{port}/saml");
+            var listenerFactory = new ServiceListenerFactory(new WebSocketServerCommunicationFactory(port, token => SamlTokenReceived(actionCenter, token)),
                 new LiveAppHandler(actionCenter, App.DefaultQuitOnConnectionLost));
 
             using (var app = new App(logicFactory, listenerFactory))
             {
                 app.RunUntilExit();
+            }
+        }
+
+        /// <summary>
+        /// The SAML token answers the SAML sign-in or renewal that waits for it.
+        /// </summary>
+        private static void SamlTokenReceived(ActionCenter actionCenter, string token)
+        {
+            foreach (var action in actionCenter.GetPendingConsumerActions())
+            {
+                switch (action)
+                {
+                    case SamlLoginAction login:
+                        login.SamlToken = token;
+                        login.Submit();
+                        return;
+                    case RenewSamlAction renew:
+                        renew.SamlToken = token;
+                        renew.Submit();
+                        return;
+                }
             }
         }
 

@@ -1,4 +1,6 @@
 using Shared.Client.App.Configuration;
+using Shared.Client.App.Interfaces;
+using Shared.Client.App.Platform;
 using Shared.Client.DeviceClaims;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.AutoUpdate;
@@ -28,12 +30,22 @@ namespace Shared.Client.Logic
         private readonly AppConfiguration _appConfiguration;
         private readonly ActionCenter _actionCenter;
         private readonly ISystemInformationProvider _systemInformationProvider;
+        private readonly IShortcutHandler _shortcutHandler;
+        private readonly UserCertificates _userCertificates;
+        private readonly string _samlCallbackUrl;
 
-        public LogicFactory(AppConfiguration appConfiguration, ActionCenter actionCenter, ISystemInformationProvider systemInformationProvider)
+        /// <summary>
+        /// samlCallbackUrl is where an identity provider sends the user back with a SAML token.
+        /// </summary>
+        public LogicFactory(AppConfiguration appConfiguration, ActionCenter actionCenter, ISystemInformationProvider systemInformationProvider,
+            IShortcutHandler shortcutHandler, UserCertificates userCertificates, string samlCallbackUrl)
         {
             _appConfiguration = appConfiguration;
             _actionCenter = actionCenter;
             _systemInformationProvider = systemInformationProvider;
+            _shortcutHandler = shortcutHandler;
+            _userCertificates = userCertificates;
+            _samlCallbackUrl = samlCallbackUrl;
         }
 
         public BusinessLogic CreateBusinessLogic(bool waitForReady, bool isPlap)
@@ -48,10 +60,10 @@ namespace Shared.Client.Logic
             var setupLogic = new SetupLogic(settingsManager, secureStorage, controllerLoginApi);
             var vpnDevice = new ProxyVpnDevice();
 
-            return new BusinessLogic(new LoginLogicFactory(_actionCenter, controllerLoginApi),
+            return new BusinessLogic(new LoginLogicFactory(_actionCenter, controllerLoginApi, _shortcutHandler, _userCertificates, _samlCallbackUrl),
                                      new VpnDriverLogicFactory(vpnDevice),
                                      new UserActionLogicFactory(_actionCenter),
-                                     new ControllerLogicFactory(settingsManager.IsService, controllerApi, _actionCenter, new ProviderHandlerFactory(),
+                                     new ControllerLogicFactory(settingsManager.IsService, controllerApi, _actionCenter, new ProviderHandlerFactory(_shortcutHandler),
                                                                 tokenProvider, certificateProvider),
                                      new SitesLogicFactory(new VpnCommunicationFactory(vpnDevice), settingsManager.TimeoutSettings, tokenProvider,
                                                            untrustedClaimsHandler, certificateProvider),

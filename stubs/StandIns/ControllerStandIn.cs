@@ -1,6 +1,6 @@
 // Stand-in for the controller: a plain HTTPS server on loopback with its own CA, a few identity
 // providers and users, one site per gateway address, and a profile link printed for each
-// identity provider.
+// identity provider. It also plays the SAML identity provider.
 //
 // HTTP paths (JSON unless said otherwise; "bearer" = needs "Authorization: Bearer <claims token>"
 // from this stand-in, else 401). A request whose header Api-Version is not a number or below 1
@@ -12,6 +12,16 @@
 // |                                 |        |  "onBoardingCookie"} -> {"claimsToken",               |
 // |                                 |        |  "passwordWarning"?, "onDemandClaims", ...};          |
 // |                                 |        |  401 {"message"} for a wrong user or password         |
+// |                                 |        | "certificates": {"provider", "deviceId",              |
+// |                                 |        |  "signedData": {"certificate": PEM, "data":           |
+// |                                 |        |  "<deviceId>|...", "signature": base64 RSA-SHA256}}   |
+// |                                 |        |  -> as above; 401 {"message"} when not accepted       |
+// |                                 |        | "saml": {"provider", "deviceId", "samlToken",         |
+// |                                 |        |  "callbackUrl"} -> as above for an unused SAML token; |
+// |                                 |        |  else 303 {"message"} with Location:                  |
+// |                                 |        |  <controller url>saml/login?callback=<callbackUrl>    |
+// |                                 |        | Any, with a bearer: 401 {"message"} while renewals    |
+// |                                 |        |  are rejected (RejectRenewals)                        |
 // | POST /api/claims-token/refresh  | bearer | {"claimsToken"}: a new one for the same user          |
 // | POST /api/authorize             | bearer | {"untrustedClaimsToken"} -> {"entitlementTokens",     |
 // |                                 |        |  "siteEntitlements", "ringfenceRules",                |
@@ -25,13 +35,18 @@
 // |                                 |        |  "message", "timeout", "sendPassword"}                |
 // | POST /api/onboarding/otp        |        | the same and {"otp", "state"} -> as claims-token, with |
 // |                                 |        |  "onBoardingCookie"; 401 {"message"} when refused      |
+// | GET  /saml/login?callback=URL   |        | the identity provider: signs alice in at once and     |
+// |                                 |        |  answers 302 to URL with "token=<SAML token>" added   |
+// |                                 |        |  to its query                                         |
 //
 // Users of the provider "local": alice / alice-password; bob / bob-password, whose sign-in takes
 // 3 seconds and comes with a password warning. The provider "mfa" asks a device without its
 // on-boarding cookie for a second factor (HTTP 412): carol enters the code 123456, dave's push is
 // approved after 2 seconds, erin uses a FIDO2 key, frank answers a RADIUS challenge with 4321.
-// Their passwords are <name>-password. Tokens are header.payload.signature in base64url;
-// nothing signs them.
+// Their passwords are <name>-password. The provider "certificates" takes any user certificate of
+// the CA (alice.p12 is written to the data folder); the user is its CN. Tokens are
+// header.payload.signature in base64url; nothing signs them. Claims tokens carry "exp" when
+// TokenLifetime is set.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -61,13 +76,15 @@ namespace StandIns
 
         private const string LocalProvider = "local";
         private const string MfaProvider = "mfa";
+        private const string CertificateProvider = "certificates";
+        private const string SamlProvider = "saml";
         private const string WrongCredentials = "Wrong user name or password.";
 
         private static readonly JArray IdentityProviders = JArray.FromObject(new[]
         {
             new { id = "1b4e28ba-2fa1-11d2-883f-0016d3cca427", name = LocalProvider, displayName = "Local users", type = "credentials" },
-            new { id = "2c5f39cb-3fb2-11d2-883f-0016d3cca427", name = "certificates", displayName = "User certificates", type = "certificate" },
-            new { id = "3d604adc-40c3-11d2-883f-0016d3cca427", name = "saml", displayName = "Company SSO", type = "saml" },
+            new { id = "2c5f39cb-3fb2-11d2-883f-0016d3cca427", name = CertificateProvider, displayName = "User certificates", type = "certificate" },
+            new { id = "3d604adc-40c3-11d2-883f-0016d3cca427", name = SamlProvider, displayName = "Company SSO", type = "saml" },
             new { id = "4e715bed-51d4-11d2-883f-0016d3cca427", name = MfaProvider, displayName = "Users with a second factor", type = "credentials" }
         });
 
@@ -91,11 +108,19 @@ namespace StandIns
         // each user must answer.
         private readonly ConcurrentDictionary<string, string> _cookies = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> _pending = new ConcurrentDictionary<string, string>();
+        // The SAML tokens handed out and not yet used, with their user.
+        private readonly ConcurrentDictionary<string, string> _samlTokens = new ConcurrentDictionary<string, string>();
+        private int _renewalsToReject;
 
         public X509Certificate2 Ca { get; }
         public string CaPem { get; }
         public int Port { get; }
         public string Url => $"https://127.0.0.1:{Port}/";
+
+        /// <summary>
+        /// Seconds each new claims token lives ("exp" in its payload); 0 means no "exp".
+        /// </summary>
+        public int TokenLifetime { get; set; }
 
         /// <summary>
         /// Starts the controller on the loopback port. The CA is kept in dataFolder, so stand-ins
@@ -129,6 +154,7 @@ namespace StandIns
             _app.MapGet("/api/next-ca-certificate", (HttpRequest request) => WithUser(request, user => Message(404, "The stand-in has no next CA certificate.")));
             _app.MapPost("/api/onboarding/otp-seed", OtpSeed);
             _app.MapPost("/api/onboarding/otp", OnBoard);
+            _app.MapGet("/saml/login", SamlLogin);
             _app.StartAsync().Wait();
         }
 
@@ -141,6 +167,37 @@ namespace StandIns
             lock (_failures)
             {
                 _failures[Normalize(path)] = (statusCode, times);
+            }
+        }
+
+        /// <summary>
+        /// The next <paramref name="times"/> POST /api/claims-token requests with a bearer
+        /// answer 401 {"message": "Sign in again."}.
+        /// </summary>
+        public void RejectRenewals(int times)
+        {
+            lock (_failures)
+            {
+                _renewalsToReject = times;
+            }
+        }
+
+        /// <summary>
+        /// A PKCS#12 without password holding a client certificate "CN=user" of the CA and its key.
+        /// </summary>
+        public byte[] IssueUserCertificate(string user)
+        {
+            using (var key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest($"CN={user}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, true));
+                request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, true));
+                request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.2") }, false));
+                using (var certificate = StandInCa.Sign(request, Ca))
+                using (var withKey = certificate.CopyWithPrivateKey(key))
+                {
+                    return withKey.Export(X509ContentType.Pkcs12);
+                }
             }
         }
 
@@ -177,11 +234,16 @@ namespace StandIns
             _app.StopAsync().Wait();
         }
 
-        public static void Run(int port, string dataFolder, string[] gatewayAddresses)
+        public static void Run(int port, string dataFolder, string[] gatewayAddresses, int tokenLifetime = 0, int rejectRenewals = 0)
         {
             using (var controller = new ControllerStandIn(port, dataFolder, gatewayAddresses))
             {
+                controller.TokenLifetime = tokenLifetime;
+                controller.RejectRenewals(rejectRenewals);
                 Console.WriteLine($"Stand-in controller at {controller.Url} (CA in {dataFolder}, gateways {string.Join(", ", controller._gatewayAddresses)})");
+                var certificatePath = Path.Combine(dataFolder, "alice.p12");
+                File.WriteAllBytes(certificatePath, controller.IssueUserCertificate("alice"));
+                Console.WriteLine($"User certificate of alice: {certificatePath}");
                 foreach (var link in controller.ProfileLinks())
                 {
                     Console.WriteLine(link);
@@ -227,6 +289,18 @@ namespace StandIns
         private async Task<IResult> SignIn(HttpRequest request)
         {
             var body = await ReadBody(request);
+            if (request.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && TakeRenewalRejection())
+            {
+                return Message(401, "Sign in again.");
+            }
+            switch ((string) body?["provider"])
+            {
+                case CertificateProvider:
+                    return CertificateSignIn(body);
+                case SamlProvider:
+                    return SamlSignIn(request, body);
+            }
+
             var user = (string) body?["username"];
             if (!PasswordMatches(body))
             {
@@ -238,7 +312,7 @@ namespace StandIns
                 return Json(new JObject { { "otpRequired", true }, { "otpMessage", "Confirm this device with your second factor." } }, 412);
             }
 
-            var response = Authenticated(body);
+            var response = Authenticated(body, user);
             if (user == "bob")
             {
                 await Task.Delay(TimeSpan.FromSeconds(3));
@@ -259,11 +333,94 @@ namespace StandIns
                    Passwords.TryGetValue(user, out var password) && password == (string) body["password"];
         }
 
-        private JObject Authenticated(JObject body)
+        private bool TakeRenewalRejection()
+        {
+            lock (_failures)
+            {
+                if (_renewalsToReject <= 0)
+                {
+                    return false;
+                }
+                _renewalsToReject--;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Signs in the CN of a certificate of the CA that signed "data", which starts with
+        /// "deviceId|".
+        /// </summary>
+        private IResult CertificateSignIn(JObject body)
+        {
+            var deviceId = (string) body["deviceId"];
+            var signedData = body["signedData"] as JObject;
+            try
+            {
+                using (var certificate = X509Certificate2.CreateFromPem((string) signedData?["certificate"]))
+                using (var key = certificate.GetRSAPublicKey())
+                {
+                    var data = (string) signedData["data"];
+                    var signature = Convert.FromBase64String((string) signedData["signature"]);
+                    if (!string.IsNullOrEmpty(deviceId) && data != null && data.StartsWith(deviceId + "|", StringComparison.Ordinal) &&
+                        key != null && ChainsToCa(certificate) &&
+                        key.VerifyData(Encoding.UTF8.GetBytes(data), signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
+                    {
+                        return Json(Authenticated(body, certificate.GetNameInfo(X509NameType.SimpleName, false)));
+                    }
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is CryptographicException || e is FormatException)
+            {
+            }
+            return Message(401, "The certificate is not accepted.");
+        }
+
+        private bool ChainsToCa(X509Certificate2 certificate)
+        {
+            using (var chain = new X509Chain())
+            {
+                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                chain.ChainPolicy.CustomTrustStore.Add(Ca);
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                return chain.Build(certificate);
+            }
+        }
+
+        /// <summary>
+        /// Signs in the user of an unused SAML token, using it up; else sends the client to the
+        /// identity provider.
+        /// </summary>
+        private IResult SamlSignIn(HttpRequest request, JObject body)
+        {
+            if (_samlTokens.TryRemove((string) body["samlToken"] ?? "", out var user))
+            {
+                return Json(Authenticated(body, user));
+            }
+            request.HttpContext.Response.Headers.Location = $"{Url}saml/login?callback={Uri.EscapeDataString((string) body["callbackUrl"] ?? "")}";
+            return Message(303, "Sign in at the identity provider.");
+        }
+
+        /// <summary>
+        /// The identity provider: signs alice in without asking and sends the browser back to the
+        /// callback with a new SAML token.
+        /// </summary>
+        private IResult SamlLogin(HttpRequest request)
+        {
+            var callback = request.Query["callback"].ToString();
+            if (callback.Length == 0)
+            {
+                return Message(400, "The callback is missing.");
+            }
+            var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            _samlTokens[token] = "alice";
+            return Results.Redirect(callback + (callback.Contains('?') ? "&" : "?") + "token=" + token);
+        }
+
+        private JObject Authenticated(JObject body, string user)
         {
             return new JObject
             {
-                { "claimsToken", CreateClaimsToken($"CN={body["deviceId"]},CN={body["username"]},OU={body["provider"]}") },
+                { "claimsToken", CreateClaimsToken($"CN={body["deviceId"]},CN={user},OU={body["provider"]}") },
                 { "onDemandClaims", new JArray() },
                 { "deviceScriptChecksums", new JArray() },
                 { "dnsServers", new JArray() },
@@ -334,7 +491,7 @@ namespace StandIns
 
             var cookie = Guid.NewGuid().ToString();
             _cookies[cookie] = user;
-            var response = Authenticated(body);
+            var response = Authenticated(body, user);
             response["onBoardingCookie"] = cookie;
             return Json(response);
         }
@@ -448,7 +605,12 @@ namespace StandIns
 
         private string CreateClaimsToken(string dn)
         {
-            var token = Token(new JObject { { "jti", Guid.NewGuid().ToString() }, { "dn", dn } });
+            var payload = new JObject { { "jti", Guid.NewGuid().ToString() }, { "dn", dn } };
+            if (TokenLifetime > 0)
+            {
+                payload["exp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + TokenLifetime;
+            }
+            var token = Token(payload);
             _claimsTokens[token] = dn;
             return token;
         }

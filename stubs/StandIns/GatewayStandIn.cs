@@ -2,7 +2,8 @@
 // certificate chains to the stand-in CA and speaks the tunnel's control packets (byte 0 type 250,
 // byte 1 subtype, bytes 2-3 big-endian body length, body). It sends READY after the handshake,
 // answers PING with PONG and the JSON-RPC requests "login" and "update-tokens", sends the routes
-// it was given after the first login, and forwards no traffic.
+// it was given after the first login, and forwards no traffic. When the claims token of a tunnel
+// has "exp" and at most 10 seconds left, it sends the request "revokeToken" once for that token.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,8 +38,10 @@ namespace StandIns
         private readonly byte[] _routes;
         private readonly string _routesText;
         private readonly List<Connection> _connections = new List<Connection>();
+        private readonly Timer _expiryTimer;
         private JObject _lastLogin;
         private bool _disposed;
+        private int _requestId;
 
         private class Connection
         {
@@ -49,6 +52,10 @@ namespace StandIns
             public MemoryStream Fragments;
             public byte FragmentSubtype;
             public byte FragmentCompression;
+            // The claims token of the last login with "exp", and the tokens already revoked.
+            public string TokenId;
+            public long TokenExpires;
+            public readonly HashSet<string> Revoked = new HashSet<string>();
         }
 
         /// <summary>
@@ -63,6 +70,7 @@ namespace StandIns
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             new Thread(Accept) { IsBackground = true, Name = "gateway-stand-in" }.Start();
+            _expiryTimer = new Timer(RevokeExpiringTokens, null, 1000, 1000);
         }
 
         /// <summary>
@@ -116,6 +124,7 @@ namespace StandIns
 
         public void Dispose()
         {
+            _expiryTimer.Dispose();
             _listener.Stop();
             Connection[] connections;
             lock (_connections)
@@ -312,9 +321,14 @@ namespace StandIns
             if (login && parameters["claimsToken"] != null && parameters["claimsToken"].Type != JTokenType.Null)
             {
                 response["result"] = true;
+                var payload = Payload(parameters["claimsToken"].ToString());
+                var expires = payload?["exp"];
+                var expiring = expires != null && (expires.Type == JTokenType.Integer || expires.Type == JTokenType.Float);
                 lock (_connections)
                 {
                     _lastLogin = parameters;
+                    connection.TokenId = expiring ? payload["jti"]?.ToString() ?? "" : null;
+                    connection.TokenExpires = expiring ? (long) (double) expires : 0;
                 }
             }
             else
@@ -334,6 +348,58 @@ namespace StandIns
                 {
                     Write(connection, Routes, _routes, "-> ROUTES " + _routesText);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The payload of a token header.payload.signature in base64url, or null.
+        /// </summary>
+        private static JObject Payload(string token)
+        {
+            var parts = (token ?? "").Split('.');
+            if (parts.Length < 2)
+            {
+                return null;
+            }
+            var base64 = parts[1].Replace('-', '+').Replace('_', '/');
+            try
+            {
+                return JToken.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=')))) as JObject;
+            }
+            catch (Exception e) when (e is FormatException || e is JsonException || e is ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Once a second: asks each tunnel whose claims token has at most 10 seconds left to
+        /// revoke it, once per token.
+        /// </summary>
+        private void RevokeExpiringTokens(object state)
+        {
+            var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            var due = new List<(Connection Connection, JObject Request)>();
+            lock (_connections)
+            {
+                foreach (var connection in _connections)
+                {
+                    if (connection.TokenId != null && connection.TokenExpires - now <= 10 && connection.Revoked.Add(connection.TokenId))
+                    {
+                        due.Add((connection, new JObject
+                        {
+                            { "jsonrpc", "2.0" },
+                            { "id", ++_requestId },
+                            { "method", "revokeToken" },
+                            { "params", new JObject { { "tokenId", connection.TokenId }, { "timeLeft", Math.Max(0, connection.TokenExpires - now) } } }
+                        }));
+                    }
+                }
+            }
+            foreach (var (connection, request) in due)
+            {
+                Log($"claims token {request["params"]["tokenId"]} has {request["params"]["timeLeft"]} s left");
+                Write(connection, JsonRpc, Body(Uncompressed, Encoding.ASCII.GetBytes(request.ToString(Formatting.None))), "-> " + request.ToString(Formatting.None));
             }
         }
 

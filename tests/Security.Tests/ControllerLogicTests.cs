@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
 using Shared.Base.Types;
+using Shared.Client.App;
 using Shared.Client.App.Interfaces;
 using Shared.Client.App.Platform;
 using Shared.Client.DeviceClaims;
@@ -9,6 +13,7 @@ using Shared.Client.Logic.Components.Controller;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
@@ -30,17 +35,29 @@ namespace Security.Tests
         private const string ClaimsTokenPath = "/api/claims-token";
         private const string AuthorizePath = "/api/authorize";
 
-        private class NoShortcuts : IShortcutHandler
+        /// <summary>
+        /// Opens nothing, and remembers what it was asked to open.
+        /// </summary>
+        private class Shortcuts : IShortcutHandler
         {
+            public readonly List<string> Opened = new List<string>();
+
             public bool HandleUrl(string url)
             {
-                return false;
+                Opened.Add(url);
+                return true;
             }
         }
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid());
         private readonly ControllerStandIn _controller;
         private readonly TokenProvider _tokenProvider = new TokenProvider();
+        private readonly ActionCenter _actionCenter = new ActionCenter(new Shortcuts(), ClientType.Desktop) { AppSettings = new AppSettings(null) };
+        private readonly Shortcuts _shortcuts = new Shortcuts();
+        private readonly SystemInformationProvider _systemInformation;
+        private readonly Shared.Client.Logic.Provider.CertificateProvider _certificateProvider;
+        private readonly ControllerApi _controllerApi;
+        private readonly ControllerLoginApi _loginApi;
         private readonly ControllerLogic _logic;
         private readonly List<string> _logouts = new List<string>();
         // Each pass runs well after the longest backoff (60 s) of the one before.
@@ -51,30 +68,40 @@ namespace Security.Tests
             _controller = new ControllerStandIn(RunningClient.FreePort(), _folder);
 
             var secureStorage = new SecureStorage(_folder);
-            var systemInformation = new SystemInformationProvider(_folder);
-            var actionCenter = new ActionCenter(new NoShortcuts(), ClientType.Desktop);
-            var certificateProvider = new Shared.Client.Logic.Provider.CertificateProvider(secureStorage, _tokenProvider);
-            var untrustedClaimsHandler = new UntrustedClaimsHandler(systemInformation, actionCenter.ClientType);
-            var controllerApi = new ControllerApi(secureStorage, certificateProvider, _tokenProvider, untrustedClaimsHandler, 30);
-            var loginApi = new ControllerLoginApi(controllerApi, certificateProvider, secureStorage, _tokenProvider);
+            _systemInformation = new SystemInformationProvider(_folder);
+            _certificateProvider = new Shared.Client.Logic.Provider.CertificateProvider(secureStorage, _tokenProvider);
+            var untrustedClaimsHandler = new UntrustedClaimsHandler(_systemInformation, _actionCenter.ClientType);
+            _controllerApi = new ControllerApi(secureStorage, _certificateProvider, _tokenProvider, untrustedClaimsHandler, 30);
+            _loginApi = new ControllerLoginApi(_controllerApi, _certificateProvider, secureStorage, _tokenProvider);
+            _logic = SignedIn("local", provider =>
+            {
+                var credentials = ((CredentialProvider) provider).Credentials;
+                credentials.Username = "alice";
+                credentials.Password = "alice-password";
+            });
+        }
 
-            var link = _controller.ProfileLink("local");
+        /// <summary>
+        /// Signs in as LoginLogic does (clean up, initialize, log in) and returns the controller
+        /// logic of the session, after its first pass, which looks for a next CA certificate.
+        /// </summary>
+        private ControllerLogic SignedIn(string identityProvider, Action<IdentityProvider> prepare)
+        {
+            var link = _controller.ProfileLink(identityProvider);
             var config = UrlFormatter.ParseUrlConfig(link);
             var controllerUrl = new ControllerUrl(UrlFormatter.NormalizedControllerUrl(link, out _), config.Spa);
-            // As LoginLogic signs in: clean up first, then initialize and log in.
-            loginApi.CleanUp();
-            loginApi.InitializeController(controllerUrl, config.CaFingerprint, config.IdentityProviderName, out var provider, out _);
-            var credentials = ((CredentialProvider) provider).Credentials;
-            credentials.Username = "alice";
-            credentials.Password = "alice-password";
-            loginApi.Login(new LoginData { ControllerUrl = controllerUrl, IdentityProvider = provider, DeviceInfo = systemInformation.DeviceInfo },
-                           new AuthenticationDisplayMessages("Sign-in failed."));
+            _loginApi.CleanUp();
+            _loginApi.InitializeController(controllerUrl, config.CaFingerprint, config.IdentityProviderName, out var provider, out _);
+            prepare(provider);
+            _loginApi.Login(new LoginData { ControllerUrl = controllerUrl, IdentityProvider = provider, DeviceInfo = _systemInformation.DeviceInfo },
+                            new AuthenticationDisplayMessages("Sign-in failed."));
 
-            _logic = new ControllerLogic(false, controllerUrl, provider, controllerApi, systemInformation.DeviceInfo, actionCenter,
-                                         new ProviderHandlerFactory(), _tokenProvider, certificateProvider);
-            _logic.OnLogout += (removeCredentials, message) => _logouts.Add(message.Message);
-            // The first pass looks for a next CA certificate; afterwards the logic is at rest.
-            Pass();
+            var logic = new ControllerLogic(false, controllerUrl, provider, _controllerApi, _systemInformation.DeviceInfo, _actionCenter,
+                                            new ProviderHandlerFactory(_shortcuts), _tokenProvider, _certificateProvider);
+            logic.OnLogout += (removeCredentials, message) => _logouts.Add(message.Message);
+            _seconds += 100;
+            logic.Process(new Time(_seconds));
+            return logic;
         }
 
         public void Dispose()
@@ -83,10 +110,15 @@ namespace Security.Tests
             Directory.Delete(_folder, true);
         }
 
-        private void Pass()
+        private void Pass(ControllerLogic logic = null)
         {
             _seconds += 100;
-            _logic.Process(new Time(_seconds));
+            (logic ?? _logic).Process(new Time(_seconds));
+        }
+
+        private T Prompt<T>() where T : class
+        {
+            return _actionCenter.GetPendingConsumerActions().OfType<T>().SingleOrDefault();
         }
 
         [Fact]
@@ -161,6 +193,65 @@ namespace Security.Tests
             _controller.FailNext(AuthorizePath, 406);
             Assert.Throws<ApiVersionIncompatibleException>(() => Pass());
             Assert.Empty(_logouts);
+        }
+
+        [Fact]
+        public void RevokedCredentialsTokenIsUpdatedWithoutTheUserUnlessTheControllerRefuses()
+        {
+            var signIns = _controller.Requests(ClaimsTokenPath);
+            _tokenProvider.ClaimsTokenValidity = TokenValidity.Revoking;
+            Pass();
+            Assert.Equal((TokenValidity.Valid, signIns + 1), (_tokenProvider.ClaimsTokenValidity, _controller.Requests(ClaimsTokenPath)));
+            Assert.Null(Prompt<RenewCredentialsAction>());
+
+            _tokenProvider.ClaimsTokenValidity = TokenValidity.Revoking;
+            _controller.RejectRenewals(1);
+            Pass();
+            Pass();
+            var prompt = Prompt<RenewCredentialsAction>();
+            prompt.Password = "alice-password";
+            prompt.Submit();
+            Pass();
+
+            Assert.Equal(TokenValidity.Valid, _tokenProvider.ClaimsTokenValidity);
+            Assert.Null(Prompt<RenewCredentialsAction>());
+        }
+
+        [Fact]
+        public void SamlRenewalAsksTheUserAndWithAutoSamlOpensTheBrowserAtOnce()
+        {
+            // As at a sign-in, the controller has sent the user to the identity provider once.
+            var logic = SignedIn("saml", provider =>
+            {
+                provider.SeeOther(_controller.Url + "saml/login");
+                ((SamlProvider) provider).Token = SamlToken();
+            });
+            _actionCenter.AppSettings.AutoSaml = true;
+            _tokenProvider.ClaimsTokenValidity = TokenValidity.Revoking;
+            Pass(logic);
+            Pass(logic);
+
+            var prompt = Prompt<RenewSamlAction>();
+            Assert.NotNull(prompt);
+            Assert.Single(_shortcuts.Opened);
+            prompt.SamlToken = SamlToken();
+            prompt.Submit();
+            Pass(logic);
+
+            Assert.Equal(TokenValidity.Valid, _tokenProvider.ClaimsTokenValidity);
+            Assert.Null(Prompt<RenewSamlAction>());
+        }
+
+        /// <summary>
+        /// A SAML token, as the identity provider hands it out through the browser.
+        /// </summary>
+        private string SamlToken()
+        {
+            using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }))
+            {
+                var location = http.GetAsync(_controller.Url + "saml/login?callback=" + WebUtility.UrlEncode("http://127.0.0.1/saml")).Result.Headers.Location;
+                return System.Web.HttpUtility.ParseQueryString(location.Query)["token"];
+            }
         }
     }
 }

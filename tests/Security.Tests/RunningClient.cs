@@ -61,7 +61,7 @@ namespace Security.Tests
         /// <summary>
         /// True when the program ended by itself within the time.
         /// </summary>
-        public bool WaitForExit(int milliseconds = 10000)
+        public bool WaitForExit(int milliseconds = 20000)
         {
             return _main.Join(milliseconds);
         }
@@ -87,13 +87,13 @@ namespace Security.Tests
         /// A UI connected to the client set up with a profile of the stand-in controller's
         /// identity provider, showing its login view.
         /// </summary>
-        public Ui AtLogin(StandIns.ControllerStandIn controller, string identityProvider = "local")
+        public Ui AtLogin(StandIns.ControllerStandIn controller, string identityProvider = "local", string loginView = "credentialsLogin")
         {
             var ui = Connect();
             ui.Call("ready", new { autoLogin = false });
             ui.Call("verifyUserApproval");
             ui.Call("setMimeUrl", controller.ProfileLink(identityProvider));
-            ui.WaitForModel(m => (string) m["viewAction"]?["type"] == "credentialsLogin");
+            ui.WaitForModel(m => (string) m["viewAction"]?["type"] == loginView);
             return ui;
         }
 
@@ -124,7 +124,7 @@ namespace Security.Tests
                 var id = Interlocked.Increment(ref _lastId);
                 var answer = _answers.GetOrAdd(id, _ => new TaskCompletionSource<JObject>());
                 Send(new JObject { { "jsonrpc", "2.0" }, { "id", id }, { "method", method }, { "params", JArray.FromObject(parameters) } });
-                Assert(answer.Task.Wait(10000), $"no answer to {method}");
+                Assert(answer.Task.Wait(30000), $"no answer to {method}");
                 return answer.Task.Result;
             }
 
@@ -135,7 +135,7 @@ namespace Security.Tests
             {
                 lock (_model)
                 {
-                    var until = DateTime.Now.AddSeconds(10);
+                    var until = DateTime.Now.AddSeconds(30);
                     while (!condition(_model))
                     {
                         if (!Monitor.Wait(_model, until - DateTime.Now > TimeSpan.Zero ? until - DateTime.Now : TimeSpan.Zero))

@@ -23,6 +23,11 @@ namespace Shared.Client.App.Platform {
         /// </summary>
         public int Port => _store.Get("port", DefaultPort);
 
+        /// <summary>
+        /// The command that opens a URL.
+        /// </summary>
+        public string UrlOpener => _store.Get("urlOpener", "xdg-open");
+
         public bool AutoStart {
             get => _store.Get<bool>("autoStart");
             set => _store.Set("autoStart", value);

@@ -43,14 +43,18 @@ namespace Shared.Client.Logic.IdentityProviders
             return Name;
         }
 
+        /// <summary>
+        /// Takes what the user gave in a renewal from the provider of the renewal.
+        /// </summary>
         public virtual void CopySettings(IdentityProvider other)
         {
-            throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The controller sent the user on to this address to sign in there.
+        /// </summary>
         public virtual void SeeOther(string location)
         {
-            throw new NotImplementedException();
         }
 
         /// <summary>

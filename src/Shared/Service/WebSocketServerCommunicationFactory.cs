@@ -8,16 +8,19 @@ using Shared.Service.Interfaces;
 namespace Shared.Service
 {
     /// <summary>
-    /// Accepts WebSocket connections on 127.0.0.1 at the given port.
+    /// Accepts WebSocket connections on 127.0.0.1 at the given port. The plain request
+    /// GET /saml?token=... is where an identity provider sends the user back with a SAML token.
     /// </summary>
     public class WebSocketServerCommunicationFactory : IServiceServerCommunicationFactory
     {
         private readonly int _port;
+        private readonly Action<string> _samlTokenReceived;
         private HttpListener _listener;
 
-        public WebSocketServerCommunicationFactory(int port)
+        public WebSocketServerCommunicationFactory(int port, Action<string> samlTokenReceived)
         {
             _port = port;
+            _samlTokenReceived = samlTokenReceived;
         }
 
         public void Start()
@@ -36,7 +39,12 @@ namespace Shared.Service
                     var context = _listener.GetContext();
                     if (!context.Request.IsWebSocketRequest)
                     {
-                        context.Response.StatusCode = 400;
+                        var token = context.Request.Url.AbsolutePath == "/saml" ? context.Request.QueryString["token"] : null;
+                        if (token != null)
+                        {
+                            _samlTokenReceived(token);
+                        }
+                        context.Response.StatusCode = token != null ? 200 : 400;
                         context.Response.Close();
                         continue;
                     }

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Shared.Client.Logic.Components.ControlChannel.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Types;
+using Shared.Client.Logic.Provider.Interfaces;
 using Shared.Client.Tokens;
 using Shared.Communication.JsonRpc;
 using Shared.Communication.JsonRpc.Interfaces;
@@ -15,15 +16,26 @@ namespace Shared.Client.Logic.Components.ControlChannel
     public class ControlChannelClient : IControlChannelClient, IJsonRpcService
     {
         private readonly JsonRpcWorker _worker;
+        private readonly ITokenProvider _tokenProvider;
 
         public event AppUpdateDelegate OnAppUpdate;
 
         public Connection Connection => _worker.Connected ? Connection.Connected : Connection.Disconnected;
 
-        public ControlChannelClient(JsonRpcWorker worker)
+        public ControlChannelClient(JsonRpcWorker worker, ITokenProvider tokenProvider)
         {
             _worker = worker;
+            _tokenProvider = tokenProvider;
             _worker.UpgradeService(this);
+        }
+
+        /// <summary>
+        /// The gateway's notice that a token is being revoked in timeLeft seconds.
+        /// </summary>
+        public bool revokeToken(string tokenId, int timeLeft)
+        {
+            _tokenProvider.UpdateTokenId(tokenId, timeLeft);
+            return true;
         }
 
         public IControlChannelRequestHandler<bool> BeginLogin(ClaimsToken claimsToken, UntrustedClaimsToken untrustedClaimsToken, EntitlementToken entitlementToken)

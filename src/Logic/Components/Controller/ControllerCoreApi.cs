@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Shared.Client.DeviceClaims.Interfaces;
+using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Types;
@@ -208,16 +209,30 @@ namespace Shared.Client.Logic.Components.Controller
             return Read<AuthenticationResponse>(Request(HttpMethod.Post, "api/onboarding/otp", body));
         }
 
+        /// <summary>
+        /// Who signs in: the credentials, the certificate's proof of possession (over the device
+        /// id and the time), or the SAML token and where the identity provider sends the user
+        /// back.
+        /// </summary>
         private static JObject SignInBody(IdentityProvider provider, DeviceInfo deviceInfo)
         {
-            var credentials = (provider as CredentialProvider)?.Credentials;
-            return new JObject
+            var body = new JObject { { "provider", provider.Name }, { "deviceId", deviceInfo.DeviceId } };
+            switch (provider)
             {
-                { "provider", provider.Name },
-                { "username", credentials?.Username },
-                { "password", credentials?.Password },
-                { "deviceId", deviceInfo.DeviceId }
-            };
+                case CredentialProvider credentialProvider:
+                    body["username"] = credentialProvider.Credentials.Username;
+                    body["password"] = credentialProvider.Credentials.Password;
+                    break;
+                case CertificateProvider certificateProvider when certificateProvider.Certificate != null:
+                    body["signedData"] = JObject.Parse(Serializer.ToJson(SignedData.Create(certificateProvider.Certificate,
+                        $"{deviceInfo.DeviceId}|{DateTime.UtcNow:o}")));
+                    break;
+                case SamlProvider samlProvider:
+                    body["samlToken"] = samlProvider.Token;
+                    body["callbackUrl"] = samlProvider.CallbackUrl;
+                    break;
+            }
+            return body;
         }
 
         /// <summary>

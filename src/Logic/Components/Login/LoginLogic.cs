@@ -1,4 +1,7 @@
-using System;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using Shared.Client.App.Interfaces;
+using Shared.Client.App.Platform;
 using Shared.Client.Logic.Components.Controller;
 using Shared.Client.Logic.Components.Controller.Exceptions;
 using Shared.Client.Logic.Components.Login.Tasks;
@@ -9,6 +12,9 @@ using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.IdentityProviders;
+using Shared.Client.Resources;
+using Shared.Client.Tokens;
+using Shared.Http.Exceptions;
 
 namespace Shared.Client.Logic.Components.Login
 {
@@ -26,6 +32,9 @@ namespace Shared.Client.Logic.Components.Login
         private readonly ActionCenter _actionCenter;
         private readonly ControllerLoginApi _controllerLoginApi;
         private readonly bool _shouldAutoLogin;
+        private readonly IShortcutHandler _shortcutHandler;
+        private readonly UserCertificates _userCertificates;
+        private readonly string _samlCallbackUrl;
         private LoginAction _loginAction;
         private OnBoardingOtpAction _otpAction;
         private IOtpSeed _seed;
@@ -33,12 +42,16 @@ namespace Shared.Client.Logic.Components.Login
         private volatile bool _submitted;
         private volatile bool _canceled;
 
-        public LoginLogic(LoginData loginData, ActionCenter actionCenter, ControllerLoginApi controllerLoginApi, bool shouldAutoLogin)
+        public LoginLogic(LoginData loginData, ActionCenter actionCenter, ControllerLoginApi controllerLoginApi, bool shouldAutoLogin,
+            IShortcutHandler shortcutHandler, UserCertificates userCertificates, string samlCallbackUrl)
         {
             _loginData = loginData;
             _actionCenter = actionCenter;
             _controllerLoginApi = controllerLoginApi;
             _shouldAutoLogin = shouldAutoLogin;
+            _shortcutHandler = shortcutHandler;
+            _userCertificates = userCertificates;
+            _samlCallbackUrl = samlCallbackUrl;
         }
 
         private IdentityProvider Provider => _loginData.IdentityProvider;
@@ -57,9 +70,11 @@ namespace Shared.Client.Logic.Components.Login
                 }
 
                 ShowLoginAction(logoutErrorMessage);
-                // Remembered credentials sign in by themselves when the UI asked for it.
+                // Remembered credentials sign in by themselves when the UI asked for it, SAML when
+                // auto SAML is on.
                 if (_shouldAutoLogin && credentialProvider != null && credentialProvider.RememberMe &&
-                    !string.IsNullOrEmpty(credentialProvider.Credentials.Password))
+                    !string.IsNullOrEmpty(credentialProvider.Credentials.Password) ||
+                    Provider is SamlProvider && _actionCenter.AppSettings.AutoSaml)
                 {
                     _submitted = true;
                 }
@@ -118,7 +133,7 @@ namespace Shared.Client.Logic.Components.Login
             _actionCenter.SendCurrentState();
         }
 
-        private static LoginAction CreateLoginAction(IdentityProvider identityProvider)
+        private LoginAction CreateLoginAction(IdentityProvider identityProvider)
         {
             switch (identityProvider)
             {
@@ -130,15 +145,25 @@ namespace Shared.Client.Logic.Components.Login
                         UseStoredCredentials = !string.IsNullOrEmpty(provider.Credentials.Password)
                     };
                 case CertificateProvider _:
-                    return new CertificateLoginAction();
+                    return new CertificateLoginAction
+                    {
+                        Certificates = _userCertificates.Load()
+                            .Select(certificate => new SecureCertificate(certificate.Thumbprint, certificate.GetNameInfo(X509NameType.SimpleName, false)))
+                            .ToList()
+                    };
                 default:
+                    ((SamlProvider) identityProvider).CallbackUrl = _samlCallbackUrl;
                     return new SamlLoginAction();
             }
         }
 
         private bool SignIn()
         {
-            TakeCredentials();
+            if (!TakeSignIn())
+            {
+                AskAgain(new ErrorMessage(DisplayMessages.CertificateFailed));
+                return false;
+            }
             // What an earlier attempt left for after the sign-in belongs to that attempt.
             _loginData.Consumables = null;
             try
@@ -155,6 +180,15 @@ namespace Shared.Client.Logic.Components.Login
             catch (OnBoardingOtpException e)
             {
                 StartOnBoarding(e.OtpMessage, null);
+                return false;
+            }
+            catch (HttpSeeOtherException)
+            {
+                // The browser comes back with the SAML token, which answers the login view again.
+                if (!_shortcutHandler.HandleUrl(((SamlProvider) Provider).Location))
+                {
+                    AskAgain(new ErrorMessage(DisplayMessages.SamlFailed));
+                }
                 return false;
             }
 
@@ -174,20 +208,29 @@ namespace Shared.Client.Logic.Components.Login
         }
 
         /// <summary>
-        /// The typed credentials replace the stored ones, unless the user chose the stored
-        /// password and typed none.
+        /// Takes what the login view gives: typed credentials replace the stored ones, unless the
+        /// user chose the stored password and typed none; the picked certificate (false when it
+        /// is not there); the SAML token the browser brought, once.
         /// </summary>
-        private void TakeCredentials()
+        private bool TakeSignIn()
         {
-            if (!(_loginAction is CredentialsLoginAction action) || !(Provider is CredentialProvider provider) ||
-                action.UseStoredCredentials && string.IsNullOrEmpty(action.Password))
+            switch (_loginAction)
             {
-                return;
+                case CredentialsLoginAction action when !(action.UseStoredCredentials && string.IsNullOrEmpty(action.Password)):
+                    var credentialProvider = (CredentialProvider) Provider;
+                    credentialProvider.Credentials.Username = action.Username;
+                    credentialProvider.Credentials.Password = action.Password;
+                    credentialProvider.RememberMe = action.RememberMe;
+                    break;
+                case CertificateLoginAction action:
+                    ((CertificateProvider) Provider).Certificate = _userCertificates.Load().Find(certificate => certificate.Thumbprint == action.SelectedCertificate?.Id);
+                    return ((CertificateProvider) Provider).Certificate != null;
+                case SamlLoginAction action:
+                    ((SamlProvider) Provider).Token = action.SamlToken;
+                    action.SamlToken = null;
+                    break;
             }
-
-            provider.Credentials.Username = action.Username;
-            provider.Credentials.Password = action.Password;
-            provider.RememberMe = action.RememberMe;
+            return true;
         }
 
         private void AskAgain(ErrorMessage errorMessage)

@@ -13,5 +13,10 @@ namespace Shared.Client.Logic.Provider.Interfaces
         void CleanUp();
         EntitlementToken GetEntitlementToken(string site);
         int GetRevocationTime(string tokenId);
+
+        /// <summary>
+        /// The token with this id is being revoked in timeLeft seconds (0: revoked now).
+        /// </summary>
+        void UpdateTokenId(string tokenId, int timeLeft);
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class LoginCertificateContractLogic : IContractLogic {
@@ -9,7 +11,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            var loginAction = actionCenter.ViewAction as CertificateLoginAction ?? throw new InvalidOperationException("No sign-in with a certificate is waiting.");
+            loginAction.SetCertificateThumbprint(_contract.Thumbprint);
+            loginAction.SubmitWithLinks(false);
+            return true;
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class LoginSamlContractLogic : IContractLogic {
@@ -9,7 +11,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            (actionCenter.ViewAction as SamlLoginAction ?? throw new InvalidOperationException("No SAML sign-in is waiting.")).SubmitWithLinks(false);
+            return true;
         }
     }
 }
