@@ -8,6 +8,7 @@ using Shared.Client.DeviceClaims;
 using Shared.Client.Logic;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Service;
 using Shared.Service;
 
@@ -40,7 +41,7 @@ namespace Shared.Client.App
         }
 
         /// <summary>
-        /// The SAML token answers the SAML sign-in or renewal that waits for it.
+        /// The SAML token answers the SAML sign-in, renewal or remedy that waits for it.
         /// </summary>
         private static void SamlTokenReceived(ActionCenter actionCenter, string token)
         {
@@ -55,6 +56,11 @@ namespace Shared.Client.App
                     case RenewSamlAction renew:
                         renew.SamlToken = token;
                         renew.Submit();
+                        return;
+                    case EnterPasswordSamlAction remedy:
+                        // The remedy takes the token from the signed-in profile's provider.
+                        ((SamlProvider) actionCenter.AppSettings.Setup.SelectedProfile.IdentityProvider).Token = token;
+                        remedy.Submit();
                         return;
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Shared.Base.Types;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Provider.Interfaces;
@@ -13,6 +14,7 @@ namespace Shared.Client.DeviceClaims
     public class UntrustedClaimsHandler : IUntrustedClaimsHandler, IUntrustedClaimsTokenConsumer
     {
         private readonly ISystemInformationProvider _systemInformationProvider;
+        private const string ReasonClaim = "reason";
         private readonly ClientType _clientType;
 
         public event UntrustedClaimsTokenUpdated OnUntrustedClaimsTokenUpdated;
@@ -28,6 +30,19 @@ namespace Shared.Client.DeviceClaims
         public void CleanUp()
         {
             UntrustedClaimsToken = null;
+        }
+
+        /// <summary>
+        /// The reason the user gave for a remedy, kept under "reason" by its claim suffix.
+        /// </summary>
+        public void AddReason(string claimSuffix, string reason)
+        {
+            var token = UntrustedClaimsToken ?? new UntrustedClaimsToken();
+            var reasons = token.Plain.TryGetValue(ReasonClaim, out var claim) ? (ComparableDictionary) claim : new ComparableDictionary();
+            reasons[claimSuffix] = reason;
+            token.AddClaim(ReasonClaim, reasons);
+            UntrustedClaimsToken = token;
+            OnUntrustedClaimsTokenUpdated?.Invoke(token);
         }
 
         public void StartScheduledDeviceClaimUpdate()

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Text;
 using Shared.Base.Types;
+using Shared.Utility.Json;
 
 namespace Shared.Client.Tokens
 {
@@ -9,6 +12,12 @@ namespace Shared.Client.Tokens
     public class UntrustedClaimsToken
     {
         public Dictionary<string, object> Plain { get; } = new Dictionary<string, object>();
+
+        /// <summary>
+        /// The claims as the gateways take them: a token header.payload.signature in base64url
+        /// whose payload is the claims, unsigned.
+        /// </summary>
+        public string Token => Base64Url("{\"alg\":\"none\"}") + "." + Base64Url(Serializer.ToJson(Plain)) + ".";
 
         public void AddClaims(ComparableDictionary claims)
         {
@@ -21,6 +30,11 @@ namespace Shared.Client.Tokens
         public void AddClaim(string key, object value)
         {
             Plain[key] = value;
+        }
+
+        private static string Base64Url(string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
     }
 }

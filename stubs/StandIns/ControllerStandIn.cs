@@ -33,8 +33,18 @@
 // |                                 |        |  {"type": "code"|"push"|"fido2"|"radius", "secret",   |
 // |                                 |        |  "barcode", "otpAuthUrl", "challenge", "state",       |
 // |                                 |        |  "message", "timeout", "sendPassword"}                |
-// | POST /api/onboarding/otp        |        | the same and {"otp", "state"} -> as claims-token, with |
-// |                                 |        |  "onBoardingCookie"; 401 {"message"} when refused      |
+// | POST /api/onboarding/otp        |        | the same and {"otp", "state"} -> as claims-token,     |
+// |                                 |        |  with "onBoardingCookie"; 401 {"message"} when        |
+// |                                 |        |  refused                                              |
+// | POST /api/otp-seed              | bearer | {"providerId", "password"} -> a seed as from          |
+// |                                 |        |  onboarding/otp-seed, of the kind of the provider in  |
+// |                                 |        |  OtpProviders; 404 {"message"} for another provider   |
+// | POST /api/otp                   | bearer | {"claimSuffix", "otp", "state", "push", "fido2"} ->   |
+// |                                 |        |  {"claimsToken"} with "remedies": [claimSuffix];      |
+// |                                 |        |  401 {"message"} when refused                         |
+// | POST /api/enter-password        | bearer | {"claimSuffix", "password" | "samlToken" |            |
+// |                                 |        |  "signedData"} -> {"claimsToken"} with "remedies":    |
+// |                                 |        |  [claimSuffix]; 401 {"message"} when refused          |
 // | GET  /saml/login?callback=URL   |        | the identity provider: signs alice in at once and     |
 // |                                 |        |  answers 302 to URL with "token=<SAML token>" added   |
 // |                                 |        |  to its query                                         |
@@ -47,6 +57,12 @@
 // the CA (alice.p12 is written to the data folder); the user is its CN. Tokens are
 // header.payload.signature in base64url; nothing signs them. Claims tokens carry "exp" when
 // TokenLifetime is set.
+//
+// Remedies: /api/otp takes push true as approved after 2 seconds; fido2 true with otp the FIDO2
+// key's answer to the user's last "fido2" seed; a state with otp 4321 for the user's last
+// "radius" seed (used up either way); else the code 123456. /api/enter-password takes the
+// user's password, an unused SAML token of /saml/login, or signedData of a CA certificate over
+// any non-empty data.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -73,6 +89,17 @@ namespace StandIns
         public const string RadiusAnswer = "4321";
         public const string DefaultDataFolder = "/tmp/security-standins";
         public static readonly string[] DefaultGatewayAddresses = { "127.0.0.1:4443", "127.0.0.1:4444" };
+
+        /// <summary>
+        /// The second-factor providers a remedy can name, by kind of seed.
+        /// </summary>
+        public static readonly IReadOnlyDictionary<string, string> OtpProviders = new Dictionary<string, string>
+        {
+            { "code", "5f826bfe-62e5-11d2-883f-0016d3cca427" },
+            { "push", "60937c0f-73f6-11d2-883f-0016d3cca427" },
+            { "fido2", "71a48d10-8407-11d2-883f-0016d3cca427" },
+            { "radius", "82b59e21-9518-11d2-883f-0016d3cca427" }
+        };
 
         private const string LocalProvider = "local";
         private const string MfaProvider = "mfa";
@@ -105,7 +132,7 @@ namespace StandIns
         private readonly ConcurrentDictionary<string, int> _requests = new ConcurrentDictionary<string, int>();
         private readonly Dictionary<string, (int StatusCode, int Times)> _failures = new Dictionary<string, (int StatusCode, int Times)>();
         // The on-boarding cookies handed out, with their user; the FIDO2 challenge or RADIUS state
-        // each user must answer.
+        // to answer, by user when on-boarding and by "kind:user" for remedies.
         private readonly ConcurrentDictionary<string, string> _cookies = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> _pending = new ConcurrentDictionary<string, string>();
         // The SAML tokens handed out and not yet used, with their user.
@@ -121,6 +148,11 @@ namespace StandIns
         /// Seconds each new claims token lives ("exp" in its payload); 0 means no "exp".
         /// </summary>
         public int TokenLifetime { get; set; }
+
+        /// <summary>
+        /// The "inactivityTimeoutMinutes" of every sign-in answer.
+        /// </summary>
+        public int InactivityTimeoutMinutes { get; set; }
 
         /// <summary>
         /// Starts the controller on the loopback port. The CA is kept in dataFolder, so stand-ins
@@ -154,6 +186,9 @@ namespace StandIns
             _app.MapGet("/api/next-ca-certificate", (HttpRequest request) => WithUser(request, user => Message(404, "The stand-in has no next CA certificate.")));
             _app.MapPost("/api/onboarding/otp-seed", OtpSeed);
             _app.MapPost("/api/onboarding/otp", OnBoard);
+            _app.MapPost("/api/otp-seed", RemedyOtpSeed);
+            _app.MapPost("/api/otp", RemedyOtp);
+            _app.MapPost("/api/enter-password", EnterPassword);
             _app.MapGet("/saml/login", SamlLogin);
             _app.StartAsync().Wait();
         }
@@ -234,11 +269,12 @@ namespace StandIns
             _app.StopAsync().Wait();
         }
 
-        public static void Run(int port, string dataFolder, string[] gatewayAddresses, int tokenLifetime = 0, int rejectRenewals = 0)
+        public static void Run(int port, string dataFolder, string[] gatewayAddresses, int tokenLifetime = 0, int rejectRenewals = 0, int inactivityTimeoutMinutes = 0)
         {
             using (var controller = new ControllerStandIn(port, dataFolder, gatewayAddresses))
             {
                 controller.TokenLifetime = tokenLifetime;
+                controller.InactivityTimeoutMinutes = inactivityTimeoutMinutes;
                 controller.RejectRenewals(rejectRenewals);
                 Console.WriteLine($"Stand-in controller at {controller.Url} (CA in {dataFolder}, gateways {string.Join(", ", controller._gatewayAddresses)})");
                 var certificatePath = Path.Combine(dataFolder, "alice.p12");
@@ -353,7 +389,17 @@ namespace StandIns
         private IResult CertificateSignIn(JObject body)
         {
             var deviceId = (string) body["deviceId"];
-            var signedData = body["signedData"] as JObject;
+            var user = Signer(body["signedData"] as JObject,
+                              data => !string.IsNullOrEmpty(deviceId) && data.StartsWith(deviceId + "|", StringComparison.Ordinal));
+            return user != null ? Json(Authenticated(body, user)) : Message(401, "The certificate is not accepted.");
+        }
+
+        /// <summary>
+        /// The CN of the certificate of signedData when it chains to the CA, the data is accepted
+        /// and the signature over it is the certificate key's; else null.
+        /// </summary>
+        private string Signer(JObject signedData, Func<string, bool> dataAccepted)
+        {
             try
             {
                 using (var certificate = X509Certificate2.CreateFromPem((string) signedData?["certificate"]))
@@ -361,18 +407,17 @@ namespace StandIns
                 {
                     var data = (string) signedData["data"];
                     var signature = Convert.FromBase64String((string) signedData["signature"]);
-                    if (!string.IsNullOrEmpty(deviceId) && data != null && data.StartsWith(deviceId + "|", StringComparison.Ordinal) &&
-                        key != null && ChainsToCa(certificate) &&
+                    if (data != null && dataAccepted(data) && key != null && ChainsToCa(certificate) &&
                         key.VerifyData(Encoding.UTF8.GetBytes(data), signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
                     {
-                        return Json(Authenticated(body, certificate.GetNameInfo(X509NameType.SimpleName, false)));
+                        return certificate.GetNameInfo(X509NameType.SimpleName, false);
                     }
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is CryptographicException || e is FormatException)
             {
             }
-            return Message(401, "The certificate is not accepted.");
+            return null;
         }
 
         private bool ChainsToCa(X509Certificate2 certificate)
@@ -427,7 +472,7 @@ namespace StandIns
                 { "dnsSearchDomains", new JArray() },
                 { "blockLocalDnsRequests", false },
                 { "fipsEnabled", false },
-                { "inactivityTimeoutMinutes", 0 }
+                { "inactivityTimeoutMinutes", InactivityTimeoutMinutes }
             };
         }
 
@@ -443,17 +488,61 @@ namespace StandIns
             }
 
             var user = (string) body["username"];
+            return Json(Seed(OnBoardingKind(user), user));
+        }
+
+        /// <summary>
+        /// A new seed of the kind; the FIDO2 challenge or RADIUS state is remembered under the key.
+        /// </summary>
+        private JObject Seed(string kind, string pendingKey)
+        {
+            switch (kind)
+            {
+                case "push":
+                    return new JObject { { "type", "push" }, { "timeout", 30 }, { "sendPassword", false } };
+                case "fido2":
+                    return new JObject { { "type", "fido2" }, { "challenge", _pending[pendingKey] = Guid.NewGuid().ToString() }, { "timeout", 60 } };
+                case "radius":
+                    return new JObject { { "type", "radius" }, { "state", _pending[pendingKey] = Guid.NewGuid().ToString() }, { "message", $"Enter the code sent to your phone ({RadiusAnswer})." } };
+                default:
+                    const string url = "otpauth://totp/Stand-in?secret=JBSWY3DPEHPK3PXP";
+                    return new JObject { { "type", "code" }, { "secret", "JBSWY3DPEHPK3PXP" }, { "otpAuthUrl", url }, { "barcode", Base64Url(url) }, { "timeout", 60 } };
+            }
+        }
+
+        /// <summary>
+        /// Whether the answer "otp" (and "state") in the body is right for a seed of the kind
+        /// remembered under the key; a push is approved after 2 seconds.
+        /// </summary>
+        private async Task<bool> OtpAccepted(string kind, string pendingKey, JObject body)
+        {
+            var otp = (string) body["otp"];
+            switch (kind)
+            {
+                case "push":
+                    await Task.Delay(TimeSpan.FromSeconds(2));
+                    return true;
+                case "fido2":
+                    return _pending.TryRemove(pendingKey, out var challenge) && otp == Fido2Assertion(challenge);
+                case "radius":
+                    return _pending.TryRemove(pendingKey, out var state) && state == (string) body["state"] && otp == RadiusAnswer;
+                default:
+                    return otp == TestCode;
+            }
+        }
+
+        private static string OnBoardingKind(string user)
+        {
             switch (user)
             {
                 case "dave":
-                    return Json(new JObject { { "type", "push" }, { "timeout", 30 }, { "sendPassword", false } });
+                    return "push";
                 case "erin":
-                    return Json(new JObject { { "type", "fido2" }, { "challenge", _pending[user] = Guid.NewGuid().ToString() }, { "timeout", 60 } });
+                    return "fido2";
                 case "frank":
-                    return Json(new JObject { { "type", "radius" }, { "state", _pending[user] = Guid.NewGuid().ToString() }, { "message", $"Enter the code sent to your phone ({RadiusAnswer})." } });
+                    return "radius";
                 default:
-                    const string url = "otpauth://totp/Stand-in?secret=JBSWY3DPEHPK3PXP";
-                    return Json(new JObject { { "type", "code" }, { "secret", "JBSWY3DPEHPK3PXP" }, { "otpAuthUrl", url }, { "barcode", Base64Url(url) }, { "timeout", 60 } });
+                    return "code";
             }
         }
 
@@ -466,27 +555,10 @@ namespace StandIns
             }
 
             var user = (string) body["username"];
-            var otp = (string) body["otp"];
-            bool accepted;
-            switch (user)
+            var kind = OnBoardingKind(user);
+            if (!await OtpAccepted(kind, user, body))
             {
-                case "dave":
-                    await Task.Delay(TimeSpan.FromSeconds(2));
-                    accepted = true;
-                    break;
-                case "erin":
-                    accepted = _pending.TryRemove(user, out var challenge) && otp == Fido2Assertion(challenge);
-                    break;
-                case "frank":
-                    accepted = _pending.TryRemove(user, out var state) && state == (string) body["state"] && otp == RadiusAnswer;
-                    break;
-                default:
-                    accepted = otp == TestCode;
-                    break;
-            }
-            if (!accepted)
-            {
-                return Message(401, user == "frank" ? "RADIUS access rejected." : "Wrong code.");
+                return Message(401, kind == "radius" ? "RADIUS access rejected." : "Wrong code.");
             }
 
             var cookie = Guid.NewGuid().ToString();
@@ -494,6 +566,72 @@ namespace StandIns
             var response = Authenticated(body, user);
             response["onBoardingCookie"] = cookie;
             return Json(response);
+        }
+
+        /// <summary>
+        /// A remedy's second factor: a seed of the kind of the provider.
+        /// </summary>
+        private async Task<IResult> RemedyOtpSeed(HttpRequest request)
+        {
+            var body = await ReadBody(request) ?? new JObject();
+            var dn = BearerDn(request);
+            if (dn == null)
+            {
+                return NoBearer();
+            }
+            var providerId = (string) body["providerId"];
+            var kind = OtpProviders.FirstOrDefault(provider => string.Equals(provider.Value, providerId, StringComparison.OrdinalIgnoreCase)).Key;
+            return kind == null ? Message(404, $"There is no second-factor provider {providerId}.") : Json(Seed(kind, $"{kind}:{User(dn)}"));
+        }
+
+        /// <summary>
+        /// A remedy's second factor: push, FIDO2 or RADIUS as the body says, else a code.
+        /// </summary>
+        private async Task<IResult> RemedyOtp(HttpRequest request)
+        {
+            var body = await ReadBody(request) ?? new JObject();
+            var dn = BearerDn(request);
+            if (dn == null)
+            {
+                return NoBearer();
+            }
+            var kind = Flag(body, "push") ? "push" : Flag(body, "fido2") ? "fido2" : !string.IsNullOrEmpty((string) body["state"]) ? "radius" : "code";
+            if (!await OtpAccepted(kind, $"{kind}:{User(dn)}", body))
+            {
+                return Message(401, kind == "radius" ? "RADIUS access rejected." : "Wrong code.");
+            }
+            return RemedyClaimsToken(dn, body);
+        }
+
+        /// <summary>
+        /// A remedy that asks for the password again: the user's password, an unused SAML token
+        /// (used up) or signed data of a certificate of the CA.
+        /// </summary>
+        private async Task<IResult> EnterPassword(HttpRequest request)
+        {
+            var body = await ReadBody(request) ?? new JObject();
+            var dn = BearerDn(request);
+            if (dn == null)
+            {
+                return NoBearer();
+            }
+            var password = (string) body["password"];
+            var samlToken = (string) body["samlToken"];
+            var accepted = (password != null && Passwords.TryGetValue(User(dn), out var userPassword) && password == userPassword) ||
+                           (!string.IsNullOrEmpty(samlToken) && _samlTokens.TryRemove(samlToken, out _)) ||
+                           (body["signedData"] is JObject signedData && Signer(signedData, data => data.Length > 0) != null);
+            return accepted ? RemedyClaimsToken(dn, body) : Message(401, "Wrong password.");
+        }
+
+        private IResult RemedyClaimsToken(string dn, JObject body)
+        {
+            var remedies = new JArray { body["claimSuffix"] ?? JValue.CreateNull() };
+            return Json(new JObject { { "claimsToken", CreateClaimsToken(dn, remedies) } });
+        }
+
+        private static bool Flag(JObject body, string name)
+        {
+            return body[name]?.Type == JTokenType.Boolean && (bool) body[name];
         }
 
         /// <summary>
@@ -510,14 +648,25 @@ namespace StandIns
         /// </summary>
         private IResult WithUser(HttpRequest request, Func<string, IResult> handler)
         {
+            var dn = BearerDn(request);
+            return dn == null ? NoBearer() : handler(dn);
+        }
+
+        /// <summary>
+        /// The distinguished name of the bearer's claims token, or null when there is no token of
+        /// this stand-in.
+        /// </summary>
+        private string BearerDn(HttpRequest request)
+        {
             var authorization = request.Headers.Authorization.ToString();
             const string scheme = "Bearer ";
-            if (!authorization.StartsWith(scheme, StringComparison.OrdinalIgnoreCase) ||
-                !_claimsTokens.TryGetValue(authorization.Substring(scheme.Length).Trim(), out var dn))
-            {
-                return Message(401, "A claims token of this controller is needed.");
-            }
-            return handler(dn);
+            return authorization.StartsWith(scheme, StringComparison.OrdinalIgnoreCase) &&
+                   _claimsTokens.TryGetValue(authorization.Substring(scheme.Length).Trim(), out var dn) ? dn : null;
+        }
+
+        private static IResult NoBearer()
+        {
+            return Message(401, "A claims token of this controller is needed.");
         }
 
         private IResult Authorize()
@@ -603,9 +752,13 @@ namespace StandIns
             }
         }
 
-        private string CreateClaimsToken(string dn)
+        private string CreateClaimsToken(string dn, JArray remedies = null)
         {
             var payload = new JObject { { "jti", Guid.NewGuid().ToString() }, { "dn", dn } };
+            if (remedies != null)
+            {
+                payload["remedies"] = remedies;
+            }
             if (TokenLifetime > 0)
             {
                 payload["exp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + TokenLifetime;

@@ -4,6 +4,8 @@
 // answers PING with PONG and the JSON-RPC requests "login" and "update-tokens", sends the routes
 // it was given after the first login, and forwards no traffic. When the claims token of a tunnel
 // has "exp" and at most 10 seconds left, it sends the request "revokeToken" once for that token.
+// SendRemedy and SendRevocation send a "remedy" or "revokeToken" request at once; run from the
+// command line, it reads the lines "remedy KIND" and "revoke [SECONDS]" for them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +34,18 @@ namespace StandIns
         private const byte Uncompressed = 0;
         private const byte Zlib = 2;
 
+        // What each kind of remedy asks for; the second-factor kinds are sent as "otp".
+        private static readonly Dictionary<string, string> RemedyMessages = new Dictionary<string, string>
+        {
+            { "code", "Enter the code of your authenticator app." },
+            { "push", "Approve the request on your phone." },
+            { "fido2", "Confirm with your security key." },
+            { "radius", "Answer the RADIUS challenge." },
+            { "reason", "Give a reason for this access." },
+            { "password", "Enter your password again." },
+            { "message", "Read this message before you go on." }
+        };
+
         private readonly TcpListener _listener;
         private readonly X509Certificate2 _ca;
         private readonly X509Certificate2 _serverCertificate;
@@ -40,8 +54,10 @@ namespace StandIns
         private readonly List<Connection> _connections = new List<Connection>();
         private readonly Timer _expiryTimer;
         private JObject _lastLogin;
+        private JObject _lastUpdate;
         private bool _disposed;
         private int _requestId;
+        private int _remedies;
 
         private class Connection
         {
@@ -102,6 +118,56 @@ namespace StandIns
         }
 
         /// <summary>
+        /// The params of the last successful "update-tokens".
+        /// </summary>
+        public JObject LastUpdate
+        {
+            get
+            {
+                lock (_connections)
+                {
+                    return _lastUpdate;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends every open tunnel a "remedy" request of the kind ("code", "push", "fido2",
+        /// "radius", "reason", "password" or "message") and returns its id "remedy-N".
+        /// </summary>
+        public string SendRemedy(string kind)
+        {
+            if (kind == null || !RemedyMessages.TryGetValue(kind, out var message))
+            {
+                throw new ArgumentException($"There is no remedy kind \"{kind}\"; there are {string.Join(", ", RemedyMessages.Keys)}.", nameof(kind));
+            }
+            var id = $"remedy-{Interlocked.Increment(ref _remedies)}";
+            var parameters = new JObject
+            {
+                { "id", id },
+                { "kind", ControllerStandIn.OtpProviders.ContainsKey(kind) ? "otp" : kind },
+                { "message", message },
+                { "displayName", "Stand-in remedy" },
+                { "claimSuffix", kind }
+            };
+            if (ControllerStandIn.OtpProviders.TryGetValue(kind, out var providerId))
+            {
+                parameters["providerId"] = providerId;
+            }
+            SendRequest("remedy", parameters);
+            return id;
+        }
+
+        /// <summary>
+        /// Sends every open tunnel a "revokeToken" request for the claims token of the last
+        /// successful "login" or "update-tokens"; InvalidOperationException when there was none.
+        /// </summary>
+        public void SendRevocation(int timeLeft)
+        {
+            SendRequest("revokeToken", new JObject { { "tokenId", LastTokenId() }, { "timeLeft", timeLeft } });
+        }
+
+        /// <summary>
         /// Sends the JSON-RPC message to every open tunnel as one uncompressed JSONRPC packet.
         /// </summary>
         public void Send(JObject message)
@@ -153,7 +219,46 @@ namespace StandIns
             using (var gateway = new GatewayStandIn(port, StandInCa.LoadOrCreate(dataFolder), routes))
             {
                 Console.WriteLine($"Stand-in gateway at 127.0.0.1:{port}");
+                new Thread(() => ReadCommands(gateway)) { IsBackground = true, Name = "gateway-commands" }.Start();
                 stop.Wait();
+            }
+        }
+
+        /// <summary>
+        /// Reads "remedy KIND" and "revoke [SECONDS]" (default 10) from standard input until it ends.
+        /// </summary>
+        private static void ReadCommands(GatewayStandIn gateway)
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                var seconds = 10;
+                try
+                {
+                    if (words.Length == 0)
+                    {
+                        continue;
+                    }
+                    if (words[0] == "remedy" && words.Length == 2)
+                    {
+                        var id = gateway.SendRemedy(words[1]);
+                        Console.WriteLine($"Sent remedy {id} ({words[1]}) to {gateway.Connections} tunnel(s)");
+                    }
+                    else if (words[0] == "revoke" && (words.Length == 1 || (words.Length == 2 && int.TryParse(words[1], out seconds))))
+                    {
+                        gateway.SendRevocation(seconds);
+                        Console.WriteLine($"Sent revokeToken {gateway.LastTokenId()} with {seconds} s left to {gateway.Connections} tunnel(s)");
+                    }
+                    else
+                    {
+                        Console.WriteLine($"Commands: remedy {string.Join("|", RemedyMessages.Keys)}; revoke [SECONDS]");
+                    }
+                }
+                catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
+                {
+                    Console.WriteLine(e.Message);
+                }
             }
         }
 
@@ -327,6 +432,10 @@ namespace StandIns
                 lock (_connections)
                 {
                     _lastLogin = parameters;
+                    if (method == "update-tokens")
+                    {
+                        _lastUpdate = parameters;
+                    }
                     connection.TokenId = expiring ? payload["jti"]?.ToString() ?? "" : null;
                     connection.TokenExpires = expiring ? (long) (double) expires : 0;
                 }
@@ -349,6 +458,32 @@ namespace StandIns
                     Write(connection, Routes, _routes, "-> ROUTES " + _routesText);
                 }
             }
+        }
+
+        /// <summary>
+        /// Sends every open tunnel the JSON-RPC request with the next id.
+        /// </summary>
+        private void SendRequest(string method, JObject parameters)
+        {
+            int id;
+            lock (_connections)
+            {
+                id = ++_requestId;
+            }
+            Send(new JObject { { "jsonrpc", "2.0" }, { "id", id }, { "method", method }, { "params", parameters } });
+        }
+
+        /// <summary>
+        /// The jti of the claims token of the last successful "login" or "update-tokens".
+        /// </summary>
+        private string LastTokenId()
+        {
+            var tokenId = Payload((string) LastLogin?["claimsToken"])?["jti"];
+            if (tokenId == null || tokenId.Type == JTokenType.Null)
+            {
+                throw new InvalidOperationException("No claims token with a jti has logged in yet.");
+            }
+            return tokenId.ToString();
         }
 
         /// <summary>

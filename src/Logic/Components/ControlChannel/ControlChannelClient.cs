@@ -1,7 +1,10 @@
+using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Shared.Client.Logic.Components.ControlChannel.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Types;
+using Shared.Client.Logic.Components.UserAction.Interfaces;
+using Shared.Client.Logic.Components.UserAction.Types;
 using Shared.Client.Logic.Provider.Interfaces;
 using Shared.Client.Tokens;
 using Shared.Communication.JsonRpc;
@@ -17,16 +20,35 @@ namespace Shared.Client.Logic.Components.ControlChannel
     {
         private readonly JsonRpcWorker _worker;
         private readonly ITokenProvider _tokenProvider;
+        private readonly IRemedyConsumer _remedyConsumer;
 
         public event AppUpdateDelegate OnAppUpdate;
 
         public Connection Connection => _worker.Connected ? Connection.Connected : Connection.Disconnected;
 
-        public ControlChannelClient(JsonRpcWorker worker, ITokenProvider tokenProvider)
+        public ControlChannelClient(JsonRpcWorker worker, ITokenProvider tokenProvider, IRemedyConsumer remedyConsumer)
         {
             _worker = worker;
             _tokenProvider = tokenProvider;
+            _remedyConsumer = remedyConsumer;
             _worker.UpgradeService(this);
+        }
+
+        /// <summary>
+        /// The gateway asks for a remedy: kind "otp" (a second factor of the provider named),
+        /// "reason", "password" or "message".
+        /// </summary>
+        public bool remedy(string id, string kind, string message, string displayName, string claimSuffix, string providerId)
+        {
+            _remedyConsumer.Consume(new RemedyConsumable
+            {
+                Id = id,
+                Kind = kind,
+                Message = message,
+                RemedyProperties = new RemedyProperties { DisplayName = displayName, ClaimSuffix = claimSuffix },
+                ProviderId = Guid.TryParse(providerId, out var provider) ? provider : Guid.Empty
+            });
+            return true;
         }
 
         /// <summary>
@@ -66,6 +88,10 @@ namespace Shared.Client.Logic.Components.ControlChannel
             if (entitlementToken != null)
             {
                 parameters["entitlementToken"] = entitlementToken.Token;
+            }
+            if (untrustedClaimsToken != null)
+            {
+                parameters["untrustedClaimsToken"] = untrustedClaimsToken.Token;
             }
             return new ControlChannelRequestHandler<bool>(Task.Run(() => _worker.RequestWithObject<bool>(method, parameters)));
         }

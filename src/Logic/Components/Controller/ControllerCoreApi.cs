@@ -172,7 +172,7 @@ namespace Shared.Client.Logic.Components.Controller
 
         public IOtpSeed InitializeOtpSeed(ClaimsToken claimsToken, Guid providerId, string password)
         {
-            throw new NotImplementedException();
+            return ReadSeed(Request(HttpMethod.Post, "api/otp-seed", new JObject { { "providerId", providerId }, { "password", password } }, claimsToken));
         }
 
         public IOtpSeed InitializeOnBoardingOtpSeed(IdentityProvider provider, DeviceInfo deviceInfo)
@@ -182,22 +182,39 @@ namespace Shared.Client.Logic.Components.Controller
 
         public ClaimsToken GetOtpAuthenticationClaimsToken(ClaimsToken claimsToken, OtpRequestInformation info)
         {
-            throw new NotImplementedException();
-        }
-
-        public ClaimsToken GetEnterPasswordClaimsToken(ClaimsToken claimsToken, EnterPasswordInfo info)
-        {
-            throw new NotImplementedException();
+            var body = new JObject
+            {
+                { "claimSuffix", info.RemedyProperties?.ClaimSuffix },
+                { "otp", info.Otp },
+                { "state", info.State },
+                { "push", info.Push },
+                { "fido2", info.FIDO2 }
+            };
+            return ReadClaimsToken(Request(HttpMethod.Post, "api/otp", body, claimsToken));
         }
 
         /// <summary>
-        /// A new claims token for the same sign-in. A controller without refresh answers 404, one
-        /// that rejects the token 401.
+        /// The remedy's answer is the password again, a SAML token or data signed with the
+        /// user's certificate.
         /// </summary>
+        public ClaimsToken GetEnterPasswordClaimsToken(ClaimsToken claimsToken, EnterPasswordInfo info)
+        {
+            var body = new JObject { { "claimSuffix", info.RemedyProperties?.ClaimSuffix }, { "password", info.Password }, { "samlToken", info.SamlToken } };
+            if (info.SignedData != null)
+            {
+                body["signedData"] = JObject.Parse(Serializer.ToJson(info.SignedData));
+            }
+            return ReadClaimsToken(Request(HttpMethod.Post, "api/enter-password", body, claimsToken));
+        }
+
         public ClaimsToken RefreshClaimsToken(ClaimsToken claimsToken)
         {
-            var token = ReadText(Request(HttpMethod.Post, "api/claims-token/refresh", null, claimsToken), "claimsToken");
-            return new ClaimsToken(token ?? throw new FormatException("The controller's answer holds no claims token."));
+            return ReadClaimsToken(Request(HttpMethod.Post, "api/claims-token/refresh", null, claimsToken));
+        }
+
+        private static ClaimsToken ReadClaimsToken(string json)
+        {
+            return new ClaimsToken(ReadText(json, "claimsToken") ?? throw new FormatException("The controller's answer holds no claims token."));
         }
 
         public AuthenticationResponse OnBoardWithOtp(IdentityProvider provider, DeviceInfo deviceInfo, string otp, string state, int timeout)

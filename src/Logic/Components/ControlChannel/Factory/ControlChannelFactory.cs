@@ -39,7 +39,7 @@ namespace Shared.Client.Logic.Components.ControlChannel.Factory
 
         public IControlChannelClient CreateControlChannelClient(IGatewayLogic gatewayLogic)
         {
-            return new ControlChannelClient(new JsonRpcWorker(_communicationFactory.CreateCommunication(_siteName), true), _tokenProvider);
+            return new ControlChannelClient(new JsonRpcWorker(_communicationFactory.CreateCommunication(_siteName), true), _tokenProvider, _remedyConsumer);
         }
 
         public void CleanUp()

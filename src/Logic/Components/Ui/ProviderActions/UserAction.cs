@@ -13,7 +13,7 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         public abstract string Type { get; }
 
         /// <summary>
-        /// True once the user chose to override the prompt; Deactivate resets it.
+        /// True once the user chose to override the prompt: it goes without its answer.
         /// </summary>
         public bool Activated { get; private set; }
 
@@ -30,9 +30,14 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
             Submit();
         }
 
+        /// <summary>
+        /// Resets the prompt: its errors go and it is canceled, which asks it again.
+        /// </summary>
         public void Deactivate()
         {
             Activated = false;
+            RemoveErrorMessages();
+            Cancel();
         }
     }
 }

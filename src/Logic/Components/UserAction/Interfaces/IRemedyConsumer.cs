@@ -5,5 +5,6 @@ namespace Shared.Client.Logic.Components.UserAction.Interfaces
     /// </summary>
     public interface IRemedyConsumer
     {
+        void Consume(IConsumable consumable);
     }
 }

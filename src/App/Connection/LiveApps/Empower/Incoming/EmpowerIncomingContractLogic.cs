@@ -1,5 +1,6 @@
 using System;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
+using Shared.Client.Logic.Components.ClientIdle;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming {
     /// <summary>
@@ -14,6 +15,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming {
         }
 
         public object ContractResponse(IContractLogic contractLogic) {
+            UserActivity.Touch();
             return contractLogic.Execute(_empowerActionCenter);
         }
 

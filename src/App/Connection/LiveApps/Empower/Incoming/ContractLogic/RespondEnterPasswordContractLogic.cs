@@ -1,4 +1,5 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class RespondEnterPasswordContractLogic : IContractLogic {
@@ -9,7 +10,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            var passwordAction = (EnterPasswordCredentialsAction) actionCenter.GetAction(_contract.Id);
+            passwordAction.Password = _contract.Password;
+            passwordAction.Submit();
+            return true;
         }
     }
 }

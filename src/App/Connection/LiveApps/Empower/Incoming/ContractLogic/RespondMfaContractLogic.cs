@@ -1,4 +1,5 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class RespondMfaContractLogic : IContractLogic {
@@ -9,7 +10,10 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            var otpAction = (OtpAction) actionCenter.GetAction(_contract.Id);
+            otpAction.Otp = _contract.Pin;
+            otpAction.Submit();
+            return true;
         }
     }
 }
