@@ -232,6 +232,7 @@ namespace Shared.Client.Logic
             HandleTokenConsumables(authorizationData);
             _actionCenterProvider.RingfenceRules = authorizationData.RingfenceRules;
             _actionCenterProvider.SiteEntitlements = authorizationData.SiteEntitlements;
+            _clientAppLogic?.ParseEntitlementToken(authorizationData.SiteEntitlements);
 
             Debug.Log.Trace($"Client auto-update URL '{authorizationData.ClientUpdateUrl}'");
             if (string.IsNullOrEmpty(authorizationData.ClientUpdateUrl))
@@ -608,7 +609,7 @@ namespace Shared.Client.Logic
             _shouldAutoLogin = readyParams.AutoLogin;
             // The first ready event moves the client from idle to setup on the next tick. Later
             // ready events only re-enable notifications and resend the current state.
-            if (_internalState is IdleState)
+            if (_internalState is IdleState && _queuedState == null)
             {
                 _queuedState = new SetupState(this);
             }

@@ -69,7 +69,7 @@ namespace Shared.Client.Logic
                                                            untrustedClaimsHandler, certificateProvider),
                                      new SiteStatusProviderFactory(tokenProvider, certificateProvider, controllerApi, untrustedClaimsHandler),
                                      new ClientIdleLogicFactory(controllerApi),
-                                     new ClientAppsFactory(),
+                                     new ClientAppsFactory(_actionCenter),
                                      setupLogic,
                                      _appConfiguration,
                                      new NullVersionUpdateLogic(),

@@ -61,5 +61,8 @@ namespace Shared.Client.Resources
 
         public static string Fido2Rejected { get; } =
             "The security key was not accepted. Please try again.";
+
+        public static string UnsupportedShortcut { get; } =
+            "The shortcut '{0}' cannot be opened on this device.";
     }
 }

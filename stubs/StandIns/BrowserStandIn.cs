@@ -1,5 +1,6 @@
-// Stand-in for a web browser: it only follows redirects. It gets the URL, follows the Location of
-// each redirect (at most 10), prints every URL it gets and accepts any server certificate.
+// Stand-in for a web browser: it only follows redirects, of http and https URLs alone. It gets the
+// URL, follows the Location of each redirect (at most 10), prints every URL it gets and accepts
+// any server certificate.
 using System;
 using System.Net;
 using System.Net.Http;
@@ -20,9 +21,9 @@ namespace StandIns
             };
             using (var client = new HttpClient(handler))
             {
-                if (!Uri.TryCreate(url, UriKind.Absolute, out var current))
+                if (!Uri.TryCreate(url, UriKind.Absolute, out var current) || (current.Scheme != Uri.UriSchemeHttp && current.Scheme != Uri.UriSchemeHttps))
                 {
-                    Console.Error.WriteLine($"Not a URL: {url}");
+                    Console.Error.WriteLine($"Not a web URL: {url}");
                     return 2;
                 }
                 for (var redirects = 0; ; redirects++)

@@ -56,7 +56,7 @@
 // Their passwords are <name>-password. The provider "certificates" takes any user certificate of
 // the CA (alice.p12 is written to the data folder); the user is its CN. Tokens are
 // header.payload.signature in base64url; nothing signs them. Claims tokens carry "exp" when
-// TokenLifetime is set.
+// TokenLifetime is set. Each site's entitlement "web" is an app at <controller url>apps/<letter>.
 //
 // Remedies: /api/otp takes push true as approved after 2 seconds; fido2 true with otp the FIDO2
 // key's answer to the user's last "fido2" seed; a state with otp 4321 for the user's last
@@ -683,7 +683,7 @@ namespace StandIns
                 var siteEntitlements = new JObject
                 {
                     { "name", name },
-                    { "entitlements", new JArray { new JObject { { "name", "web" } } } }
+                    { "entitlements", new JArray { new JObject { { "name", "web" }, { "url", $"{Url}apps/{letter}" } } } }
                 };
                 var site = new JObject
                 {

@@ -4,8 +4,9 @@
 // answers PING with PONG and the JSON-RPC requests "login" and "update-tokens", sends the routes
 // it was given after the first login, and forwards no traffic. When the claims token of a tunnel
 // has "exp" and at most 10 seconds left, it sends the request "revokeToken" once for that token.
-// SendRemedy and SendRevocation send a "remedy" or "revokeToken" request at once; run from the
-// command line, it reads the lines "remedy KIND" and "revoke [SECONDS]" for them.
+// SendRemedy, SendRevocation and SendApps send a "remedy", "revokeToken" or "setApps" request at
+// once; run from the command line, it reads the lines "remedy KIND", "revoke [SECONDS]" and
+// "apps NAME=URL ..." for them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -159,6 +160,25 @@ namespace StandIns
         }
 
         /// <summary>
+        /// Sends every open tunnel a "setApps" request with the apps "NAME=URL", the name also
+        /// being the app's id.
+        /// </summary>
+        public void SendApps(params string[] apps)
+        {
+            var list = new JArray();
+            foreach (var app in apps)
+            {
+                var parts = app.Split('=', 2);
+                if (parts.Length != 2)
+                {
+                    throw new ArgumentException($"\"{app}\" is not NAME=URL.", nameof(apps));
+                }
+                list.Add(new JObject { { "id", parts[0] }, { "name", parts[0] }, { "url", parts[1] } });
+            }
+            SendRequest("setApps", new JObject { { "apps", list } });
+        }
+
+        /// <summary>
         /// Sends every open tunnel a "revokeToken" request for the claims token of the last
         /// successful "login" or "update-tokens"; InvalidOperationException when there was none.
         /// </summary>
@@ -225,7 +245,8 @@ namespace StandIns
         }
 
         /// <summary>
-        /// Reads "remedy KIND" and "revoke [SECONDS]" (default 10) from standard input until it ends.
+        /// Reads "remedy KIND", "revoke [SECONDS]" (default 10) and "apps NAME=URL ..." from standard
+        /// input until it ends.
         /// </summary>
         private static void ReadCommands(GatewayStandIn gateway)
         {
@@ -250,9 +271,14 @@ namespace StandIns
                         gateway.SendRevocation(seconds);
                         Console.WriteLine($"Sent revokeToken {gateway.LastTokenId()} with {seconds} s left to {gateway.Connections} tunnel(s)");
                     }
+                    else if (words[0] == "apps")
+                    {
+                        gateway.SendApps(words.Skip(1).ToArray());
+                        Console.WriteLine($"Sent {words.Length - 1} app(s) to {gateway.Connections} tunnel(s)");
+                    }
                     else
                     {
-                        Console.WriteLine($"Commands: remedy {string.Join("|", RemedyMessages.Keys)}; revoke [SECONDS]");
+                        Console.WriteLine($"Commands: remedy {string.Join("|", RemedyMessages.Keys)}; revoke [SECONDS]; apps NAME=URL ...");
                     }
                 }
                 catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)

@@ -16,7 +16,7 @@ namespace Security.Tests
         /// <summary>
         /// alice signed in through one gateway.
         /// </summary>
-        private static RunningClient.Ui SignedIn(RunningClient client, ControllerStandIn controller, GatewayStandIn gateway)
+        internal static RunningClient.Ui SignedIn(RunningClient client, ControllerStandIn controller, GatewayStandIn gateway)
         {
             var ui = client.AtLogin(controller);
             ui.Call("loginCredentials", "alice", "alice-password", false, false);

@@ -8,7 +8,7 @@ using Shared.Debug;
 namespace Shared.Client.App.Platform {
     /// <summary>
     /// Opens URLs with the machine's opener: the "urlOpener" setting, a command to which the URL is
-    /// added as the last argument, xdg-open by default.
+    /// added as the last argument, xdg-open by default. A URL it cannot open is not handled.
     /// </summary>
     public class ShortcutHandler : IShortcutHandler {
         private readonly string[] _opener;
@@ -23,8 +23,11 @@ namespace Shared.Client.App.Platform {
                 start.ArgumentList.Add(argument);
             }
             try {
-                Process.Start(start)?.Dispose();
-                return true;
+                // The opener tells by its exit code whether it could open the URL; one that is
+                // still busy after a while is taken to have opened it.
+                using (var opener = Process.Start(start)) {
+                    return !opener.WaitForExit(10000) || opener.ExitCode == 0;
+                }
             }
             catch (Win32Exception e) {
                 Log.Warn($"Cannot open '{url}': {e.Message}");

@@ -8,6 +8,6 @@ namespace Shared.Client.Logic.Components.ClientApps
     /// </summary>
     public class ClientAppSource
     {
-        public List<ClientApp> ClientApps { get; set; }
+        public List<AppShortcut> ClientApps { get; set; }
     }
 }

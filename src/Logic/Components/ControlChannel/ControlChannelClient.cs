@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Shared.Client.Logic.Components.ClientApps.Types;
+using Shared.Client.Logic.Components.ControlChannel.Contracts;
 using Shared.Client.Logic.Components.ControlChannel.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Types;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
@@ -48,6 +51,15 @@ namespace Shared.Client.Logic.Components.ControlChannel
                 RemedyProperties = new RemedyProperties { DisplayName = displayName, ClaimSuffix = claimSuffix },
                 ProviderId = Guid.TryParse(providerId, out var provider) ? provider : Guid.Empty
             });
+            return true;
+        }
+
+        /// <summary>
+        /// The gateway announces the apps the user is entitled to.
+        /// </summary>
+        public bool setApps(List<AppShortcut> apps)
+        {
+            OnAppUpdate?.Invoke(new AppsContract { Apps = apps });
             return true;
         }
 

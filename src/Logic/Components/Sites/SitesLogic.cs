@@ -15,12 +15,18 @@ namespace Shared.Client.Logic.Components.Sites
         private readonly IGatewayLogicFactory _gatewayLogicFactory;
         private readonly Dictionary<string, IGatewayLogic> _gatewayLogics = new Dictionary<string, IGatewayLogic>();
         private readonly Dictionary<string, string> _gateways = new Dictionary<string, string>();
+        private readonly Dictionary<string, ClientAppSource> _clientAppSources = new Dictionary<string, ClientAppSource>();
         private Types.Sites _sites = new Types.Sites();
 
         public SitesLogic(IGatewayLogicFactory gatewayLogicFactory)
         {
             _gatewayLogicFactory = gatewayLogicFactory;
         }
+
+        /// <summary>
+        /// The apps each connected gateway announced.
+        /// </summary>
+        public List<ClientAppSource> ClientAppSources => _clientAppSources.Values.ToList();
 
         public LogicStatus Status => _gatewayLogics.Values.All(logic => logic.Status == LogicStatus.Idle) ? LogicStatus.Idle : LogicStatus.Working;
 
@@ -37,16 +43,19 @@ namespace Shared.Client.Logic.Components.Sites
                 {
                     _gatewayLogics[site].Dispose();
                     _gatewayLogics.Remove(site);
+                    _clientAppSources.Remove(site);
                 }
             }
 
             foreach (var site in sites.Statuses.Where(pair => pair.Value.SiteState == SiteState.Up && !_gatewayLogics.ContainsKey(pair.Key)))
             {
-                var gatewayLogic = _gatewayLogicFactory.CreateGatewayLogic(site.Key, site.Value.Gateway, new ClientAppSource());
+                var clientAppSource = new ClientAppSource();
+                var gatewayLogic = _gatewayLogicFactory.CreateGatewayLogic(site.Key, site.Value.Gateway, clientAppSource);
                 if (gatewayLogic != null)
                 {
                     _gatewayLogics[site.Key] = gatewayLogic;
                     _gateways[site.Key] = site.Value.Gateway;
+                    _clientAppSources[site.Key] = clientAppSource;
                 }
             }
 
@@ -73,6 +82,7 @@ namespace Shared.Client.Logic.Components.Sites
                 gatewayLogic.Dispose();
             }
             _gatewayLogics.Clear();
+            _clientAppSources.Clear();
         }
     }
 }

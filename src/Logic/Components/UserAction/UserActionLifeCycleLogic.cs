@@ -26,6 +26,8 @@ namespace Shared.Client.Logic.Components.UserAction
     /// </summary>
     public class UserActionLifeCycleLogic : IRemedyConsumer
     {
+        public const string UnsupportedShortcutId = "unsupported-shortcut";
+
         private readonly ActionCenter _actionCenter;
         private readonly IRemedyActionHandler _remedyActionHandler;
         private readonly UntrustedClaimsHandler _untrustedClaimsHandler;
@@ -116,6 +118,8 @@ namespace Shared.Client.Logic.Components.UserAction
                 case RemedyConsumable remedy:
                     _remedy = remedy;
                     return CreateRemedyAction(remedy);
+                case UnsupportedShortcutConsumable shortcut:
+                    return new DisplayMessageAction(UnsupportedShortcutId, string.Format(DisplayMessages.UnsupportedShortcut, shortcut.Source));
                 default:
                     return null;
             }

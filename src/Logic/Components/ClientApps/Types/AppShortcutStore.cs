@@ -11,9 +11,15 @@ namespace Shared.Client.Logic.Components.ClientApps.Types
 
         public void Clear()
         {
+            Set(new List<AppShortcut>());
+        }
+
+        public void Set(IEnumerable<AppShortcut> shortcuts)
+        {
             lock (_shortcuts)
             {
                 _shortcuts.Clear();
+                _shortcuts.AddRange(shortcuts);
             }
         }
 

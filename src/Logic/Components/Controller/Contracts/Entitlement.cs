@@ -7,5 +7,11 @@ namespace Shared.Client.Logic.Components.Controller.Contracts
     {
         [DataMember(Name = "name")]
         public string Name { get; set; }
+
+        /// <summary>
+        /// The address of the entitled app, if it is one.
+        /// </summary>
+        [DataMember(Name = "url")]
+        public string Url { get; set; }
     }
 }

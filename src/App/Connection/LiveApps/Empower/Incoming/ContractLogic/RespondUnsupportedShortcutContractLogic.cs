@@ -1,4 +1,5 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.Logic.Components.Ui.Interfaces;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
     public class RespondUnsupportedShortcutContractLogic : IContractLogic {
@@ -9,7 +10,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            ((IAction) actionCenter.GetAction(_contract.Id)).Submit();
+            return true;
         }
     }
 }
