@@ -16,7 +16,8 @@ namespace Shared.Client.App
 {
     /// <summary>
     /// Starts the client: --config DIR holds its settings and secrets, --port N (or the "port"
-    /// setting) is where the UI connects.
+    /// setting) is where the UI connects, --managed-app-config FILE is the JSON of a managed app
+    /// configuration.
     /// </summary>
     public static class Program
     {
@@ -25,11 +26,16 @@ namespace Shared.Client.App
             var configFolder = Option(args, "--config") ??
                                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "security");
             var settingsManager = new SettingsManager(configFolder);
+            var managedAppConfig = Option(args, "--managed-app-config");
+            if (managedAppConfig != null)
+            {
+                settingsManager.ProcessManagedAppConfig(File.ReadAllText(managedAppConfig), false);
+            }
             var port = int.Parse(Option(args, "--port") ?? settingsManager.Port.ToString());
             var appConfiguration = new AppConfiguration(settingsManager, new SecureStorage(configFolder), new NullPlatformTools());
             var shortcutHandler = new ShortcutHandler(settingsManager.UrlOpener);
             var actionCenter = new ActionCenter(shortcutHandler, ClientType.Desktop);
-            var logicFactory = new LogicFactory(appConfiguration, actionCenter, new SystemInformationProvider(configFolder), shortcutHandler,
+            var logicFactory = new LogicFactory(appConfiguration, actionCenter, new SystemInformationProvider(configFolder), new OnDemandClaimProvider(), shortcutHandler,
                 new UserCertificates(configFolder), $"http://127.0.0.1:{port}/saml");
             var listenerFactory = new ServiceListenerFactory(new WebSocketServerCommunicationFactory(port, token => SamlTokenReceived(actionCenter, token)),
                 new LiveAppHandler(actionCenter, App.DefaultQuitOnConnectionLost));

@@ -30,6 +30,7 @@ namespace Shared.Client.Logic
         private readonly AppConfiguration _appConfiguration;
         private readonly ActionCenter _actionCenter;
         private readonly ISystemInformationProvider _systemInformationProvider;
+        private readonly IOnDemandClaimProvider _onDemandClaimProvider;
         private readonly IShortcutHandler _shortcutHandler;
         private readonly UserCertificates _userCertificates;
         private readonly string _samlCallbackUrl;
@@ -38,11 +39,12 @@ namespace Shared.Client.Logic
         /// samlCallbackUrl is where an identity provider sends the user back with a SAML token.
         /// </summary>
         public LogicFactory(AppConfiguration appConfiguration, ActionCenter actionCenter, ISystemInformationProvider systemInformationProvider,
-            IShortcutHandler shortcutHandler, UserCertificates userCertificates, string samlCallbackUrl)
+            IOnDemandClaimProvider onDemandClaimProvider, IShortcutHandler shortcutHandler, UserCertificates userCertificates, string samlCallbackUrl)
         {
             _appConfiguration = appConfiguration;
             _actionCenter = actionCenter;
             _systemInformationProvider = systemInformationProvider;
+            _onDemandClaimProvider = onDemandClaimProvider;
             _shortcutHandler = shortcutHandler;
             _userCertificates = userCertificates;
             _samlCallbackUrl = samlCallbackUrl;
@@ -54,7 +56,7 @@ namespace Shared.Client.Logic
             var secureStorage = _appConfiguration.SecureStorage;
             var tokenProvider = new TokenProvider();
             var certificateProvider = new CertificateProvider(secureStorage, tokenProvider);
-            var untrustedClaimsHandler = new UntrustedClaimsHandler(_systemInformationProvider, _actionCenter.ClientType);
+            var untrustedClaimsHandler = new UntrustedClaimsHandler(_systemInformationProvider, _onDemandClaimProvider, settingsManager, _actionCenter.ClientType);
             var controllerApi = new ControllerApi(secureStorage, certificateProvider, tokenProvider, untrustedClaimsHandler, ControllerConnectionTimeout);
             var controllerLoginApi = new ControllerLoginApi(controllerApi, certificateProvider, secureStorage, tokenProvider);
             var setupLogic = new SetupLogic(settingsManager, secureStorage, controllerLoginApi);

@@ -10,7 +10,8 @@
 // | GET  /api/identity-providers    |        | [{"id", "name", "displayName", "type"}]               |
 // | POST /api/claims-token          |        | {"provider", "username", "password", "deviceId",      |
 // |                                 |        |  "onBoardingCookie"} -> {"claimsToken",               |
-// |                                 |        |  "passwordWarning"?, "onDemandClaims", ...};          |
+// |                                 |        |  "passwordWarning"?, "onDemandClaims",                |
+// |                                 |        |  "deviceScriptChecksums", ...};                       |
 // |                                 |        |  401 {"message"} for a wrong user or password         |
 // |                                 |        | "certificates": {"provider", "deviceId",              |
 // |                                 |        |  "signedData": {"certificate": PEM, "data":           |
@@ -26,6 +27,8 @@
 // | POST /api/authorize             | bearer | {"untrustedClaimsToken"} -> {"entitlementTokens",     |
 // |                                 |        |  "siteEntitlements", "ringfenceRules",                |
 // |                                 |        |  "messageOfTheDay", "tamperProofing"}                 |
+// | POST /api/device-scripts        | bearer | {"checksums"} -> {checksum: script text} of those   |
+// |                                 |        |  it has                                               |
 // | POST /api/vpn-certificate       | bearer | {"publicKey": PEM} -> {"certificate": PEM}; 400 when  |
 // |                                 |        |  the key cannot be read                               |
 // | GET  /api/next-ca-certificate   | bearer | 404 {"message"}: the stand-in has no next CA          |
@@ -57,6 +60,9 @@
 // the CA (alice.p12 is written to the data folder); the user is its CN. Tokens are
 // header.payload.signature in base64url; nothing signs them. Claims tokens carry "exp" when
 // TokenLifetime is set. Each site's entitlement "web" is an app at <controller url>apps/<letter>.
+// Every sign-in asks for the on-demand claims "claimFileExists" and "claimFileSha512" of
+// ClaimFile and lists one device script, which prints {"kernel": "<uname -s>"}; /api/authorize
+// keeps the device claims it gets (DeviceClaims) and prints them.
 //
 // Remedies: /api/otp takes push true as approved after 2 seconds; fido2 true with otp the FIDO2
 // key's answer to the user's last "fido2" seed; a state with otp 4321 for the user's last
@@ -138,6 +144,10 @@ namespace StandIns
         // The SAML tokens handed out and not yet used, with their user.
         private readonly ConcurrentDictionary<string, string> _samlTokens = new ConcurrentDictionary<string, string>();
         private int _renewalsToReject;
+        private JObject _deviceClaims;
+
+        private const string DeviceScript = "#!/bin/sh\nprintf '{\"kernel\": \"%s\"}' \"$(uname -s)\"\n";
+        private static readonly string DeviceScriptChecksum = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(DeviceScript))).ToLowerInvariant();
 
         public X509Certificate2 Ca { get; }
         public string CaPem { get; }
@@ -155,6 +165,25 @@ namespace StandIns
         public int InactivityTimeoutMinutes { get; set; }
 
         /// <summary>
+        /// The file whose existence and SHA-512 every sign-in asks for.
+        /// </summary>
+        public string ClaimFile { get; set; }
+
+        /// <summary>
+        /// The untrusted claims of the last /api/authorize, or null before one came.
+        /// </summary>
+        public JObject DeviceClaims
+        {
+            get
+            {
+                lock (_failures)
+                {
+                    return _deviceClaims;
+                }
+            }
+        }
+
+        /// <summary>
         /// Starts the controller on the loopback port. The CA is kept in dataFolder, so stand-ins
         /// started with the same folder share it; without a folder the CA lives in memory only.
         /// One site per gateway address ("host:port"); none given means the default two.
@@ -165,6 +194,7 @@ namespace StandIns
             Ca = dataFolder == null ? StandInCa.Create() : StandInCa.LoadOrCreate(dataFolder);
             CaPem = Ca.ExportCertificatePem();
             _gatewayAddresses = gatewayAddresses == null || gatewayAddresses.Length == 0 ? DefaultGatewayAddresses : gatewayAddresses;
+            ClaimFile = Path.Combine(dataFolder ?? DefaultDataFolder, "claim-file");
 
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
@@ -177,7 +207,17 @@ namespace StandIns
             _app.MapGet("/api/identity-providers", () => Json(IdentityProviders));
             _app.MapPost("/api/claims-token", SignIn);
             _app.MapPost("/api/claims-token/refresh", (HttpRequest request) => WithUser(request, user => Json(new JObject { { "claimsToken", CreateClaimsToken(user) } })));
-            _app.MapPost("/api/authorize", (HttpRequest request) => WithUser(request, user => Authorize()));
+            _app.MapPost("/api/authorize", async (HttpRequest request) =>
+            {
+                var body = await ReadBody(request);
+                return WithUser(request, user => Authorize(body));
+            });
+            _app.MapPost("/api/device-scripts", async (HttpRequest request) =>
+            {
+                var body = await ReadBody(request);
+                return WithUser(request, user => Json(new JObject((body?["checksums"] ?? new JArray()).Where(checksum => (string) checksum == DeviceScriptChecksum)
+                                                                      .Select(checksum => new JProperty(DeviceScriptChecksum, DeviceScript)))));
+            });
             _app.MapPost("/api/vpn-certificate", async (HttpRequest request) =>
             {
                 var body = await ReadBody(request);
@@ -280,6 +320,7 @@ namespace StandIns
                 var certificatePath = Path.Combine(dataFolder, "alice.p12");
                 File.WriteAllBytes(certificatePath, controller.IssueUserCertificate("alice"));
                 Console.WriteLine($"User certificate of alice: {certificatePath}");
+                Console.WriteLine($"Sign-ins ask whether this file exists and for its SHA-512: {controller.ClaimFile}");
                 foreach (var link in controller.ProfileLinks())
                 {
                     Console.WriteLine(link);
@@ -466,8 +507,14 @@ namespace StandIns
             return new JObject
             {
                 { "claimsToken", CreateClaimsToken($"CN={body["deviceId"]},CN={user},OU={body["provider"]}") },
-                { "onDemandClaims", new JArray() },
-                { "deviceScriptChecksums", new JArray() },
+                {
+                    "onDemandClaims", new JArray
+                    {
+                        new JObject { { "command", "fileExists" }, { "parameters", new JObject { { "path", ClaimFile } } }, { "claimName", "claimFileExists" } },
+                        new JObject { { "command", "fileSha512" }, { "parameters", new JObject { { "path", ClaimFile } } }, { "claimName", "claimFileSha512" } }
+                    }
+                },
+                { "deviceScriptChecksums", new JArray(DeviceScriptChecksum) },
                 { "dnsServers", new JArray() },
                 { "dnsSearchDomains", new JArray() },
                 { "blockLocalDnsRequests", false },
@@ -669,8 +716,13 @@ namespace StandIns
             return Message(401, "A claims token of this controller is needed.");
         }
 
-        private IResult Authorize()
+        private IResult Authorize(JObject body)
         {
+            lock (_failures)
+            {
+                _deviceClaims = body?["untrustedClaimsToken"] as JObject;
+            }
+            Console.WriteLine($"Device claims: {_deviceClaims?.ToString(Formatting.None)}");
             var tokens = new JArray();
             var entitlements = new JArray();
             for (var index = 0; index < _gatewayAddresses.Length; index++)

@@ -70,7 +70,7 @@ namespace Security.Tests
             var secureStorage = new SecureStorage(_folder);
             _systemInformation = new SystemInformationProvider(_folder);
             _certificateProvider = new Shared.Client.Logic.Provider.CertificateProvider(secureStorage, _tokenProvider);
-            var untrustedClaimsHandler = new UntrustedClaimsHandler(_systemInformation, _actionCenter.ClientType);
+            var untrustedClaimsHandler = new UntrustedClaimsHandler(_systemInformation, new OnDemandClaimProvider(), new SettingsManager(_folder), _actionCenter.ClientType);
             _controllerApi = new ControllerApi(secureStorage, _certificateProvider, _tokenProvider, untrustedClaimsHandler, 30);
             _loginApi = new ControllerLoginApi(_controllerApi, _certificateProvider, secureStorage, _tokenProvider);
             _logic = SignedIn("local", provider =>

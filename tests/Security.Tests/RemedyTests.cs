@@ -40,7 +40,7 @@ namespace Security.Tests
             ui.WaitForModel(m => m["userActions"]?.All(a => (string) a["id"] != id) == true);
         }
 
-        private static JObject Payload(string token)
+        internal static JObject Payload(string token)
         {
             var part = token.Split('.')[1].Replace('-', '+').Replace('_', '/');
             return JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(part.PadRight(part.Length + (4 - part.Length % 4) % 4, '='))));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -21,10 +22,12 @@ namespace Security.Tests
     {
         public string ConfigFolder { get; }
         public int Port { get; }
+        private readonly string[] _arguments;
         private Thread _main;
 
-        public RunningClient(string configFolder = null)
+        public RunningClient(string configFolder = null, params string[] arguments)
         {
+            _arguments = arguments;
             ConfigFolder = configFolder ?? Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid());
             Port = FreePort();
             Start();
@@ -54,7 +57,7 @@ namespace Security.Tests
 
         public void Start()
         {
-            _main = new Thread(() => Program.Main(new[] { "--config", ConfigFolder, "--port", Port.ToString() })) { IsBackground = true };
+            _main = new Thread(() => Program.Main(new[] { "--config", ConfigFolder, "--port", Port.ToString() }.Concat(_arguments).ToArray())) { IsBackground = true };
             _main.Start();
         }
 

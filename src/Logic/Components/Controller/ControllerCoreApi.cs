@@ -165,9 +165,12 @@ namespace Shared.Client.Logic.Components.Controller
             return Read<AuthorizationData>(Request(HttpMethod.Post, "api/authorize", body, claimsToken));
         }
 
+        /// <summary>
+        /// The device scripts with these checksums, by checksum.
+        /// </summary>
         public object DownloadScripts(ClaimsToken claimsToken, List<string> scriptsToDownload)
         {
-            throw new NotImplementedException();
+            return Read<Dictionary<string, string>>(Request(HttpMethod.Post, "api/device-scripts", new { checksums = scriptsToDownload }, claimsToken));
         }
 
         public IOtpSeed InitializeOtpSeed(ClaimsToken claimsToken, Guid providerId, string password)
