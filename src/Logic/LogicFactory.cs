@@ -74,7 +74,7 @@ namespace Shared.Client.Logic
                                      new ClientAppsFactory(_actionCenter),
                                      setupLogic,
                                      _appConfiguration,
-                                     new NullVersionUpdateLogic(),
+                                     new LinuxVersionUpdateLogic(settingsManager, _actionCenter),
                                      tokenProvider,
                                      _actionCenter,
                                      certificateProvider,

@@ -26,7 +26,8 @@
 // | POST /api/claims-token/refresh  | bearer | {"claimsToken"}: a new one for the same user          |
 // | POST /api/authorize             | bearer | {"untrustedClaimsToken"} -> {"entitlementTokens",     |
 // |                                 |        |  "siteEntitlements", "ringfenceRules",                |
-// |                                 |        |  "messageOfTheDay", "tamperProofing"}                 |
+// |                                 |        |  "messageOfTheDay", "tamperProofing",                 |
+// |                                 |        |  "clientUpdateUrl" (ClientUpdateUrl)}                 |
 // | POST /api/device-scripts        | bearer | {"checksums"} -> {checksum: script text} of those   |
 // |                                 |        |  it has                                               |
 // | POST /api/vpn-certificate       | bearer | {"publicKey": PEM} -> {"certificate": PEM}; 400 when  |
@@ -62,7 +63,8 @@
 // TokenLifetime is set. Each site's entitlement "web" is an app at <controller url>apps/<letter>.
 // Every sign-in asks for the on-demand claims "claimFileExists" and "claimFileSha512" of
 // ClaimFile and lists one device script, which prints {"kernel": "<uname -s>"}; /api/authorize
-// keeps the device claims it gets (DeviceClaims) and prints them.
+// keeps the device claims it gets (DeviceClaims) and prints them. OfferUpdate serves an installer
+// over plain HTTP on another port and names it, with its SHA-256, as the client update.
 //
 // Remedies: /api/otp takes push true as approved after 2 seconds; fido2 true with otp the FIDO2
 // key's answer to the user's last "fido2" seed; a state with otp 4321 for the user's last
@@ -145,6 +147,7 @@ namespace StandIns
         private readonly ConcurrentDictionary<string, string> _samlTokens = new ConcurrentDictionary<string, string>();
         private int _renewalsToReject;
         private JObject _deviceClaims;
+        private HttpListener _updateListener;
 
         private const string DeviceScript = "#!/bin/sh\nprintf '{\"kernel\": \"%s\"}' \"$(uname -s)\"\n";
         private static readonly string DeviceScriptChecksum = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(DeviceScript))).ToLowerInvariant();
@@ -168,6 +171,11 @@ namespace StandIns
         /// The file whose existence and SHA-512 every sign-in asks for.
         /// </summary>
         public string ClaimFile { get; set; }
+
+        /// <summary>
+        /// The "clientUpdateUrl" of every authorisation; null offers none.
+        /// </summary>
+        public string ClientUpdateUrl { get; set; }
 
         /// <summary>
         /// The untrusted claims of the last /api/authorize, or null before one came.
@@ -304,12 +312,53 @@ namespace StandIns
             return IdentityProviders.Select(provider => ProfileLink((string) provider["name"]));
         }
 
+        /// <summary>
+        /// Serves the installer file at http://127.0.0.1:httpPort/NAME (404 while it is missing) and
+        /// offers it as the client update, its SHA-256 in the URL's fragment.
+        /// </summary>
+        public void OfferUpdate(string installerPath, int httpPort)
+        {
+            var name = Path.GetFileName(installerPath);
+            _updateListener = new HttpListener();
+            _updateListener.Prefixes.Add($"http://127.0.0.1:{httpPort}/");
+            _updateListener.Start();
+            var checksum = File.Exists(installerPath) ? Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(installerPath))) : "";
+            ClientUpdateUrl = $"http://127.0.0.1:{httpPort}/{name}#sha256={checksum}";
+            Task.Run(() =>
+            {
+                while (_updateListener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = _updateListener.GetContext();
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+                    {
+                        return;
+                    }
+                    using (var response = context.Response)
+                    {
+                        if (context.Request.Url?.AbsolutePath != "/" + name || !File.Exists(installerPath))
+                        {
+                            response.StatusCode = 404;
+                            continue;
+                        }
+                        var bytes = File.ReadAllBytes(installerPath);
+                        response.OutputStream.Write(bytes, 0, bytes.Length);
+                    }
+                }
+            });
+        }
+
         public void Dispose()
         {
+            _updateListener?.Close();
             _app.StopAsync().Wait();
         }
 
-        public static void Run(int port, string dataFolder, string[] gatewayAddresses, int tokenLifetime = 0, int rejectRenewals = 0, int inactivityTimeoutMinutes = 0)
+        public static void Run(int port, string dataFolder, string[] gatewayAddresses, int tokenLifetime = 0, int rejectRenewals = 0, int inactivityTimeoutMinutes = 0,
+                               string updateInstaller = null)
         {
             using (var controller = new ControllerStandIn(port, dataFolder, gatewayAddresses))
             {
@@ -321,6 +370,11 @@ namespace StandIns
                 File.WriteAllBytes(certificatePath, controller.IssueUserCertificate("alice"));
                 Console.WriteLine($"User certificate of alice: {certificatePath}");
                 Console.WriteLine($"Sign-ins ask whether this file exists and for its SHA-512: {controller.ClaimFile}");
+                if (updateInstaller != null)
+                {
+                    controller.OfferUpdate(updateInstaller, port + 1);
+                    Console.WriteLine($"Client update: {controller.ClientUpdateUrl}");
+                }
                 foreach (var link in controller.ProfileLinks())
                 {
                     Console.WriteLine(link);
@@ -776,7 +830,8 @@ namespace StandIns
                 { "siteEntitlements", entitlements },
                 { "ringfenceRules", new JArray() },
                 { "messageOfTheDay", "Welcome to the stand-in controller." },
-                { "tamperProofing", false }
+                { "tamperProofing", false },
+                { "clientUpdateUrl", ClientUpdateUrl }
             });
         }
 

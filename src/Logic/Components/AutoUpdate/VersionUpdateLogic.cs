@@ -106,6 +106,7 @@ namespace Shared.Client.Logic.Components.AutoUpdate
 
         private void HandleOnDownloadErrored(Exception exception)
         {
+            ShowError(new ErrorMessage($"The update could not be downloaded. {exception?.Message}"));
         }
 
         private void ClearAction()

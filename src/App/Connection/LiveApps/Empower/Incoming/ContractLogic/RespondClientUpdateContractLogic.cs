@@ -9,7 +9,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic {
         }
 
         public object Execute(EmpowerActionCenter actionCenter) {
-            throw new System.NotImplementedException();
+            actionCenter.RespondToClientUpdate(_contract.Id);
+            return true;
         }
     }
 }
