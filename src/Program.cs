@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using Shared.Client.App.Configuration;
 using Shared.Client.App.Connection;
 using Shared.Client.App.Interfaces;
@@ -17,7 +18,7 @@ namespace Shared.Client.App
     /// <summary>
     /// Starts the client: --config DIR holds its settings and secrets, --port N (or the "port"
     /// setting) is where the UI connects, --managed-app-config FILE is the JSON of a managed app
-    /// configuration.
+    /// configuration. --headless runs it as the service, whose configuration client connects there.
     /// </summary>
     public static class Program
     {
@@ -25,7 +26,8 @@ namespace Shared.Client.App
         {
             var configFolder = Option(args, "--config") ??
                                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "security");
-            var settingsManager = new SettingsManager(configFolder);
+            var headless = Array.IndexOf(args, "--headless") >= 0;
+            var settingsManager = new SettingsManager(configFolder, headless);
             var managedAppConfig = Option(args, "--managed-app-config");
             if (managedAppConfig != null)
             {
@@ -34,15 +36,39 @@ namespace Shared.Client.App
             var port = int.Parse(Option(args, "--port") ?? settingsManager.Port.ToString());
             var appConfiguration = new AppConfiguration(settingsManager, new SecureStorage(configFolder), new NullPlatformTools());
             var shortcutHandler = new ShortcutHandler(settingsManager.UrlOpener);
-            var actionCenter = new ActionCenter(shortcutHandler, ClientType.Desktop);
+            var actionCenter = new ActionCenter(shortcutHandler, headless ? ClientType.Headless : ClientType.Desktop);
             var logicFactory = new LogicFactory(appConfiguration, actionCenter, new SystemInformationProvider(configFolder), new OnDemandClaimProvider(), shortcutHandler,
                 new UserCertificates(configFolder), $"http://127.0.0.1:{port}/saml");
-            var listenerFactory = new ServiceListenerFactory(new WebSocketServerCommunicationFactory(port, token => SamlTokenReceived(actionCenter, token)),
-                new LiveAppHandler(actionCenter, App.DefaultQuitOnConnectionLost));
+            var communicationFactory = new WebSocketServerCommunicationFactory(port, token => SamlTokenReceived(actionCenter, token));
+            if (headless)
+            {
+                RunService(new ServiceApp(actionCenter, communicationFactory, new ConfiguratorManager(configFolder, settingsManager), appConfiguration.PlatformTools, logicFactory));
+                return;
+            }
+
+            var listenerFactory = new ServiceListenerFactory(communicationFactory, new LiveAppHandler(actionCenter, App.DefaultQuitOnConnectionLost));
 
             using (var app = new App(logicFactory, listenerFactory))
             {
                 app.RunUntilExit();
+            }
+        }
+
+        /// <summary>
+        /// Runs the headless service until SIGTERM or Ctrl-C stops it.
+        /// </summary>
+        private static void RunService(ServiceApp service)
+        {
+            Action<PosixSignalContext> stop = context =>
+            {
+                context.Cancel = true;
+                service.Stopping();
+            };
+            using (service)
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, stop))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, stop))
+            {
+                service.StartService(blocking: true);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -71,12 +72,17 @@ namespace Security.Tests
 
         public Ui Connect()
         {
+            return Connect(Port);
+        }
+
+        public static Ui Connect(int port)
+        {
             for (var attempt = 0; ; attempt++)
             {
                 var socket = new ClientWebSocket();
                 try
                 {
-                    socket.ConnectAsync(new Uri($"ws://127.0.0.1:{Port}/"), CancellationToken.None).Wait();
+                    socket.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None).Wait();
                     return new Ui(socket);
                 }
                 catch (AggregateException) when (attempt < 100)
@@ -110,6 +116,7 @@ namespace Security.Tests
             private readonly ClientWebSocket _socket;
             private readonly ConcurrentDictionary<int, TaskCompletionSource<JObject>> _answers = new ConcurrentDictionary<int, TaskCompletionSource<JObject>>();
             private readonly JObject _model = new JObject();
+            private readonly List<JObject> _requests = new List<JObject>();
             private readonly object _sendLock = new object();
             private int _lastId;
 
@@ -147,6 +154,26 @@ namespace Security.Tests
                         }
                     }
                     return (JObject) _model.DeepClone();
+                }
+            }
+
+            /// <summary>
+            /// A request other than setModel that came from the client, once one matches.
+            /// </summary>
+            public JObject WaitForRequest(Func<JObject, bool> condition)
+            {
+                lock (_model)
+                {
+                    var until = DateTime.Now.AddSeconds(30);
+                    JObject request;
+                    while ((request = _requests.Find(candidate => condition(candidate))) == null)
+                    {
+                        if (!Monitor.Wait(_model, until - DateTime.Now > TimeSpan.Zero ? until - DateTime.Now : TimeSpan.Zero))
+                        {
+                            throw new TimeoutException("no such request");
+                        }
+                    }
+                    return request;
                 }
             }
 
@@ -189,6 +216,14 @@ namespace Security.Tests
                                         _model[part.Name] = part.Value;
                                     }
                                 }
+                                Monitor.PulseAll(_model);
+                            }
+                        }
+                        else
+                        {
+                            lock (_model)
+                            {
+                                _requests.Add(message);
                                 Monitor.PulseAll(_model);
                             }
                         }

@@ -1,3 +1,4 @@
+using System;
 using Shared.Client.Logic.IdentityProviders;
 
 namespace Shared.Client.App.Interfaces {
@@ -5,7 +6,9 @@ namespace Shared.Client.App.Interfaces {
     /// The configuration that answers the login prompts of a service without a user.
     /// </summary>
     public interface IConfiguratorManager {
+        event Action OnConfigured;
         string PreferredAuthenticationCertificateName { get; }
         Credentials GetCredentials();
+        void Configure(Uri profileLink, Credentials credentials, string preferredAuthenticationCertificateName);
     }
 }

@@ -11,8 +11,9 @@ namespace Shared.Client.App.Platform {
         public const int DefaultPort = 7200;
         private readonly JsonFileStore _store;
 
-        public SettingsManager(string configFolder) {
+        public SettingsManager(string configFolder, bool isService = false) {
             _store = new JsonFileStore(Path.Combine(configFolder, "settings.json"));
+            IsService = isService;
             TimeoutSettings = new TimeoutSettings(_store.Get("connectingStatusTimeout", 30));
         }
 
@@ -77,7 +78,10 @@ namespace Shared.Client.App.Platform {
 
         public bool DefaultRememberMe => _store.Get("defaultRememberMe", true);
 
-        public bool IsService => _store.Get<bool>("isService");
+        /// <summary>
+        /// Whether the client runs as the headless service.
+        /// </summary>
+        public bool IsService { get; }
 
         public void Wipe() {
             _store.Clear();

@@ -5,5 +5,7 @@ namespace Shared.Service.Interfaces
     /// </summary>
     public interface ISystemService
     {
+        void StartService(bool blocking = false);
+        void Stopping();
     }
 }
