@@ -40,7 +40,7 @@ namespace Security.Tests
                 ui.WaitForModel(m => (string) m["selectedProfile"] == local);
 
                 ui.Call("removeProfile", local);
-                ui.WaitForModel(m => m["profiles"]?.Count() == 1 && (string) m["selectedProfile"] != local);
+                ui.WaitForModel(m => m["profiles"]?.Count() == 1 && (string) m["selectedProfile"] != local && (string) m["viewAction"]?["type"] == "certificateLogin");
                 ui.Call("removeProfile", (string) model["selectedProfile"]);
                 ui.WaitForModel(m => (string) m["view"] == "setup" && !m["profiles"].Any());
                 ui.Call("quit");

@@ -233,6 +233,14 @@ namespace Security.Tests
                 catch (Exception e) when (e is WebSocketException || e is ObjectDisposedException)
                 {
                 }
+                finally
+                {
+                    // A request whose answer the closing client no longer sends (such as quit) ends.
+                    foreach (var answer in _answers.Values)
+                    {
+                        answer.TrySetResult(new JObject { { "error", "connection closed" } });
+                    }
+                }
             }
 
             private void Send(JObject message)
