@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Shared.Base.Types;
@@ -146,11 +145,9 @@ namespace Shared.Client.DeviceClaims
 
         private static Dictionary<string, object> RunScript(string checksum, string script)
         {
-            var path = Path.GetTempFileName();
             try
             {
-                File.WriteAllText(path, script);
-                var start = new ProcessStartInfo("/bin/sh", path) { RedirectStandardOutput = true, UseShellExecute = false };
+                var start = new ProcessStartInfo("/bin/sh") { ArgumentList = { "-c", script }, RedirectStandardOutput = true, UseShellExecute = false };
                 using (var process = Process.Start(start))
                 {
                     var output = process.StandardOutput.ReadToEndAsync();
@@ -166,10 +163,6 @@ namespace Shared.Client.DeviceClaims
             {
                 Log.Warn($"Device script '{checksum}' gave no claims. Reason: {exception.Message}");
                 return new Dictionary<string, object>();
-            }
-            finally
-            {
-                File.Delete(path);
             }
         }
     }

@@ -303,8 +303,7 @@ namespace StandIns
                 { "identityProviderName", identityProviderName },
                 { "profileName", $"Stand-in {identityProviderName}" }
             };
-            var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(config.ToString(Formatting.None))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return $"{Url}?config={encoded}";
+            return $"{Url}?config={Base64Url(config.ToString(Formatting.None))}";
         }
 
         public IEnumerable<string> ProfileLinks()
