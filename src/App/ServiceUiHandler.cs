@@ -5,6 +5,7 @@ using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Client.Url;
 using Shared.Debug;
 using Shared.Service.Exceptions;
 
@@ -38,8 +39,22 @@ namespace Shared.Client.App {
             Answer(false);
         }
 
-        private void Configured() {
-            Answer(true);
+        /// <summary>
+        /// A profile link of another profile than the selected one makes and selects that profile,
+        /// as a profile link does in the desktop client, after signing out of the old one.
+        /// </summary>
+        private void Configured(Uri profileLink) {
+            var controllerUrl = UrlFormatter.ValidateControllerUrl(profileLink.ToString(), out var urlConfig);
+            var profile = _actionCenter.SetupLogic.FindProfile(controllerUrl, urlConfig.IdentityProviderName);
+            if (profile != null && profile.ExtractedId == _actionCenter.AppSettings.Setup.SelectedProfile?.ExtractedId) {
+                Answer(true);
+                return;
+            }
+            _actionCenter.GetPendingConsumerActions().OfType<LoginAction>().FirstOrDefault()?.SubmitWithLinks(true);
+            _actionCenter.SetupLogic.CreateProfile(profileLink.ToString(), e => Report(e.Message));
+            if (_actionCenter.ConnectionStatus != ConnectionStatus.Idle) {
+                _actionCenter.Logout();
+            }
         }
 
         private void Answer(bool configured) {

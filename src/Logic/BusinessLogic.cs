@@ -448,6 +448,8 @@ namespace Shared.Client.Logic
             {
                 _vpnDriverLogic.Dispose();
                 _vpnDriverLogic = null;
+                // Without the driver nothing is connected; the username stays as the token left it.
+                HandleOnSessionDetailsChanged(new SessionDetailsContract());
 
                 _siteStatusProvider.Dispose();
                 _siteStatusProvider = null;

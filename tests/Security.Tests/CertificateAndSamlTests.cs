@@ -19,6 +19,8 @@ namespace Security.Tests
             {
                 var p12 = controller.IssueUserCertificate("alice");
                 File.WriteAllBytes(Path.Combine(config, "certificates", "alice.p12"), p12);
+                // A file that cannot be read is left out.
+                File.WriteAllText(Path.Combine(config, "certificates", "x.p12"), "not a certificate");
                 var thumbprint = X509CertificateLoader.LoadPkcs12(p12, null).Thumbprint;
                 using (var client = new RunningClient(config))
                 using (var ui = client.AtLogin(controller, "certificates", "certificateLogin"))

@@ -45,23 +45,34 @@ namespace Security.Tests
             using (var controller = new ControllerStandIn(RunningClient.FreePort(), null, $"127.0.0.1:{gatewayPort}"))
             using (var gateway = new GatewayStandIn(gatewayPort, controller.Ca))
             {
+                Directory.CreateDirectory(Path.Combine(_folder, "certificates"));
+                File.WriteAllBytes(Path.Combine(_folder, "certificates", "alice.p12"), controller.IssueUserCertificate("alice"));
                 using (var service = StartService(port))
                 using (var configuration = RunningClient.Connect(port))
                 {
+                    configuration.Call("configure", controller.ProfileLink("certificates"), null, null, "alice");
+                    Assert.True(SpinWait.SpinUntil(() => SignedInWith(gateway, "certificates"), 30000));
+                    // Another profile link signs out and makes that profile.
                     Assert.True((bool) configuration.Call("configure", controller.ProfileLink("local"), "alice", "wrong")["result"]);
                     configuration.WaitForRequest(request => (string) request["method"] == "serviceMessage");
                     configuration.Call("configure", controller.ProfileLink("local"), "alice", "alice-password");
-                    Assert.True(SpinWait.SpinUntil(() => gateway.LastLogin != null, 30000));
+                    Assert.True(SpinWait.SpinUntil(() => SignedInWith(gateway, "local"), 30000));
                     Stop(service);
                 }
 
                 var firstLogin = gateway.LastLogin;
                 using (var service = StartService(port))
                 {
-                    Assert.True(SpinWait.SpinUntil(() => gateway.LastLogin != firstLogin, 30000));
+                    Assert.True(SpinWait.SpinUntil(() => gateway.LastLogin != firstLogin && SignedInWith(gateway, "local"), 30000));
                     Stop(service);
                 }
             }
+        }
+
+        private static bool SignedInWith(GatewayStandIn gateway, string identityProvider)
+        {
+            var login = gateway.LastLogin;
+            return login != null && ((string) RemedyTests.Payload((string) login["claimsToken"])["dn"]).EndsWith("OU=" + identityProvider);
         }
 
         [Fact]

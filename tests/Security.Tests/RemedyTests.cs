@@ -81,8 +81,12 @@ namespace Security.Tests
             using (var client = new RunningClient())
             using (var ui = SignedIn(client, controller, gateway))
             {
+                // A repeated answer to the gone message of the day answers no later prompt.
+                ui.Call("respondMotd", "message-of-the-day");
                 var reason = gateway.SendRemedy("reason");
                 Prompt(ui, reason);
+                Thread.Sleep(1000);
+                Assert.Contains(ui.WaitForModel(m => true)["userActions"], prompt => (string) prompt["id"] == reason);
                 ui.Call("respondReason", reason, "audit");
                 Gone(ui, reason);
                 Assert.True(Updated(gateway, update => (string) Payload((string) update["untrustedClaimsToken"])["reason"]?["reason"] == "audit"));

@@ -31,7 +31,9 @@ namespace Security.Tests
                 ui.Call("respondMotd", (string) motd["id"]);
                 ui.WaitForModel(m => m["userActions"]?.Any() == false);
                 ui.Call("disconnect");
-                ui.WaitForModel(m => (string) m["view"] == "login" && m["viewAction"]?["useStoredCredentials"]?.Value<bool>() == true);
+                var signedOut = ui.WaitForModel(m => (string) m["view"] == "login" && m["viewAction"]?["useStoredCredentials"]?.Value<bool>() == true);
+                Assert.False((bool) signedOut["sessionDetails"]["connected"]);
+                Assert.Null((string) signedOut["sessionDetails"]["ip4"]);
                 ui.Call("quit");
             }
         }

@@ -6,7 +6,7 @@ namespace Shared.Client.App.Interfaces {
     /// The configuration that answers the login prompts of a service without a user.
     /// </summary>
     public interface IConfiguratorManager {
-        event Action OnConfigured;
+        event Action<Uri> OnConfigured;
         string PreferredAuthenticationCertificateName { get; }
         Credentials GetCredentials();
         void Configure(Uri profileLink, Credentials credentials, string preferredAuthenticationCertificateName);

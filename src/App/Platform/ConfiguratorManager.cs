@@ -13,7 +13,7 @@ namespace Shared.Client.App.Platform {
         private readonly JsonFileStore _store;
         private readonly ISettingsManager _settingsManager;
 
-        public event Action OnConfigured;
+        public event Action<Uri> OnConfigured;
 
         public ConfiguratorManager(string configFolder, ISettingsManager settingsManager) {
             _store = new JsonFileStore(Path.Combine(configFolder, "service.json"));
@@ -31,7 +31,7 @@ namespace Shared.Client.App.Platform {
             _store.Set("password", credentials?.Password);
             _store.Set("certificate", preferredAuthenticationCertificateName);
             _settingsManager.ControllerUrl = profileLink;
-            OnConfigured?.Invoke();
+            OnConfigured?.Invoke(profileLink);
         }
     }
 }

@@ -172,8 +172,10 @@ namespace Shared.Client.Logic.Components.UserAction
 
         private void Show(Ui.Action action)
         {
-            action.OnUserInput += () => _answered = true;
+            // Only the input of the prompt that is shown answers it; a late one to a gone prompt is dropped.
+            action.OnUserInput += () => _answered |= _shown == action;
             action.OnCancel += () => _actionCenter.RequestNewInput(action);
+            _answered = false;
             _shown = action;
             _actionCenter.RequestNewInput(action);
         }
