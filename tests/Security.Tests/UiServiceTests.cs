@@ -59,6 +59,23 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ConnectionLostBeforeReadyLeavesTheMainSlotFree()
+        {
+            var client = new RunningClient();
+            using (var gone = client.Connect())
+            {
+                Assert.NotNull(gone.Call("quit")["error"]);
+            }
+            using (var ui = client.Connect())
+            {
+                ui.Call("ready", new { autoLogin = false });
+                ui.WaitForModel(m => m["view"] != null);
+                ui.Call("quit");
+                Assert.True(client.WaitForExit());
+            }
+        }
+
+        [Fact]
         public void BadDisplayNameAndUnknownMethodAreErrors()
         {
             var client = new RunningClient();

@@ -17,7 +17,7 @@ namespace Shared.Client.App.Connection {
     /// client down.
     /// </summary>
     public class LiveAppHandler : IConnectionFactory {
-        private CancellationTokenSource _readyTaskCancellationToken;
+        private readonly CancellationTokenSource _readyTaskCancellationToken = new CancellationTokenSource();
         private readonly IActionCenterConsumer _actionCenter;
         private readonly bool _quitOnConnectionLost;
         private readonly bool _useLimitedRpc;
@@ -64,14 +64,20 @@ namespace Shared.Client.App.Connection {
 
             EmpowerLiveApp liveApp;
 
-            // An IOException, including a cancelled ready wait, drops the connection and returns
-            // null; the main slot stays claimed.
+            // A failed or cancelled ready wait drops the connection and frees the main slot it
+            // claimed; an IOException, including a cancelled wait, returns null.
             try {
                 liveApp = ReceiveReady(communication, isReallyMainConnection);
             }
-            catch (IOException) {
-                // ignore
-                return null;
+            catch (Exception e) {
+                lock (_connections) {
+                    _mainConnectionAvailable |= isReallyMainConnection;
+                }
+                if (e is IOException) {
+                    // ignore
+                    return null;
+                }
+                throw;
             }
 
             StartLiveAppConnection(liveApp);
@@ -83,9 +89,7 @@ namespace Shared.Client.App.Connection {
             var liveAppCreationCommunciation = new LiveAppCreationCommunication(_actionCenter, communication, isReallyMainConnection);
             try {
                 var readyTask = liveAppCreationCommunciation.CreateReadyTask();
-                // Only the latest token is kept, so Dispose cancels only the most recent pending
-                // handshake.
-                _readyTaskCancellationToken = new CancellationTokenSource();
+                // All handshakes share one token, so Dispose cancels every pending one.
                 readyTask.Wait(_readyTaskCancellationToken.Token);
                 return readyTask.Result;
             }
