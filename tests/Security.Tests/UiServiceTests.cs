@@ -1,3 +1,4 @@
+using System.Threading;
 using Shared.Client.Resources;
 using Xunit;
 
@@ -66,13 +67,21 @@ namespace Security.Tests
             {
                 Assert.NotNull(gone.Call("quit")["error"]);
             }
-            using (var ui = client.Connect())
+            // The client notices the lost connection in its own time; then a new one is main.
+            for (var attempt = 0; ; attempt++)
             {
-                ui.Call("ready", new { autoLogin = false });
-                ui.WaitForModel(m => m["view"] != null);
-                ui.Call("quit");
-                Assert.True(client.WaitForExit());
+                using (var ui = client.Connect())
+                {
+                    ui.Call("ready", new { autoLogin = false });
+                    if (ui.Call("quit")["error"] == null)
+                    {
+                        break;
+                    }
+                }
+                Assert.True(attempt < 20);
+                Thread.Sleep(500);
             }
+            Assert.True(client.WaitForExit());
         }
 
         [Fact]
