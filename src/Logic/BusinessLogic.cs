@@ -287,8 +287,17 @@ namespace Shared.Client.Logic
             _siteStatusProvider?.Dispose();
             Shutdown();
 
+            _tokenProvider.OnEntitlementTokensUpdated -= TokenProviderOnEntitlementTokenUpdated;
+            _tokenProvider.OnClaimsTokenUpdated -= TokenProviderClaimsTokenUpdated;
+            _actionCenterProvider.OnShutdown -= HandleOnShutdown;
             _actionCenterProvider.OnLogout -= HandleOnLogout;
             _actionCenterProvider.OnReady -= HandleOnReady;
+            _actionCenterProvider.OnWipeData -= HandleOnWipeData;
+            _actionCenterProvider.OnSettingsUpdated -= HandleOnSettingsUpdate;
+            _actionCenterProvider.OnLocaleInvoked -= HandleOnLocaleInvoked;
+            _actionCenterProvider.OnAppShortcutLaunched -= HandleAppShortcutLaunched;
+            _actionCenterProvider.OnCleanUpState -= ActionCenterProviderOnCleanUpState;
+            _setupLogic.OnSetupWillBeUpdated -= SetupWillBeUpdated;
 
             Debug.Log.Debug("Dispose finished");
         }
@@ -818,7 +827,7 @@ namespace Shared.Client.Logic
             if (!succeeded)
             {
                 // Unsupported shortcut consumable for client consumption
-                _userActionLifeCycleLogic.Consume(new UnsupportedShortcutConsumable(source));
+                _userActionLifeCycleLogic?.Consume(new UnsupportedShortcutConsumable(source));
             }
         }
 

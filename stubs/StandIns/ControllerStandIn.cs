@@ -138,7 +138,7 @@ namespace StandIns
         // The claims tokens handed out, with the user they were made for.
         private readonly ConcurrentDictionary<string, string> _claimsTokens = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, int> _requests = new ConcurrentDictionary<string, int>();
-        private readonly Dictionary<string, (int StatusCode, int Times)> _failures = new Dictionary<string, (int StatusCode, int Times)>();
+        private readonly Dictionary<string, (int StatusCode, int Times, string Message)> _failures = new Dictionary<string, (int StatusCode, int Times, string Message)>();
         // The on-boarding cookies handed out, with their user; the FIDO2 challenge or RADIUS state
         // to answer, by user when on-boarding and by "kind:user" for remedies.
         private readonly ConcurrentDictionary<string, string> _cookies = new ConcurrentDictionary<string, string>();
@@ -243,13 +243,13 @@ namespace StandIns
 
         /// <summary>
         /// The next <paramref name="times"/> requests to the path (such as "/api/authorize")
-        /// answer the status code with {"message": "stand-in failure"}.
+        /// answer the status code with {"message": message}, or with no body when it is null.
         /// </summary>
-        public void FailNext(string path, int statusCode, int times = 1)
+        public void FailNext(string path, int statusCode, int times = 1, string message = "stand-in failure")
         {
             lock (_failures)
             {
-                _failures[Normalize(path)] = (statusCode, times);
+                _failures[Normalize(path)] = (statusCode, times, message);
             }
         }
 
@@ -391,18 +391,19 @@ namespace StandIns
             var path = Normalize(context.Request.Path);
             _requests.AddOrUpdate(path, 1, (key, count) => count + 1);
 
-            int? failure = null;
+            (int StatusCode, int Times, string Message)? failure = null;
             lock (_failures)
             {
                 if (_failures.TryGetValue(path, out var entry) && entry.Times > 0)
                 {
-                    failure = entry.StatusCode;
-                    _failures[path] = (entry.StatusCode, entry.Times - 1);
+                    failure = entry;
+                    _failures[path] = (entry.StatusCode, entry.Times - 1, entry.Message);
                 }
             }
             if (failure != null)
             {
-                await Message(failure.Value, "stand-in failure").ExecuteAsync(context);
+                var (statusCode, _, message) = failure.Value;
+                await (message == null ? Results.StatusCode(statusCode) : Message(statusCode, message)).ExecuteAsync(context);
                 return;
             }
 

@@ -116,6 +116,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WithoutAClaimsTokenTheLoginWaitsForOne()
+        {
+            _tokens.ClaimsToken = null;
+            _tokens.ClaimsTokenValidity = TokenValidity.Valid;
+            Run();
+            Assert.Empty(_gateway.Requests);
+
+            _gateway.Answers.Enqueue(() => true);
+            _tokens.ClaimsToken = new ClaimsToken(Jwt.Create(new { jti = "c2", dn = "CN=d,CN=alice,OU=local" }));
+            Run();
+            Assert.Equal(new[] { "login" }, _gateway.Requests);
+        }
+
+        [Fact]
         public void RejectedClaimsTokenExpiresBothTokensAndWaitsForANewClaimsToken()
         {
             _gateway.Answers.Enqueue(() => throw new JsonRpcErrorException(ControlChannelRequestHandler<bool>.NewClaimsTokenRequired, "no"));

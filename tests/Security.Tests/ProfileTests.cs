@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Shared.Client.Resources;
@@ -62,6 +64,24 @@ namespace Security.Tests
 
                 ui.Call("setDisplayName", "Ann");
                 Assert.Empty(ui.WaitForModel(m => (string) m["displayName"] == "Ann")["profiles"]);
+                ui.Call("quit");
+            }
+        }
+
+        [Fact]
+        public void AStoredProfileThatCannotBeReadIsLeftOut()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            var broken = new JObject { { "name", "Broken" }, { "controllerUrl", "no url" } };
+            File.WriteAllText(Path.Combine(folder, "secure.json"), new JObject { { "profiles", new JObject { { "broken", broken.ToString() } } } }.ToString());
+            using (var controller = new ControllerStandIn(RunningClient.FreePort()))
+            using (var client = new RunningClient(folder))
+            using (var ui = ReadyForSetup(client))
+            {
+                ui.Call("setMimeUrl", controller.ProfileLink("local"));
+                var model = ui.WaitForModel(m => (string) m["view"] == "login");
+                Assert.NotEqual("broken", (string) Assert.Single(model["profiles"])["id"]);
                 ui.Call("quit");
             }
         }

@@ -64,6 +64,9 @@ namespace Security.Tests
                 Assert.Equal("mfaCode", (string) Prompt(ui, id)["type"]);
                 ui.Call("respondMfaCode", id, "000000");
                 Prompt(ui, id, prompt => (string) prompt["errorMessages"].FirstOrDefault() == DisplayMessages.OtpInvalid);
+                controller.FailNext("/api/otp", 401, message: null);
+                ui.Call("respondMfaCode", id, ControllerStandIn.TestCode);
+                Prompt(ui, id, prompt => prompt["extraErrorMessage"].Type == JTokenType.Null);
 
                 ui.Call("respondMfaCode", id, ControllerStandIn.TestCode);
                 Gone(ui, id);

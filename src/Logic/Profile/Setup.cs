@@ -187,9 +187,25 @@ namespace Shared.Client.Logic.Profile
             _secureStorage.RemoveProfile(id);
         }
         
+        /// <summary>
+        /// A stored profile that cannot be read is logged and left out.
+        /// </summary>
         public IList<Profile> FetchAllProfiles()
         {
-            return _secureStorage.FetchProfileIds().Select(id => _secureStorage.LoadProfile(id)).Select(Profile.CreateFromJson).ToList();
+            return _secureStorage.FetchProfileIds().Select(id => _secureStorage.LoadProfile(id)).Select(ReadProfile).Where(profile => profile != null).ToList();
+        }
+
+        private static Profile ReadProfile(string json)
+        {
+            try
+            {
+                return Profile.CreateFromJson(json);
+            }
+            catch (Exception ex) when (ex is ArgumentNullException || ex is FormatException || ex is UrlException)
+            {
+                Log.Error($"Restore invalid profile. {ex.Message}.");
+                return null;
+            }
         }
 
         /// <summary>
@@ -223,7 +239,7 @@ namespace Shared.Client.Logic.Profile
                 // appended. Example: "host-idp" becomes "host-idp-1", then "host-idp-2".
                 if (Regex.IsMatch(newProfile.Name, ".*-[0-9]$"))
                 {
-                    newProfile.Name = newProfile.Name.Replace(String.Format("-{0}", tryNumber), String.Format("-{0}", tryNumber + 1));
+                    newProfile.Name = Regex.Replace(newProfile.Name, String.Format("-{0}$", tryNumber), String.Format("-{0}", tryNumber + 1));
                 }
                 else
                 {

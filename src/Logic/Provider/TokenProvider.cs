@@ -61,7 +61,10 @@ namespace Shared.Client.Logic.Provider
         /// </summary>
         public void CleanUp()
         {
-            RevocationTime.Clear();
+            lock (RevocationTime)
+            {
+                RevocationTime.Clear();
+            }
             ClaimsToken = null;
             AuthorizationData = null;
         }
@@ -123,13 +126,16 @@ namespace Shared.Client.Logic.Provider
         /// </summary>
         public int GetRevocationTime(string tokenId)
         {
-            if (!RevocationTime.TryGetValue(tokenId, out DateTime stop))
+            lock (RevocationTime)
             {
-                return 0;
-            }
+                if (!RevocationTime.TryGetValue(tokenId, out DateTime stop))
+                {
+                    return 0;
+                }
 
-            RevocationTime.Remove(tokenId);
-            return (int) (stop - DateTime.Now).TotalSeconds;
+                RevocationTime.Remove(tokenId);
+                return (int) (stop - DateTime.Now).TotalSeconds;
+            }
         }
 
         #region Private methods

@@ -393,12 +393,18 @@ public class ControllerApi : IRemedyActionHandler
       catch (HttpException httpException)
       {
         string serverErrorMessage = null;
-        // Only a 401 body is parsed for a server message. Other statuses leave serverErrorMessage
-        // null.
+        // Only a 401 body is parsed for a server message. Other statuses, and a body that is no
+        // error contract, leave serverErrorMessage null.
         if (httpException.StatusCode == 401)
         {
-          var controllerError = Serializer.ToObject<ControllerErrorContract>(httpException.Body, null);
-          serverErrorMessage = controllerError.Message;
+          try
+          {
+            var controllerError = Serializer.ToObject<ControllerErrorContract>(httpException.Body, null);
+            serverErrorMessage = controllerError?.Message;
+          }
+          catch (FormatException)
+          {
+          }
         }
         // A 401 or 500 during an ongoing RADIUS challenge (State set) restarts the challenge
         // instead of showing an OTP error.

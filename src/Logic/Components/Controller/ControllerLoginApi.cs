@@ -536,13 +536,19 @@ namespace Shared.Client.Logic.Components.Controller
             {
                 string message = null;
 
-                // Only a 401 body is parsed for a server message. For any other status the message
-                // stays null.
+                // Only a 401 body is parsed for a server message. For any other status, or a body
+                // that is no error contract, the message stays null.
                 if (exception.StatusCode == 401) // Unauthorized
                 {
                     // e.g. RADIUS failed access
-                    var errorContent = Serializer.ToObject<ControllerErrorContract>(exception.Body, null);
-                    message = errorContent.Message;
+                    try
+                    {
+                        var errorContent = Serializer.ToObject<ControllerErrorContract>(exception.Body, null);
+                        message = errorContent?.Message;
+                    }
+                    catch (FormatException)
+                    {
+                    }
                 }
 
                 // Both 401 and 500 during a RADIUS challenge require the RADIUS exchange to start

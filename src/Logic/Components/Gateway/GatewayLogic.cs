@@ -401,9 +401,9 @@ namespace Shared.Client.Logic.Components.Gateway
         {
             if (_loginRequestHandler == null && !CreateLoginRequest(controlChannelClient, out _loginRequestHandler))
             {
-                // With no claims token there is nothing to log in with; this is reported as
-                // Success, so the login counts as done.
-                return ProcessResult.Success;
+                // With no claims token there is nothing to log in with yet; the login stays pending
+                // until one arrives.
+                return ProcessResult.Continue;
             }
 
             if (!_loginRequestHandler.ResultCollected())
