@@ -231,9 +231,12 @@ namespace Shared.Client.DeviceClaims
                 {
                     Log.Info($"Loading managed controller url: {controllerUrlConfig}");
                     var controllerUrl = new Uri(controllerUrlConfig);
-                    if (controllerUrl.IsWellFormedOriginalString() && settingsManager.ControllerUrl != controllerUrl)
+                    if (controllerUrl.IsWellFormedOriginalString())
                     {
-                        settingsManager.ControllerUrl = controllerUrl;
+                        if (settingsManager.ControllerUrl != controllerUrl)
+                        {
+                            settingsManager.ControllerUrl = controllerUrl;
+                        }
                     }
                     else
                     {
