@@ -24,6 +24,7 @@ namespace Shared.Proxy
         private readonly IntPtr _proxyPtr = IntPtr.Zero;
         private Thread _sdpProxyThread;
         private bool _keepConnecting = true;
+        private int _connectingSites;
         private static IProxyAutoConfig _proxyAutoConfig;
         private static OsProxyConfig _currentOsProxyConfig;
 
@@ -529,19 +530,20 @@ namespace Shared.Proxy
             Log.Info($"Allocated IPv4: " + _ip4 + @" IPv6: " + _ip6);
 
             bool siteCountEmptySoWait;
-            // Wait until at least one site is registered before moving on with the deploy
+            // Wait until at least one site is registered, or no site is still connecting, before
+            // moving on with the deploy
             do
             {
                 lock (_vpnProxySites)
                 {
-                    siteCountEmptySoWait = _vpnProxySites.Count == 0;
+                    siteCountEmptySoWait = _vpnProxySites.Count == 0 && _connectingSites > 0;
                 }
                 Thread.Sleep(500);
             } while (siteCountEmptySoWait);
 
             bool setupDnsRewriter = false;
 
-            foreach (string dnsServer in _vpnDeployment.DnsServers ?? new List<string>())
+            foreach (string dnsServer in _vpnDeployment?.DnsServers ?? new List<string>())
             {
                 // Only IPv4 DNS servers are added, and only when an IPv4 address was allocated;
                 // entries containing ':' are treated as IPv6 and skipped.
@@ -641,6 +643,7 @@ namespace Shared.Proxy
                 site.CloseTunnel();
                 Log.Info($"Reconnecting to Site: '{site.Name}'");
             }
+            Interlocked.Increment(ref _connectingSites);
             Thread siteReconnectThread = new Thread(() => ConnectSite(site)) { IsBackground = true };
             siteReconnectThread.Start();
 
@@ -654,6 +657,7 @@ namespace Shared.Proxy
             if (_vpnDeployment == null)
             {
                 Log.Info($"Deployment had been aborted. Aborting connection to site {site.Name}");
+                Interlocked.Decrement(ref _connectingSites);
                 return;
             }
 
@@ -743,6 +747,7 @@ namespace Shared.Proxy
 
                 Thread.Sleep(2000);
             }
+            Interlocked.Decrement(ref _connectingSites);
         }
 
         /// <summary>
