@@ -476,6 +476,13 @@ namespace Shared.Proxy
                 return;
             }
 
+            // The connect threads of the old sites end before the new sites are set up
+            _keepConnecting = false;
+            while (_connectingSites > 0)
+            {
+                Thread.Sleep(100);
+            }
+
             lock (_sites)
             {
                 // The status table is rebuilt only for a new deployment; a restart keeps existing
@@ -494,15 +501,23 @@ namespace Shared.Proxy
             string ip4 = null;
             string ip6 = null;
 
-            //Will keep trying to reconnect until Logout is called
+            //Will keep trying to reconnect until Logout or the next deployment
             _keepConnecting = true;
 
             if (_vpnProxySites.Count > 0)
             {
                 // Gateways, routes and DNS entries from the previous deployment are dropped before
-                // the new sites are added.
+                // the new sites are added; the old sites are logged out and their tunnels closed.
                 SdpProxyWrapper.sdp_proxy_reset(_proxyPtr);
-                _vpnProxySites.Clear();
+                lock (_vpnProxySites)
+                {
+                    foreach (VpnProxySite site in _vpnProxySites.Values)
+                    {
+                        site.Logout();
+                        site.CloseTunnel(false);
+                    }
+                    _vpnProxySites.Clear();
+                }
             }
 
             foreach (VpnSite vpnSite in _vpnDeployment.Sites)
@@ -661,8 +676,8 @@ namespace Shared.Proxy
                 return;
             }
 
-            // Failed connects are retried every two seconds until logout; only certificate, CA and
-            // name errors stop the retries.
+            // Failed connects are retried every two seconds until logout or the next deployment;
+            // only certificate, CA and name errors stop the retries.
             while (_keepConnecting)
             {
 
