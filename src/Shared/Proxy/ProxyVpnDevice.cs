@@ -287,9 +287,12 @@ namespace Shared.Proxy
             VpnDeployment newDeployment = Serializer.ToObject<VpnDeployment>(deploymentJson);
 
             // A second check runs after parsing, so JSON that differs only in formatting but
-            // yields an equal deployment is also skipped.
+            // yields an equal deployment is also skipped; renewed credentials are kept for the
+            // next connects.
             if (newDeployment.Equals(_vpnDeployment))
             {
+                _p12 = p12;
+                _ca = ca;
                 return;
             }
 
