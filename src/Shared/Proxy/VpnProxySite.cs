@@ -369,8 +369,7 @@ namespace Shared.Proxy
                 return false;
 
             // link-local
-            if (addr[0] == 0xfe && (addr[1] & 0xC0) == 0x80
-                || addr[0] == 0x20 && (addr[1] == 0x01 || addr[1] == 0x02))
+            if (addr[0] == 0xfe && (addr[1] & 0xC0) == 0x80)
                 return false;
 
             // unspecified, local address
