@@ -331,7 +331,7 @@ namespace Shared.Proxy
                 replacement: "\"$1\":\"*\"");
 
             bool fFail = false;
-            lock (_vpnDeployment.Sites)
+            lock (_vpnProxySites)
             {
                 // The indexer throws if the site has not registered yet, or if it was removed by
                 // logout.
@@ -420,7 +420,7 @@ namespace Shared.Proxy
                 // and CloseTunnel do not start reconnect loops.
                 _keepConnecting = false;
 
-                lock (vpnDeployment?.Sites)
+                lock (_vpnProxySites)
                 {
                     Log.Debug("Sites Logout");
                     foreach (var vpnSite in vpnDeployment?.Sites ?? new List<VpnSite>())
@@ -439,6 +439,7 @@ namespace Shared.Proxy
                             }
                         }
                     }
+                    _vpnProxySites.Clear();
                 }
 
                 // Statuses are reported as disconnected and published before they are cleared, so
@@ -448,7 +449,6 @@ namespace Shared.Proxy
                 lock (_sites)
                 {
                     _sites.Statuses.Clear();
-                    _vpnProxySites.Clear();
                 }
             }
 
