@@ -395,7 +395,7 @@ public class ControllerApi : IRemedyActionHandler
         string serverErrorMessage = null;
         // Only a 401 body is parsed for a server message. Other statuses, and a body that is no
         // error contract, leave serverErrorMessage null.
-        if (httpException.StatusCode == 401)
+        if (httpException.StatusCode == HttpResponseCode.HttpClientUnauthorized)
         {
           try
           {
@@ -408,7 +408,7 @@ public class ControllerApi : IRemedyActionHandler
         }
         // A 401 or 500 during an ongoing RADIUS challenge (State set) restarts the challenge
         // instead of showing an OTP error.
-        if (info.State != null && (httpException.StatusCode == 401 || httpException.StatusCode == 500))
+        if (info.State != null && (httpException.StatusCode == HttpResponseCode.HttpClientUnauthorized || httpException.StatusCode == HttpResponseCode.HttpServerInternalError))
         {
           throw new RadiusReinitializeException(httpException, serverErrorMessage);
         }

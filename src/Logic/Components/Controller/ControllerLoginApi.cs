@@ -538,7 +538,7 @@ namespace Shared.Client.Logic.Components.Controller
 
                 // Only a 401 body is parsed for a server message. For any other status, or a body
                 // that is no error contract, the message stays null.
-                if (exception.StatusCode == 401) // Unauthorized
+                if (exception.StatusCode == HttpResponseCode.HttpClientUnauthorized) // Unauthorized
                 {
                     // e.g. RADIUS failed access
                     try
