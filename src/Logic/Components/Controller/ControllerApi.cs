@@ -417,8 +417,8 @@ public class ControllerApi : IRemedyActionHandler
           Log.Error($"Request to controller during OTP authentication has been rejected. Reason: (HTTP {httpException.StatusCode}) {httpException.Message}");
           // The invalid-input flag selects a "wrong code" message and is also passed on to the
           // exception.
-          var isWrongCodeBody = HttpResponseCode.IsHttpErrorInvalidInput(httpException.StatusCode);
-          throw new ErrorMessageException(ControllerOtp.GetOtpErrorMessage(info.Push, info.FIDO2, isWrongCodeBody), serverErrorMessage, isWrongCodeBody);
+          var isInvalidInput = HttpResponseCode.IsHttpErrorInvalidInput(httpException.StatusCode);
+          throw new ErrorMessageException(ControllerOtp.GetOtpErrorMessage(info.Push, info.FIDO2, isInvalidInput), serverErrorMessage, isInvalidInput);
         }
       }
     }
