@@ -85,7 +85,7 @@ public class ControllerApi : IRemedyActionHandler
     /// <param name="name">Name of the Identity Provider to be searched for.</param>
     /// <returns>An instance of IdentityProvider if a match is found; null otherwise.</returns>
     /// </summary>
-    public IdentityProvider? FindIdentityProviderByName(string name)
+    public IdentityProvider FindIdentityProviderByName(string name)
     {
       return CoreApi.GetProviderNames().Find(idp => idp.Name == name);
     }
@@ -95,7 +95,7 @@ public class ControllerApi : IRemedyActionHandler
     /// class instances created from a name provided via the UI.
     /// <param name="name">Display name of the Identity Provider to be fetched.</param>
     /// <returns>An instance of IdentityProvider if a match is found; null otherwise.</returns>
-    public IdentityProvider? FetchIdentityProviderByDisplayName(string name)
+    public IdentityProvider FetchIdentityProviderByDisplayName(string name)
     {
       return CoreApi.GetIdentityProviderByName(name);
     }
@@ -104,7 +104,7 @@ public class ControllerApi : IRemedyActionHandler
     /// Fetches a registered Cloud Provider by its unique identifier.
     /// <param name="id">Unique identifier of the Identity Provider to be fetched.</param>
     /// <returns>An instance of IdentityProvider if a match is found; null otherwise.</returns>
-    public IdentityProvider? FetchIdentityProviderById(Guid id)
+    public IdentityProvider FetchIdentityProviderById(Guid id)
     {
       return CoreApi.GetIdentityProviderById(id);
     }
