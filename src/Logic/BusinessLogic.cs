@@ -114,7 +114,7 @@ namespace Shared.Client.Logic
             _sitesLogicFactory = sitesLogicFactory;
             _siteStatusProviderFactory = siteStatusProviderFactory;
             _clientIdleLogicFactory = clientIdleLogicFactory;
-            _clientAppsesFactory = clientAppsFactory;
+            _clientAppsFactory = clientAppsFactory;
             _versionUpdateLogic = versionUpdateLogic;
             _tokenProvider = tokenProvider;
             _actionCenterProvider = actionCenterProvider;
@@ -404,7 +404,7 @@ namespace Shared.Client.Logic
                 _userActionLifeCycleLogic.Consume(_loginData.Consumables);
 
                 _sitesLogic = _sitesLogicFactory.Create(_siteStatusProvider, _userActionLifeCycleLogic);
-                _clientAppLogic = _clientAppsesFactory.Create(_sitesLogic, _userActionLifeCycleLogic);
+                _clientAppLogic = _clientAppsFactory.Create(_sitesLogic, _userActionLifeCycleLogic);
                 // Entitlements already received before login are applied at once, because the
                 // token event only parses them for later updates.
                 _clientAppLogic.ParseEntitlementToken(_actionCenterProvider.SiteEntitlements);
@@ -850,7 +850,7 @@ namespace Shared.Client.Logic
         /// <summary>For the Dependency Injection</summary>
         private ClientIdleLogicFactory _clientIdleLogicFactory;
         /// <summary>For the Dependency Injection</summary>
-        private ClientAppsFactory _clientAppsesFactory;
+        private ClientAppsFactory _clientAppsFactory;
 
         /// <summary>
         /// For life-cycle logic.

@@ -115,28 +115,28 @@ namespace Shared.Client.Logic.Provider
                 {
                     // Only sites present in both the old and new sets are compared; added or
                     // removed sites raise no connect or disconnect events.
-                    foreach (var fest in _sites.Statuses)
+                    foreach (var previousSite in _sites.Statuses)
                     {
-                        if (!value.Statuses.ContainsKey(fest.Key))
+                        if (!value.Statuses.ContainsKey(previousSite.Key))
                         {
                             continue;
                         }
 
-                        var currentSite = value.Statuses[fest.Key];
-                        if (fest.Value.SiteState == currentSite.SiteState)
+                        var currentSite = value.Statuses[previousSite.Key];
+                        if (previousSite.Value.SiteState == currentSite.SiteState)
                         {
                             continue;
                         }
 
-                        if (fest.Value.SiteState != SiteState.Down && currentSite.SiteState == SiteState.Down)
+                        if (previousSite.Value.SiteState != SiteState.Down && currentSite.SiteState == SiteState.Down)
                         {
-                            Log.Info($"VPN failure on site '{fest.Key}'. {currentSite.Error}");
-                            OnVpndDisconnected?.Invoke(fest.Key);
+                            Log.Info($"VPN failure on site '{previousSite.Key}'. {currentSite.Error}");
+                            OnVpndDisconnected?.Invoke(previousSite.Key);
                         }
-                        else if (fest.Value.SiteState == SiteState.Down && currentSite.SiteState != SiteState.Down)
+                        else if (previousSite.Value.SiteState == SiteState.Down && currentSite.SiteState != SiteState.Down)
                         {
-                            Log.Info($"VPN connected on site '{fest.Key}'. {currentSite.Error}");
-                            OnVpndConnected?.Invoke(fest.Key);
+                            Log.Info($"VPN connected on site '{previousSite.Key}'. {currentSite.Error}");
+                            OnVpndConnected?.Invoke(previousSite.Key);
                         }
                     }
 
@@ -292,7 +292,7 @@ namespace Shared.Client.Logic.Provider
                     }
                 }
 
-                var adds = new List<string>();
+                var controllers = new List<string>();
                 if (_controllerUrl != null)
                 {
                     var hostname = _controllerUrl.Url.Host;
@@ -304,7 +304,7 @@ namespace Shared.Client.Logic.Provider
                         hostname = "[" + hostname + "]";
                     }
                     hostname = hostname + ":" + _controllerUrl.Url.Port;
-                    adds.Add(hostname);
+                    controllers.Add(hostname);
                 }
 
                 var ringfenceRules = new List<RingfenceContract>();
@@ -336,7 +336,7 @@ namespace Shared.Client.Logic.Provider
                     RingfenceRules = ringfenceRules,
                     VerifyFirewall = _tokenProvider.AuthorizationData.TamperProofing,
                     VerifyRoutes = _tokenProvider.AuthorizationData.TamperProofing,
-                    Controllers = adds,
+                    Controllers = controllers,
                     Background = _isAlwaysOnClient,
                 };
             }

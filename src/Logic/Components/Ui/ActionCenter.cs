@@ -165,9 +165,9 @@ namespace Shared.Client.Logic.Components.Ui
         public void CleanUp()
         {
             _sites = new List<Site>();
-            foreach (var va in _actions)
+            foreach (var action in _actions)
             {
-                (va as OtpAction)?.StopTask();
+                (action as OtpAction)?.StopTask();
             }
 
             _actions.Clear();
