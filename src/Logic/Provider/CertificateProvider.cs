@@ -159,21 +159,21 @@ namespace Shared.Client.Logic.Provider
             var rsaKeyPair = _sslProvider.GenerateKeyPair();
             Log.Info("A new key-pair for VPN certificate is generated. Requesting for controller to create a certificate out of it.");
 
-            if (!SignVpnCertificate(rsaKeyPair.PublicKey, out var signedVpnKeyPair, fetcher, token))
+            if (!SignVpnCertificate(rsaKeyPair.PublicKey, out var signedVpnCertificate, fetcher, token))
             {
                 Log.Error($"VPN certificate signing for '{distinguishedName}' has failed.");
                 return false;
             }
 
             Log.Info($"New VPN certificate for '{distinguishedName}' is retrieved from controller.");
-            Log.Debug(signedVpnKeyPair);
+            Log.Debug(signedVpnCertificate);
 
             // Cleared before VpnCertificate is set so that listeners reacting to the new
             // certificate already see no pending renewal.
             CertificationForceUpdate = CertificationForceUpdate.NoUpdate;
 
             Log.Info($"VPN certificate retrieved for {distinguishedName}.");
-            VpnCertificate = _sslProvider.CreateCertificate(rsaKeyPair, signedVpnKeyPair);
+            VpnCertificate = _sslProvider.CreateCertificate(rsaKeyPair, signedVpnCertificate);
             return true;
         }
 
