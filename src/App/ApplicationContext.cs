@@ -60,7 +60,7 @@ namespace Shared.Client.App {
         private static void SetShimLogging() {
             // Levels below Warn route shim debug output to the log; otherwise only shim warnings
             // pass.
-            var shimLogLevel = (int)Log.Level < (int)LogLevel.Warn ? OpenSslWrapper.ShimLogLevel.Debug : OpenSslWrapper.ShimLogLevel.Warn;
+            var shimLogLevel = Log.Level < LogLevel.Warn ? OpenSslWrapper.ShimLogLevel.Debug : OpenSslWrapper.ShimLogLevel.Warn;
             OpenSslWrapper.set_log_callback(LogCallback, shimLogLevel);
         }
 
