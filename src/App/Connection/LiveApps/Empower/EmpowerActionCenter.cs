@@ -13,7 +13,6 @@ using Shared.Client.Logic.Profile;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
 using Shared.Client.App.Connection.LiveApps.Empower.View;
 using Shared.Client.App.Connection.LiveAppCreation;
-using Shared.Client.Vpn;
 using Shared.Debug;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower {
@@ -181,9 +180,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower {
         }
 
         private void SitesUpdated() {
-            List<Site> sites = ActionCenter.Sites;
-
-            OnSitesUpdated?.Invoke(sites);
+            OnSitesUpdated?.Invoke(ActionCenter.Sites);
         }
 
         private void AppShortcutsUpdated(AppShortcutStore appShortcutStore) {

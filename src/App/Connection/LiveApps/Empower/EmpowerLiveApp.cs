@@ -29,8 +29,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower {
             _empowerActionCenter = new EmpowerActionCenter(actionCenter);
             _incomingContractLogic = new EmpowerIncomingContractLogic(_empowerActionCenter);
             JsonRpcService = new EmpowerRpcService(_incomingContractLogic);
-            EmpowerContractSender empowerContractSender = new EmpowerContractSender(_jsonRpcWorker);
-            _outgoingContractLogic = new EmpowerOutgoingContractLogic(_empowerActionCenter, empowerContractSender);
+            _outgoingContractLogic = new EmpowerOutgoingContractLogic(_empowerActionCenter, new EmpowerContractSender(_jsonRpcWorker));
         }
 
         /// <summary>
