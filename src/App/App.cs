@@ -14,7 +14,7 @@ namespace Shared.Client.App {
         private readonly IServiceListenerFactory _serviceListenerFactory;
         private IServiceListener _serviceListener;
 
-        public App(LogicFactory logicConfig, IServiceListenerFactory serviceListenerFactory) : base(logicConfig, true, false) {
+        public App(LogicFactory logicFactory, IServiceListenerFactory serviceListenerFactory) : base(logicFactory, true, false) {
             _serviceListenerFactory = serviceListenerFactory;
 
             // Background threads have no other place to report a crash, so it is logged as fatal
