@@ -326,7 +326,7 @@ namespace Shared.Proxy
             // Token values are masked before logging; the message that is actually sent is
             // serialized again from the untouched contract. For example, "claimsToken":"abc" is
             // logged as "claimsToken":"*".
-            string fixusername = Regex.Replace(Serializer.ToJson(contract),
+            string maskedContract = Regex.Replace(Serializer.ToJson(contract),
                 pattern: "\"(claimsToken|entitlementToken|untrustedClaimsToken)\"[^\"]*\"[^\"]*\"",
                 replacement: "\"$1\":\"*\"");
 
@@ -336,7 +336,7 @@ namespace Shared.Proxy
                 // The indexer throws if the site has not registered yet, or if it was removed by
                 // logout.
                 var site = _vpnProxySites[contract.SiteId];
-                Log.Debug($"SendToServer / {site.Name} : {fixusername}");
+                Log.Debug($"SendToServer / {site.Name} : {maskedContract}");
                 fFail = !site.SendTo(Serializer.ToJson(contract.Message));
             }
 
