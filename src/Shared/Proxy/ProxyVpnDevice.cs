@@ -772,25 +772,25 @@ namespace Shared.Proxy
         /// Adds an ipv4 or ipv6 route through a VPN site.
         /// </summary>
         /// <param name="siteId">the site id to use</param>
-        /// <param name="routeIp4">the route in the format x.x.x.x/y</param>
-        public void AddSiteRoute(Int64 siteId, string routeIp4)
+        /// <param name="route">the route in the format x.x.x.x/y</param>
+        public void AddSiteRoute(Int64 siteId, string route)
         {
             if (_proxyPtr != IntPtr.Zero)
             {
                 // The route must be in "address/prefix" form; without a '/' the toks[1] lookup
                 // throws IndexOutOfRangeException.
-                string[] toks = routeIp4.Split('/');
-                Log.Debug($"Adding route {routeIp4} through site {siteId}");
+                string[] toks = route.Split('/');
+                Log.Debug($"Adding route {route} through site {siteId}");
                 SdpProxyWrapper.sdp_proxy_add_route(_proxyPtr, toks[0], toks[1], siteId);
             }
         }
 
-        public void AddSiteExcludedRoute(Int64 siteId, string routeIp4)
+        public void AddSiteExcludedRoute(Int64 siteId, string route)
         {
             if (_proxyPtr != IntPtr.Zero)
             {
-                string[] toks = routeIp4.Split('/');
-                Log.Debug($"Adding Excluded route {routeIp4} through site {siteId}");
+                string[] toks = route.Split('/');
+                Log.Debug($"Adding Excluded route {route} through site {siteId}");
                 SdpProxyWrapper.sdp_proxy_add_excluded_route(_proxyPtr, toks[0], toks[1], siteId);
             }
         }
@@ -799,13 +799,13 @@ namespace Shared.Proxy
         /// Removes an ipv4 or ipv6 route through a VPN site.
         /// </summary>
         /// <param name="siteId">the site id to use</param>
-        /// <param name="routeIp4">the route in the format x.x.x.x/y</param>
-        public void RemoveSiteRoute(Int64 siteId, string routeIp4)
+        /// <param name="route">the route in the format x.x.x.x/y</param>
+        public void RemoveSiteRoute(Int64 siteId, string route)
         {
             if (_proxyPtr != IntPtr.Zero)
             {
-                string[] toks = routeIp4.Split('/');
-                Log.Debug($"Removing route {routeIp4} from site {siteId}");
+                string[] toks = route.Split('/');
+                Log.Debug($"Removing route {route} from site {siteId}");
                 SdpProxyWrapper.sdp_proxy_del_route(_proxyPtr, toks[0], toks[1], siteId);
             }
         }
