@@ -128,8 +128,8 @@ namespace Shared.Proxy
         /// </summary>
         protected static void VpnProxySiteHandlerControlPacket(Int64 id, IntPtr buf, Int32 len, IntPtr param)
         {
-            GCHandle gcSelf = GCHandle.FromIntPtr(param);
-            VpnProxySite site = (VpnProxySite)gcSelf.Target;
+            GCHandle gcSite = GCHandle.FromIntPtr(param);
+            VpnProxySite site = (VpnProxySite)gcSite.Target;
             Log.Debug($"Vpn Control Packet Received on site: '{site.Name}' ControlPacketLen: {len}");
             var data = new byte[len];
             // The native buffer is copied into managed memory before use, because buf is only
