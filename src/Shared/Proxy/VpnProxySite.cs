@@ -583,11 +583,11 @@ namespace Shared.Proxy
                     // big-endian count of bytes still to come after this fragment, then the data
                     // from byte 10.
                     uint remain = GetUInt32(packet, CTRL_MSG_HDR_SIZE + 2);
-                    uint len2 = (uint)(dataLen - CTRL_FRAGMENT_HDR_SIZE);
+                    uint fragmentDataLen = (uint)(dataLen - CTRL_FRAGMENT_HDR_SIZE);
                     // A zero position means this is the first fragment, so remain plus this length
-                    // is the whole payload, e.g. remain 70000 and len2 65529 give 135529.
+                    // is the whole payload, e.g. remain 70000 and fragmentDataLen 65529 give 135529.
                     if (fragmentPacketPos == 0) {
-                        ulong totalLength = (ulong)remain + len2;
+                        ulong totalLength = (ulong)remain + fragmentDataLen;
                         // The cap keeps header plus payload within an int, so the later casts to
                         // int for the buffer size and packet length cannot overflow.
                         if (totalLength > (ulong)(int.MaxValue - CTRL_MSG_HDR_SIZE - CTRL_COMPRESSION_HDR_SIZE)) {
@@ -600,7 +600,7 @@ namespace Shared.Proxy
                         fragmentCompression = packet[CTRL_MSG_HDR_SIZE + 1];
                         fragmentTotalLength = (uint)totalLength;
                         // The buffer grows as fragments arrive, up to the announced total length
-                        fragmentPacket = new byte[CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + len2];
+                        fragmentPacket = new byte[CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentDataLen];
                     } else {
                         // Each later fragment must repeat the first one's subtype and compression,
                         // and announce exactly the bytes still missing; anything else resets
@@ -608,7 +608,7 @@ namespace Shared.Proxy
                         if (fragmentPacket == null ||
                             packet[CTRL_MSG_HDR_SIZE + 0] != fragmentSubtype ||
                             packet[CTRL_MSG_HDR_SIZE + 1] != fragmentCompression ||
-                            (ulong)(fragmentTotalLength - fragmentPacketPos) != (ulong)remain + len2)
+                            (ulong)(fragmentTotalLength - fragmentPacketPos) != (ulong)remain + fragmentDataLen)
                         {
                             Log.Debug("Out of order fragment");
                             fragmentPacketPos = 0;
@@ -618,14 +618,14 @@ namespace Shared.Proxy
                     }
                     // The buffer doubles when too small but never beyond header plus announced
                     // total, so a false total cannot force more than that in one step.
-                    long neededSize = CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)fragmentPacketPos + len2;
+                    long neededSize = CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)fragmentPacketPos + fragmentDataLen;
                     if (fragmentPacket.Length < neededSize) {
                         long maxSize = CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)fragmentTotalLength;
                         long newSize = Math.Min(Math.Max(neededSize, (long)fragmentPacket.Length * 2), maxSize);
                         Array.Resize(ref fragmentPacket, (int)newSize);
                     }
-                    Array.Copy(packet, CTRL_MSG_HDR_SIZE + CTRL_FRAGMENT_HDR_SIZE, fragmentPacket, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentPacketPos, len2);
-                    fragmentPacketPos += len2;
+                    Array.Copy(packet, CTRL_MSG_HDR_SIZE + CTRL_FRAGMENT_HDR_SIZE, fragmentPacket, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentPacketPos, fragmentDataLen);
+                    fragmentPacketPos += fragmentDataLen;
                     // Once the announced total has arrived, the payload is given the shape of a
                     // single control packet and fed back through this method.
                     if (fragmentPacketPos == fragmentTotalLength) {
@@ -781,34 +781,34 @@ namespace Shared.Proxy
                 ret = true;
                 int pos = 0;
                 len -= CTRL_COMPRESSION_HDR_SIZE;
-                byte[] record2 = new byte[MAX_PACKET_SIZE];
+                byte[] fragmentRecord = new byte[MAX_PACKET_SIZE];
                 while (pos < len) {
-                    record2[0] = VpnTypeCtrl;
-                    record2[1] = VpnSubTypeFragment;
+                    fragmentRecord[0] = VpnTypeCtrl;
+                    fragmentRecord[1] = VpnSubTypeFragment;
                     int lenleft = len - pos;
                     // 65529 data bytes plus the 6-byte fragment header is 65535, the most the two
                     // length bytes can hold; plus the 4-byte control header makes 65539, the size
-                    // of record2.
+                    // of fragmentRecord.
                     if (lenleft > MAX_FRAGMENT_DATA_LEN) {
                         lenleft = MAX_FRAGMENT_DATA_LEN;
                     }
-                    record2[2] = (byte)((lenleft + CTRL_FRAGMENT_HDR_SIZE) / 256);
-                    record2[3] = (byte)((lenleft + CTRL_FRAGMENT_HDR_SIZE) % 256);
-                    record2[4] = VpnSubTypeJsonRpc;
+                    fragmentRecord[2] = (byte)((lenleft + CTRL_FRAGMENT_HDR_SIZE) / 256);
+                    fragmentRecord[3] = (byte)((lenleft + CTRL_FRAGMENT_HDR_SIZE) % 256);
+                    fragmentRecord[4] = VpnSubTypeJsonRpc;
                     // Fragments always mark zlib; only a payload over 100 bytes that shrank under
                     // packing reaches here, since uncompressed ASCII this large would not pass the
                     // DTLS limit and an unpacked TLS payload is capped at its original length.
-                    record2[5] = ZlibCompression;
+                    fragmentRecord[5] = ZlibCompression;
                     int remain = len - pos - lenleft;
-                    record2[6] = (byte)(remain >> 24 & 0xFF);
-                    record2[7] = (byte)(remain >> 16 & 0xFF);
-                    record2[8] = (byte)(remain >> 8 & 0xFF);
-                    record2[9] = (byte)(remain & 0xFF);
-                    Array.Copy(record, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + pos, record2, 10, lenleft);
+                    fragmentRecord[6] = (byte)(remain >> 24 & 0xFF);
+                    fragmentRecord[7] = (byte)(remain >> 16 & 0xFF);
+                    fragmentRecord[8] = (byte)(remain >> 8 & 0xFF);
+                    fragmentRecord[9] = (byte)(remain & 0xFF);
+                    Array.Copy(record, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + pos, fragmentRecord, 10, lenleft);
 
                     int rv = (_tunnelCtx != IntPtr.Zero) ? OpenSslWrapper.shim_write(
                                 _tunnelCtx,
-                                record2,
+                                fragmentRecord,
 				                CTRL_MSG_HDR_SIZE + CTRL_FRAGMENT_HDR_SIZE + lenleft
                                 ) : -1;
                     // A short or failed write stops sending and returns false; the gateway will
