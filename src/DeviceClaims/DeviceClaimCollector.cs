@@ -44,23 +44,17 @@ namespace Shared.Client.DeviceClaims
             this ISystemInformationProvider systemInformationProvider, ClientType clientType)
         {
             var systemData = systemInformationProvider.GetCustomSystemInformation() ?? new Dictionary<string, object>();
-            var isAdmin = systemInformationProvider.IsAdmin();
-            systemData.Add(NameAdminClaim, isAdmin);
+            systemData.Add(NameAdminClaim, systemInformationProvider.IsAdmin());
 
-            var clientVersion = systemInformationProvider.GetClientVersion();
-            systemData.Add(NameClientVersion, clientVersion);
+            systemData.Add(NameClientVersion, systemInformationProvider.GetClientVersion());
 
-            var os = systemInformationProvider.OsInformation;
-            systemData.Add(NameOs, os);
+            systemData.Add(NameOs, systemInformationProvider.OsInformation);
 
-            var locale = systemInformationProvider.GetLocale();
-            systemData.Add(NameLocale, locale);
+            systemData.Add(NameLocale, systemInformationProvider.GetLocale());
 
-            var isFirewallEnabled = systemInformationProvider.IsFirewallEnabled();
-            systemData.Add(NameFirewallEnabled, isFirewallEnabled);
+            systemData.Add(NameFirewallEnabled, systemInformationProvider.IsFirewallEnabled());
 
-            var macAddresses = systemInformationProvider.MacAddresses;
-            systemData.Add(NameMacAddresses, macAddresses);
+            systemData.Add(NameMacAddresses, systemInformationProvider.MacAddresses);
 
             systemData.Add(NameClientIps, GetClientIps());
 
